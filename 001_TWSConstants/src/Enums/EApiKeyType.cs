@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// Type of an API key (CApiKey).
+    /// </summary>
+    public enum EApiKeyType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// Kind of an Asterisk context (CAstContext).
+    /// </summary>
+    public enum EAstContextType
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// State of a cloud company (CCompanyInfos.State).
+    /// </summary>
+    public enum ECloudState
+    {
+    }
+}

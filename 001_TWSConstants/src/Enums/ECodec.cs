@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// Audio codec (CSipConfiguration, CBotsGroup).
+    /// </summary>
+    public enum ECodec
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// DTMF method (CSipConfiguration).
+    /// </summary>
+    public enum EDtmfMethod
+    {
+    }
+}

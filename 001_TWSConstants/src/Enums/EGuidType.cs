@@ -1,0 +1,11 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// What a guid names (CAuthorization, mini data).
+    /// </summary>
+    public enum EGuidType
+    {
+        EGT_GROUP,
+        EGT_VALUE_SOUNDBOARD
+    }
+}

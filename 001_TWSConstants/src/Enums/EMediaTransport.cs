@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// Media transport (CSipConfiguration).
+    /// </summary>
+    public enum EMediaTransport
+    {
+    }
+}

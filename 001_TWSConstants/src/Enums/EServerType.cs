@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// Kind of collaboration server (CCollaborationServer).
+    /// </summary>
+    public enum EServerType
+    {
+    }
+}

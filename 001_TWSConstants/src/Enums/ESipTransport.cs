@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// SIP transport (CSipConfiguration).
+    /// </summary>
+    public enum ESipTransport
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TWS_Constants
+{
+    /// <summary>
+    /// Video codec (CSipConfiguration).
+    /// </summary>
+    public enum EVideoCodec
+    {
+    }
+}
