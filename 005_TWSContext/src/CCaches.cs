@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using TWS_Constants;
 using DorsaLix;
+using DorsaLix.Cloud;
 using TWS_Logger;
 
 namespace TWS_Context

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TWS_GenericClass;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Xml;
 using System.ServiceModel.Channels;
 using TWS_Logger;
 using DorsaLix;
+using DorsaLix.Cloud;
 
 
 namespace TWS_Context

@@ -7,7 +7,6 @@ using DorsaLix;
 using TWS_Interface.Views;
 using System.Threading;
 using TWS_Models;
-using TWS_GenericServicesClass;
 using TWS_Logger;
 using Telvirex.TWS.GenericClass;
 using TWS_ContextPO;
@@ -106,7 +105,7 @@ namespace TWS_Controllers
                     // type throws here.
                     foreach (CGenericConnection cgc in ActiveCallEvent)
                     {
-                        if (cgc.m_currentState == EConnectionState.held)
+                        if (cgc.m_currentState == EConnectionState.CallStateHeld)
                         {
                             _retrieveCallConnectionID = cgc.m_connectionId;
                         }
@@ -236,7 +235,7 @@ namespace TWS_Controllers
                 {
                     // Invoke blocks the raising thread until the UI thread has applied the update,
                     // so events are applied in the order they arrive.
-                    dispatchObject.Dispatcher.Invoke((Action)(() =>
+                    dispatchObject.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() =>
                     {
                         this.upDateCallEvent((CGenericCCo[])sender);
 
@@ -309,7 +308,7 @@ namespace TWS_Controllers
                             {
                                 ClearInCallsQueues(cgc);
 
-                                if (cgc.m_currentState == EConnectionState.held)
+                                if (cgc.m_currentState == EConnectionState.CallStateHeld)
                                 {
                                     cceb = CUtils.CopyObject<CCallEventBinding, CGenericConnection>(cgc);
                                     cceb.IsDoubleCall = false;
@@ -326,7 +325,7 @@ namespace TWS_Controllers
                                         // Users[0] must be a CContact here; any other type makes
                                         // the cast throw, and the outer catch then ends the whole
                                         // update with the lists half rebuilt.
-                                        if (cgc.m_Users[0] != null && !(cgc.m_connectionDirection == EConnectionDirection.outgoing && cgc.m_currentState == EConnectionState.delivered))
+                                        if (cgc.m_Users[0] != null && !(cgc.m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing && cgc.m_currentState == EConnectionState.CallStateAlerting))
                                         {
                                             string idContact = ((CContact)cgc.m_Users[0]).PersonGuid;
                                             // A contact without a person or domain guid is
@@ -336,11 +335,11 @@ namespace TWS_Controllers
                                                 idContact = cgc.m_Users[0].m_publicUserNumber;
                                             }
 
-                                            if (cgc.m_connectionDirection == EConnectionDirection.outgoing && CContextPO.Controllers.PreferenceController.IsDisplayRCOnOutgoingCall)
+                                            if (cgc.m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing && CContextPO.Controllers.PreferenceController.IsDisplayRCOnOutgoingCall)
                                             {
                                                 CContextPO.Controllers.RelationCallsController.LoadRelationCalls(idContact, CContextPO.Controllers.PreferenceController.IsActivateRCOnOutgoingCall);
                                             }
-                                            else if (cgc.m_currentState == EConnectionState.established && CContextPO.Controllers.PreferenceController.IsDisplayRCOnAnswerCall)
+                                            else if (cgc.m_currentState == EConnectionState.CallStateEstablished && CContextPO.Controllers.PreferenceController.IsDisplayRCOnAnswerCall)
                                             {
                                                 CContextPO.Controllers.RelationCallsController.LoadRelationCalls(idContact, CContextPO.Controllers.PreferenceController.IsActivateRCOnAnswerCall);
                                             }
@@ -372,7 +371,7 @@ namespace TWS_Controllers
 
                             // Transfer is offered only when the CCo holds exactly one connection
                             // and it is established.
-                            if (cgcco.m_Connections != null && cgcco.m_Connections.Length == 1 && cgcco.m_Connections[0].m_currentState == EConnectionState.established)
+                            if (cgcco.m_Connections != null && cgcco.m_Connections.Length == 1 && cgcco.m_Connections[0].m_currentState == EConnectionState.CallStateEstablished)
                             {
                                 CContextPO.Controllers.ContactsController.SetCanTransfert(cgcco.m_Connections[0].m_Users);
                                 CContextPO.Controllers.Search.SetCanTransfert(cgcco.m_Connections[0].m_Users);
@@ -398,7 +397,7 @@ namespace TWS_Controllers
                             foreach (CGenericConnection cgc in cgcco.m_Connections)
                             {
                                 //CALCCOSI_848 add below condition for display relation call on consult direct call
-                                if (cgc.m_currentReason != EStateReason.intrude || cgc.m_currentState != EConnectionState.delivered || cgc.m_connectionDirection != EConnectionDirection.incoming)
+                                if (cgc.m_currentReason != EStateReason.intrude || cgc.m_currentState != EConnectionState.CallStateAlerting || cgc.m_connectionDirection != EConnectionDirection.ConnectionDirectionIncoming)
                                 {
                                     cceb = CUtils.CopyObject<CCallEventBinding, CGenericConnection>(cgc);
                                     cceb.IsDoubleCall = false;
@@ -567,12 +566,12 @@ namespace TWS_Controllers
                                 else
                                 {
                                     //Event13 2015 Connexion active
-                                    if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_currentState == EConnectionState.established)
+                                    if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_currentState == EConnectionState.CallStateEstablished)
                                     {
                                         _view.ActiveButton(false, false, false, false, false, true, true);
                                     }
                                     //cas 1 connection EventRinging
-                                    else if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_currentState == EConnectionState.delivered)
+                                    else if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_currentState == EConnectionState.CallStateAlerting)
                                     {
                                         _view.ActiveButton(false, false, false, false, false, false, true);
                                     }
@@ -589,7 +588,7 @@ namespace TWS_Controllers
                             case 2:
                                 // Two active calls with the first one delivered: the pattern
                                 // depends on whether that call's first user is known.
-                                if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_currentState == EConnectionState.delivered)
+                                if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_currentState == EConnectionState.CallStateAlerting)
                                 {
                                     if (ActiveCallEvent[0] != null && ActiveCallEvent[0].m_Users != null && ActiveCallEvent[0].m_Users[0] == null) 
                                     {
@@ -648,8 +647,8 @@ namespace TWS_Controllers
                         {
                             ICallBinding cAlreadyExisting = getConnectionInCollection(cgcCallOUTG.m_callLogId, ActiveCallEvent);
                             ICallBinding cAlreadyExisting2 = getConnectionInCollection(cgcCallOUTG.m_callLogId, IncomingCallEvent);
-                            if ((cAlreadyExisting != null && cAlreadyExisting.m_currentState == EConnectionState.delivered) ||
-                                (cAlreadyExisting2 != null && cAlreadyExisting2.m_currentState == EConnectionState.delivered))
+                            if ((cAlreadyExisting != null && cAlreadyExisting.m_currentState == EConnectionState.CallStateAlerting) ||
+                                (cAlreadyExisting2 != null && cAlreadyExisting2.m_currentState == EConnectionState.CallStateAlerting))
                             {
                                 CContextPO.Controllers.TimersController.ResetTimer(cgcCallOUTG.m_callLogId);
                             }
@@ -756,8 +755,8 @@ namespace TWS_Controllers
             {
                 if (CContextPO.Controllers.RelationCallsController != null)
                 {
-                    ICallBinding cceb = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.established || u.m_currentState == EConnectionState.delivered);
-                    ICallBinding ccebHold = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.held);
+                    ICallBinding cceb = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.CallStateEstablished || u.m_currentState == EConnectionState.CallStateAlerting);
+                    ICallBinding ccebHold = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.CallStateHeld);
                     if (cceb != null && ccebHold != null)
                     {
                         string idContact = ((CContact)cceb.m_Users[0]).PersonGuid;
@@ -817,7 +816,7 @@ namespace TWS_Controllers
                 {
                     foreach (ICallBinding cceb in ActiveCallEvent)
                     {
-                        if (cceb != null && cceb.m_currentState == EConnectionState.established)
+                        if (cceb != null && cceb.m_currentState == EConnectionState.CallStateEstablished)
                         {
                             return cceb.m_connectionId;
                         }

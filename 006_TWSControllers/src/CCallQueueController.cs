@@ -217,9 +217,9 @@ namespace TWS_Controllers
             try
             {
                 DispatcherObject dispatcherObject = _view as DispatcherObject;
-                // The handler only proceeds when called off the view's thread; with no view, or on
-                // the UI thread itself, the whole batch of events is ignored.
-                if (dispatcherObject == null || dispatcherObject.CheckAccess())
+                // With no view the whole batch of events is ignored: the queue collections are
+                // bound to the view and are changed on its thread.
+                if (dispatcherObject == null)
                     return;
 
                 //si je sui dans le thread achalndé
@@ -229,7 +229,7 @@ namespace TWS_Controllers
                     if (cgqcc0 != null)
                     {
                         //ajout
-                        if (cgqcc0.m_ccoState == ECCoState.ECS_RINGING)
+                        if (cgqcc0.m_ccoState == ECCoState.offered)
                         {
                             // Each change is marshalled synchronously onto the view's thread
                             // because the observable collections are bound to the UI and must be

@@ -520,7 +520,7 @@ namespace TWS_Controllers
             set
             {
                 _authorizeRC = value;
-                OnPropertyChanged("IsDisplayRCOnAnswerCall");
+                OnPropertyChanged("AuthorizeRC");
             }
         }
 
@@ -1509,7 +1509,7 @@ namespace TWS_Controllers
 
                     if (!string.IsNullOrWhiteSpace(param.Value))
                     {
-                        var desObj = CTools.XmlDeserialize<T>(param.Value);
+                        var desObj = CUtils.XmlDeserialize<T>(param.Value);
                         if (desObj == null)
                         {
                             desObj = (T)(object)param.Value;

@@ -13,17 +13,14 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using System.Windows;
 
-using TWS_Controllers.Xml;
 using TWS_Interface.Controllers;
 using TWS_Models.Contact;
 
 using TWS_ContextPO;
 
 using TWS_Logger;
-using TWS_GenericServicesClass;
 using DorsaLix;
 using TWS_Models;
-using TWS_Models.MapConversation;
 using TWS_Models.Xml.PO;
 using TWS_Models.Extensions;
 using TWS_Models.ViewModels.RelationsCalls;
@@ -316,10 +313,10 @@ namespace TWS_Controllers {
                     else tabPersonFind = LastTransfert.Where(u => u.Lastname == cmcPo.Lastname && cmcPo.PhonesExt.Count(p => p.Value == u.PhonesExt[0].Value) > 0).ToArray();
                     if (tabPersonFind != null) {
                         DispatcherObject dis = _relationsCallsView as DispatcherObject;
-                        CContactExt contactRelationCall = LastTransfert.FirstOrDefault(u => u.PersonGuid == cmcPo.PersonGuid);
+                        CContactExt contactRelationCall = tabPersonFind.FirstOrDefault();
                         if (contactRelationCall != null) { 
                         int indexContact = LastTransfert.IndexOf(contactRelationCall);
-                            if (indexContact > 0 && indexContact < LastTransfert.Count)
+                            if (indexContact >= 0 && indexContact < LastTransfert.Count)
                             {
                                 // LastTransfert is bound to the view, so when called off the
                                 // view's thread the removal is sent to its dispatcher.
@@ -518,7 +515,7 @@ namespace TWS_Controllers {
                             if (connection == null)
                                 contactExt.CanTransfertCall = false;
                             else
-                                if (connection.m_connectionDirection != TWS_Constants.EConnectionDirection.TWS_CONNECTION_DIRECTION_INBOUND || connection.m_currentState != TWS_Constants.EConnectionState.TWS_CONNECTION_STATE_CONNECTED)
+                                if (connection.m_connectionDirection != TWS_Constants.EConnectionDirection.ConnectionDirectionIncoming || connection.m_currentState != TWS_Constants.EConnectionState.CallStateEstablished)
                                     contactExt.CanTransfertCall = TWS_Models.CDataUtils.SetCanTransfert(connection.m_Users, contactExt);                           
                         }
                     }
@@ -558,7 +555,8 @@ namespace TWS_Controllers {
                                 if(lc!=null && lc.Count>0)
                                     cmcpo = lc.FirstOrDefault(u => u.PersonGuid == personRelationGuid);
                             }
-                            if (cmcpo != null)
+                            // A relation just created by newRelationsCalls already counts this transfer.
+                            else if (cmcpo != null)
                             {
                                 cmcpo.NTransfert += 1;
                                 Thread thread = new Thread(new ParameterizedThreadStart(onUpdateDataRelationCall)) { IsBackground = true };
@@ -621,7 +619,7 @@ namespace TWS_Controllers {
                     }
                     else if (CContextPO.Controllers.CallEventController.ActiveCallEvent.Count > 0 && CContextPO.Controllers.CallEventController.ActiveCallEvent[0] != null)
                     {
-                        if (CContextPO.Controllers.CallEventController.ActiveCallEvent[0] != null && CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0] != null && (CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_connectionDirection != TWS_Constants.EConnectionDirection.TWS_CONNECTION_DIRECTION_INBOUND || CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_currentState != TWS_Constants.EConnectionState.TWS_CONNECTION_STATE_CONNECTED))
+                        if (CContextPO.Controllers.CallEventController.ActiveCallEvent[0] != null && CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0] != null && (CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_connectionDirection != TWS_Constants.EConnectionDirection.ConnectionDirectionIncoming || CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_currentState != TWS_Constants.EConnectionState.CallStateEstablished))
                         {
                             string personGuid = CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0].PersonGuid;
                             // This falls back to the public number when the person or domain GUID
@@ -694,7 +692,7 @@ namespace TWS_Controllers {
                         {
                             // Only the disconnected and deleted states end an entry. Other state
                             // changes leave it in the list.
-                            if(supervision.m_currentState== TWS_Constants.EConnectionState.TWS_CONNECTION_STATE_DISCONNECTED || supervision.m_currentState== TWS_Constants.EConnectionState.TWS_CONNECTION_STATE_DELETED)
+                            if(supervision.m_currentState== TWS_Constants.EConnectionState.ConnectionCleared || supervision.m_currentState== TWS_Constants.EConnectionState.CallStateNone)
                             {
                                 removeInLastTransfert(contactExt);
                             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MongoDB.Bson.Serialization.Attributes;
-using SELDAREX_Constants;
+using TWS_Constants;
 
 namespace DorsaLix
 {
@@ -37,18 +37,12 @@ namespace DorsaLix
             set { _guid = value; }
         }
 
-       /// <summary>
-       /// Carries the same BsonId attribute as Guid; mapping behaviour with several keys depends on
-       /// the driver.
-       /// </summary>
-       [BsonId(IdGenerator = typeof(CGuidGenerator))]
         public string SeldarexUserGuid
         {
             get { return _seldarexUserGuid; }
             set { _seldarexUserGuid = value; }
         }
 		
-		[BsonId(IdGenerator = typeof(CGuidGenerator))]
         public string EntityGuid
         {
             get { return _entityGuid; }

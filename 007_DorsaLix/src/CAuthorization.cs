@@ -1,6 +1,6 @@
 using System;
 using MongoDB.Bson.Serialization.Attributes;
-using SELDAREX_Constants;
+using TWS_Constants;
 using System.Runtime.Serialization;
 
 namespace DorsaLix

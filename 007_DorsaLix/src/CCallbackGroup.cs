@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using MongoDB.Bson.Serialization.Attributes;
-using SELDAREX_Constants;
+using TWS_Constants;
 
 namespace DorsaLix
 {

@@ -1,5 +1,5 @@
 using MongoDB.Bson.Serialization.Attributes;
-using SELDAREX_Constants;
+using TWS_Constants;
 using System.Runtime.Serialization;
 
 namespace DorsaLix

@@ -61,7 +61,7 @@ namespace DorsaLix
         /// and TVA 0.2 give 120.00.
         /// </summary>
         [DataMember]
-        [BsonExtraElements]
+        [BsonElement]
         public double TotalPriceTTC { get { return Math.Round(TotalPrice + TotalPrice * TVA, 2); } }
         [DataMember]
         public List<CInvoiceDetail> Details { get; set; }

@@ -1,6 +1,6 @@
 using System;
 using MongoDB.Bson.Serialization.Attributes;
-using SELDAREX_Constants;
+using TWS_Constants;
 
 namespace DorsaLix
 {

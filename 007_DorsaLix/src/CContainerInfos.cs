@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Collections.ObjectModel;
+using DorsaLix.Cloud;
 
 namespace DorsaLix
 {

@@ -1,5 +1,5 @@
-using SELDAREX_Logger;
-using SELDAREX_Constants;
+using TWS_Logger;
+using TWS_Constants;
 using MongoDB.Driver.GridFS;
 
 namespace DorsaLix

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.IO;
-using SELDAREX_Logger;
-using SELDAREX_Constants;
+using TWS_Logger;
+using TWS_Constants;
 using MongoDB.Driver.GridFS;
 using MongoDB.Driver;
 
@@ -21,14 +21,13 @@ namespace DorsaLix
 
         MongoGridFS _gridFS = null;
         /// <summary>
-        /// GridFS is opened lazily on first use from a new database connection.
+        /// GridFS is opened lazily on first use, on the files database of the store's database.
         /// </summary>
         private void init()
         {
             if (_gridFS == null)
             {
-                CDatabaseMongo database = new CDatabaseMongo();
-                database.Initialize();
+                CDatabaseMongo database = (CDatabaseMongo)_database;
 
                 MongoDatabase mongoDatabase = database.GetFilesDatabase();
                 _gridFS = new MongoGridFS(mongoDatabase);
@@ -80,7 +79,7 @@ namespace DorsaLix
                 CFile file = _database.Queryable<CFile>().Where(f => f.Guid == guid).FirstOrDefault();
 
                 if (file == null)
-                    throw new CSeldarexException("File '" + guid + "' not found in database");
+                    throw new CTwsException("File '" + guid + "' not found in database");
                 
                 // The cache path is base folder, then guid, then the original file name.
                 string outputPath = Path.Combine(_basePath, guid, file.Name);

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using MongoDB.Bson.Serialization;
-using SELDAREX_Constants;
+using TWS_Constants;
 using MongoDB.Driver;
 using MongoDB.Driver.Builders;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using SELDAREX_Logger;
+using TWS_Logger;
 using MongoDB.Driver.Builders;
 
 namespace DorsaLix

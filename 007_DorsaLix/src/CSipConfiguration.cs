@@ -1,6 +1,6 @@
 using MongoDB.Bson.Serialization.Attributes;
 using System.Runtime.Serialization;
-using SELDAREX_Constants;
+using TWS_Constants;
 using System;
 
 namespace DorsaLix

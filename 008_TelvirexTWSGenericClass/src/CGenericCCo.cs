@@ -103,12 +103,12 @@ namespace Telvirex.TWS.GenericClass
           if (cco.m_Connections.Length == 2 && cco.m_Connections[0] != null && cco.m_Connections[1] != null)
           {
             // Alerting plus Initiated pair: the Initiated side is taken as the local active one.
-            if (cco.m_Connections[0].m_currentState == EConnectionState.Alerting && cco.m_Connections[1].m_currentState == EConnectionState.Initiated)
+            if (cco.m_Connections[0].m_currentState == EConnectionState.CallStateAlerting && cco.m_Connections[1].m_currentState == EConnectionState.CallStateInitiated)
             {
               ret = 1;
             }
 
-            if (cco.m_Connections[0].m_currentState == EConnectionState.Initiated && cco.m_Connections[1].m_currentState == EConnectionState.Alerting)
+            if (cco.m_Connections[0].m_currentState == EConnectionState.CallStateInitiated && cco.m_Connections[1].m_currentState == EConnectionState.CallStateAlerting)
             {
               ret = 0;
             }
@@ -120,14 +120,14 @@ namespace Telvirex.TWS.GenericClass
           for (int i = 0; i < cco.m_Connections.Length; i++)
           {
             // Falls back to the first non-held slot when the pair rule did not decide.
-            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState != EConnectionState.Held && ret == -1)
+            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState != EConnectionState.CallStateHeld && ret == -1)
             {
               ret = i;
             }
 
             // A non-held, non-connected slot overrides earlier picks, and the last such slot wins,
             // e.g. Connected/Alerting gives 1.
-            if (cco.m_Connections.Length > 1 && cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState != EConnectionState.Held && cco.m_Connections[i].m_currentState != EConnectionState.Connected)
+            if (cco.m_Connections.Length > 1 && cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState != EConnectionState.CallStateHeld && cco.m_Connections[i].m_currentState != EConnectionState.CallStateEstablished)
             {
               ret = i;
             }
@@ -180,9 +180,9 @@ namespace Telvirex.TWS.GenericClass
     {
       EConnectionState state = connState;
 
-      if (dir == EConnectionDirection.Inbound && state == EConnectionState.Alerting)
+      if (dir == EConnectionDirection.ConnectionDirectionIncoming && state == EConnectionState.CallStateAlerting)
       {
-        state = EConnectionState.Initiated;
+        state = EConnectionState.CallStateInitiated;
       }
 
       return state;
@@ -198,11 +198,11 @@ namespace Telvirex.TWS.GenericClass
 
       if (conn1 != conn2)
       {
-        if (conn2 == EConnectionState.Alerting)
+        if (conn2 == EConnectionState.CallStateAlerting)
         {
           state = conn2;
         }
-        else if (conn1 == EConnectionState.Connected || conn1 == EConnectionState.Null)
+        else if (conn1 == EConnectionState.CallStateEstablished || conn1 == EConnectionState.ConnectionCleared)
         {
           state = conn2;
         }
@@ -228,7 +228,7 @@ namespace Telvirex.TWS.GenericClass
         {
           for (int i = 0; i < cco.m_Connections.Length; i++)
           {
-            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.Held)
+            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.CallStateHeld)
             {
               ret = i;
               break;
@@ -260,7 +260,7 @@ namespace Telvirex.TWS.GenericClass
 
     public static EConnectionState GetActiveConnectionState(CGenericCCo cco)
     {
-      EConnectionState state = EConnectionState.Unknown;
+      EConnectionState state = EConnectionState.CallStateNone;
       int i = -1;
 
       i = GetIndexOfActiveConnection(cco);
@@ -356,13 +356,13 @@ namespace Telvirex.TWS.GenericClass
         {
           for (int i = 0; i < cco.m_Connections.Length; i++)
           {
-            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.Held)
+            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.CallStateHeld)
             {
               ret = i;
               break;
             }
 
-            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.Initiated)
+            if (cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.CallStateInitiated)
             {
               possibleHeldConnection = i;
               connectedConnection++;
@@ -370,7 +370,7 @@ namespace Telvirex.TWS.GenericClass
 
             // Once false this stays false, so a slot checked before any Initiated one makes this
             // false.
-            nothingHeldState &= (connectedConnection > 0 && cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.Connected);
+            nothingHeldState &= (connectedConnection > 0 && cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.CallStateEstablished);
           }
 
           if (nothingHeldState && possibleHeldConnection != -1 && ret == -1)
@@ -398,13 +398,13 @@ namespace Telvirex.TWS.GenericClass
         // result false.
         for (int i = 0; i < cco.m_Connections.Length; i++, ret &= (connectedStateCount <= 1))
         {
-          if (cco.m_Connections[i] != null && (cco.m_Connections[i].m_currentState == EConnectionState.Held || cco.m_Connections[i].m_currentState == EConnectionState.Initiated))
+          if (cco.m_Connections[i] != null && (cco.m_Connections[i].m_currentState == EConnectionState.CallStateHeld || cco.m_Connections[i].m_currentState == EConnectionState.CallStateInitiated))
           {
             connectedStateCount++;
           }
           else
           {
-            ret &= (cco.m_Connections[i] != null && cco.m_Connections.Length > 1 && cco.m_Connections[i].m_currentState == EConnectionState.Connected);
+            ret &= (cco.m_Connections[i] != null && cco.m_Connections.Length > 1 && cco.m_Connections[i].m_currentState == EConnectionState.CallStateEstablished);
           }
         }
       }

@@ -362,7 +362,7 @@ namespace Telvirex.TWS.GenericClass
             m_doc.Guid = this.m_callLogId;
             m_doc.OwnerGuid = this.m_userGuid;
             m_doc.CreateOn = DateTime.Now;
-            m_doc.ActionType = EActionType.csionCall;
+            m_doc.ActionType = EActionType.CALL;
             m_doc.Subject = "";
             m_doc.Acls = new List<string>();
             m_doc.Acls.Add(this.m_userGuid);
@@ -748,9 +748,17 @@ namespace Telvirex.TWS.GenericClass
             }
         }
 
+        /// <summary>
+        /// Adds a resolved party to the speakers of the call log, as updateQueueSpeakerInfo does
+        /// for queue calls; save() stores nothing while that list is empty.
+        /// </summary>
         public static void updateSpeakerCallLog(CGenericConnection genericConnexion, CGenericUser source)
         {
-            ClTrace.WriteLine("CGenericConnection()->updateSpeakerCallLog()->TODO");
+            ClTrace.WriteLine("CGenericConnection()->updateSpeakerCallLog()");
+            if (genericConnexion.m_speakers == null) genericConnexion.m_speakers = new List<CSpeaker>();
+            var spk = getSpeakerFromContact(source, genericConnexion);
+            if (spk != null)
+                genericConnexion.m_speakers.Add(spk);
         }
 
         #region Update Speaker Methods
@@ -852,9 +860,7 @@ namespace Telvirex.TWS.GenericClass
                 {
                     ClTrace.WriteLine("-----------------------------------------------updateSpeakerInfo -----------------------------");
                     ClTrace.WriteLine("updateConversationSpeakers-> device: {0} ,hasSpearkerToUpdate: {1}", genericConnexion.m_deviceNumber, genericConnexion.hasSpearkerToUpdate());
-                    // This trace reads speaker 0 without a null check. If that slot is empty, the
-                    // exception ends the method through the catch before anything is resolved.
-                    ClTrace.WriteLine("updateConversationSpeakers-> device: {0} ,m_needUpdate: {1}, m_rawUserNumber{2}, m_publicUserNumber: {3}", genericConnexion.m_deviceNumber, genericConnexion.p_genericSpeakers[0].m_needUpdate, genericConnexion.p_genericSpeakers[0].m_rawUserNumber, genericConnexion.p_genericSpeakers[0].m_publicUserNumber);
+                    ClTrace.WriteLine("updateConversationSpeakers-> device: {0} ,m_needUpdate: {1}, m_rawUserNumber{2}, m_publicUserNumber: {3}", genericConnexion.m_deviceNumber, genericConnexion.p_genericSpeakers[0]?.m_needUpdate, genericConnexion.p_genericSpeakers[0]?.m_rawUserNumber, genericConnexion.p_genericSpeakers[0]?.m_publicUserNumber);
                     ClTrace.WriteLine("-----------------------------------------------updateSpeakerInfo -----------------------------");
                     bool needUpdate = false;
 
@@ -1420,7 +1426,7 @@ namespace Telvirex.TWS.GenericClass
         /// <summary>
         /// Stores the call document and, on a later save of the same document, its history record.
         /// That record is also copied to the external ODBC database and the export. For unanswered
-        /// outgoing-direction calls it bumps the missed-call notification, and it can e-mail the
+        /// incoming calls (IncomingCall 0) it bumps the missed-call notification, and it can e-mail the
         /// user. Nothing is stored without a first party and at least one collected speaker.
         /// </summary>
         public static void save(CGenericConnection genericConnexion, bool sendMail)
@@ -1458,9 +1464,8 @@ namespace Telvirex.TWS.GenericClass
                     }
                     else
                     {
-                        // First() throws if the document with this Guid was never stored. This
-                        // relies on an earlier save having written it.
-                        genericConnexion.m_doc = CContext.Database.Queryable<CDocument>().Where(t => t.Guid == genericConnexion.m_doc.Guid).First();
+                        // A document the first save never stored is closed from the one in memory.
+                        genericConnexion.m_doc = CContext.Database.Queryable<CDocument>().Where(t => t.Guid == genericConnexion.m_doc.Guid).FirstOrDefault() ?? genericConnexion.m_doc;
                         call = genericConnexion.m_doc.Call;
                         genericConnexion.m_doc.IsOpen = false;
                     }
@@ -1652,13 +1657,13 @@ namespace Telvirex.TWS.GenericClass
                     // si on a pas de reponses 
                     if (!genericConnexion.m_doc.IsOpen && call.Success == 0 && call.IncomingCall == 0)
                     {
-                        CNotification not = CContext.Database.Queryable<CNotification>().Where(n => n.OwnerGuid == genericConnexion.m_doc.OwnerGuid && n.ActionType == EActionType.csionCall).FirstOrDefault();
+                        CNotification not = CContext.Database.Queryable<CNotification>().Where(n => n.OwnerGuid == genericConnexion.m_doc.OwnerGuid && n.ActionType == EActionType.CALL).FirstOrDefault();
                         if (not == null)
                         {
                             not = new CNotification();
                             not.Acls = new List<string>();
                             not.Acls.Add(genericConnexion.m_doc.OwnerGuid);
-                            not.ActionType = EActionType.csionCall;
+                            not.ActionType = EActionType.CALL;
                             not.CreatedAt = DateTime.Now;
                             not.NotifGuid = "PBXCALL" + "-" + genericConnexion.m_doc.OwnerGuid;
                             not.OwnerGuid = genericConnexion.m_doc.OwnerGuid;
@@ -1777,12 +1782,12 @@ namespace Telvirex.TWS.GenericClass
                     sqlcmd = "Insert into " + strCallsHistoryTable + " (";
                     // sqlparam only builds readable text for the error log. It is never executed.
                     sqlparam = "InsertParam (";
-                    if (ci.Guid != string.Empty)
+                    if (ci.CallId != string.Empty)
                     {
                         sqlcmd += " CallId,";
-                        sqlparam += " " + ci.Guid + ",";
+                        sqlparam += " " + ci.CallId + ",";
                         odbcParameter = new OdbcParameter("CallId", OdbcType.Char);
-                        odbcParameter.Value = ci.Guid;
+                        odbcParameter.Value = ci.CallId;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }

@@ -50,7 +50,7 @@ namespace Telvirex.TWS.GenericClass
     {
       this.m_connectionId = genericConnection.m_connectionId;
       // Inbound Alerting is stored as Initiated, so the filter ids of both directions match.
-      this.m_currentState = (genericConnection.m_connectionDirection == EConnectionDirection.Inbound && genericConnection.m_currentState == EConnectionState.Alerting) ? EConnectionState.Initiated : genericConnection.m_currentState;
+      this.m_currentState = (genericConnection.m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming && genericConnection.m_currentState == EConnectionState.CallStateAlerting) ? EConnectionState.CallStateInitiated : genericConnection.m_currentState;
       this.m_currentReason = genericConnection.m_currentReason;
       this.m_deviceNumber = genericConnection.m_deviceNumber;
       this.m_deviceType = EDirectoryPhoneType.None;
@@ -109,22 +109,22 @@ namespace Telvirex.TWS.GenericClass
 
       // Moving to Connected clears the ringing-state entries, and a ringing state clears
       // Connected, so a state change is never suppressed.
-      if (this.m_currentState == EConnectionState.Connected)
+      if (this.m_currentState == EConnectionState.CallStateEstablished)
       {
         // if its connected, i remove from the cache the same request but for 'Alerting' & 'Initiated' states
-        Cache.Remove(callSupFilterId.Replace(EConnectionState.Connected.ToString(), EConnectionState.Alerting.ToString()));
-        Cache.Remove(callSupFilterId.Replace(EConnectionState.Connected.ToString(), EConnectionState.Initiated.ToString()));
+        Cache.Remove(callSupFilterId.Replace(EConnectionState.CallStateEstablished.ToString(), EConnectionState.CallStateAlerting.ToString()));
+        Cache.Remove(callSupFilterId.Replace(EConnectionState.CallStateEstablished.ToString(), EConnectionState.CallStateInitiated.ToString()));
       }
       else
       {
-        if (callSupFilterId.IndexOf(EConnectionState.Alerting.ToString()) >= 0)
+        if (callSupFilterId.IndexOf(EConnectionState.CallStateAlerting.ToString()) >= 0)
         {
-          Cache.Remove(callSupFilterId.Replace(EConnectionState.Alerting.ToString(), EConnectionState.Connected.ToString()));
+          Cache.Remove(callSupFilterId.Replace(EConnectionState.CallStateAlerting.ToString(), EConnectionState.CallStateEstablished.ToString()));
         }
 
-        if (callSupFilterId.IndexOf(EConnectionState.Initiated.ToString()) >= 0)
+        if (callSupFilterId.IndexOf(EConnectionState.CallStateInitiated.ToString()) >= 0)
         {
-          Cache.Remove(callSupFilterId.Replace(EConnectionState.Initiated.ToString(), EConnectionState.Connected.ToString()));
+          Cache.Remove(callSupFilterId.Replace(EConnectionState.CallStateInitiated.ToString(), EConnectionState.CallStateEstablished.ToString()));
         }
       }
 

@@ -114,9 +114,9 @@ namespace TWS_Models
                     // An incoming call drops "out" sections and an outgoing call drops "in"
                     // sections; "both" and untagged elements stay. Any other direction value
                     // removes nothing.
-                    if (callBinding.m_connectionDirection == EConnectionDirection.EXT_TO_INT)
+                    if (callBinding.m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming)
                         doc.Descendants().Where(e => (string)e.Attribute("direction") == "out").Remove();
-                    else if (callBinding.m_connectionDirection == EConnectionDirection.INT_TO_EXT)
+                    else if (callBinding.m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing)
                         doc.Descendants().Where(e => (string)e.Attribute("direction") == "in").Remove();
                 }
                 else

@@ -150,9 +150,9 @@ namespace TWS_Models
                 var result = true;
                 // A ringing incoming call and a held call cannot be dragged; every other state
                 // can.
-                if (m_connectionDirection == EConnectionDirection.CONNECTION_INCOMING && m_currentState == EConnectionState.CONNECTION_ALERTING)
+                if (m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming && m_currentState == EConnectionState.CallStateAlerting)
                     result = false;
-                if (m_currentState == EConnectionState.CONNECTION_HELD)
+                if (m_currentState == EConnectionState.CallStateHeld)
                     result = false;
                 return result;
             }
@@ -162,7 +162,7 @@ namespace TWS_Models
         {
             get
             {
-                if (m_currentState == EConnectionState.CONNECTION_HELD)
+                if (m_currentState == EConnectionState.CallStateHeld)
                     return true;
                 return false;
             }
@@ -418,7 +418,7 @@ namespace TWS_Models
 
                 // The diversion suffix is added only for incoming calls that are not queued, or
                 // outgoing calls that are still alerting.
-                if ((m_currentState != EConnectionState.CONNECTION_QUEUED && m_connectionDirection == EConnectionDirection.CONNECTION_INCOMING) || (m_currentState == EConnectionState.CONNECTION_ALERTING && m_connectionDirection == EConnectionDirection.CONNECTION_OUTGOING))
+                if ((m_currentState != EConnectionState.CallStateQueued && m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming) || (m_currentState == EConnectionState.CallStateAlerting && m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing))
                 {
                     // A forwarded user takes precedence over the last redirected user. If one is
                     // set but has an empty m_UserInfoDisplay, no suffix is added and the

@@ -130,8 +130,8 @@ namespace TWS_Models
         {
             get
             {
-                // True only in ON_HOLD.
-                if (m_currentState == EConnectionState.ON_HOLD)
+                // True only in CallStateHeld.
+                if (m_currentState == EConnectionState.CallStateHeld)
                     return true;
                 return false;
             }
@@ -328,7 +328,7 @@ namespace TWS_Models
 
         public new EConnectionDirection m_connectionDirection
         {
-            get { return EConnectionDirection.IN; }
+            get { return EConnectionDirection.ConnectionDirectionIncoming; }
             set { OnPropertyChanged("m_connectionDirection"); }
         }
         #endregion
@@ -407,10 +407,10 @@ namespace TWS_Models
                         string firstName = string.Empty;
                         string lastName = string.Empty;
 
-                        // m_connectionDirection always reads IN in this class, so the diverted-by
-                        // suffix is added only while the state is WAITING_QUEUE.
-                        if ((m_currentState != EConnectionState.HOLD_IN_QUEUE && m_connectionDirection == EConnectionDirection.OUT)
-                            || (m_currentState == EConnectionState.WAITING_QUEUE && m_connectionDirection == EConnectionDirection.IN))
+                        // m_connectionDirection always reads ConnectionDirectionIncoming in this class, so the diverted-by
+                        // suffix is added only while the state is CallStateQueued.
+                        if ((m_currentState != EConnectionState.CallStateHeld && m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing)
+                            || (m_currentState == EConnectionState.CallStateQueued && m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming))
                         {
                             // The forwarding user takes precedence; the last redirecting user is
                             // used only when no forwarding user is set. Either one adds a suffix

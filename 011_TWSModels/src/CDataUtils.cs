@@ -120,7 +120,7 @@ namespace TWS_Models
                     try
                     {
                         CLogger.Info("Token - CApiKeysManager.Create(ServerName) ");
-                        CResult<CToken> token = CWebServicesManager.Instance.User.Client.TWS_GetMyToken2(CApiKeysManager.Create(ServerName, CApiKeysManager.EApiKeyScope.Admin)
+                        CResult<CToken> token = CWebServicesManager.Instance.User.Client.TWS_GetMyToken2(CApiKeysManager.Create(ServerName, EApiKeyScope.Admin)
                                    , UserName, Password);
                         CLogger.Info("get token");
                         TokenError = token.ErrorMessage;
@@ -129,7 +129,7 @@ namespace TWS_Models
                             CLogger.Warn("GetMyToken no Auth == null");
                             // When the first client returns no token, the UserAuth client is tried
                             // with the same credentials.
-                            token = CWebServicesManager.Instance.UserAuth.Client.TWS_GetMyToken2(CApiKeysManager.Create(ServerName, CApiKeysManager.EApiKeyScope.Admin)
+                            token = CWebServicesManager.Instance.UserAuth.Client.TWS_GetMyToken2(CApiKeysManager.Create(ServerName, EApiKeyScope.Admin)
                                   , UserName, Password);
 
                             if (token.Result == null)
@@ -175,7 +175,7 @@ namespace TWS_Models
             {
                 try
                 {
-                    CResult<CToken> token = CWebServicesManager.Instance.User.Client.TWS_GetMyToken2(CApiKeysManager.Create(ServerName, CApiKeysManager.EApiKeyScope.SuperAdmin)
+                    CResult<CToken> token = CWebServicesManager.Instance.User.Client.TWS_GetMyToken2(CApiKeysManager.Create(ServerName, EApiKeyScope.SuperAdmin)
                         , UserName, Password);
                     if (token.Result == null)
                     {
@@ -254,14 +254,14 @@ namespace TWS_Models
                     List<CMiniParameter> cMiniParameters =
                         _userProfile.Parameters.Where(u => u.Category == "TWS_SmartAttendant").ToList();
                     isTWS = cMiniParameters.FirstOrDefault(u => u.Name == "IsTWSPresence").Value.ToLower() == "true";
-                    isCalendar = cMiniParameters.FirstOrDefault(u => u.Name == "IsTelephonyPresence").Value.ToLower() == "true";
-                    isTelephony = cMiniParameters.FirstOrDefault(u => u.Name == "IsCalendarPresence").Value.ToLower() == "true"; 
+                    isCalendar = cMiniParameters.FirstOrDefault(u => u.Name == "IsCalendarPresence").Value.ToLower() == "true";
+                    isTelephony = cMiniParameters.FirstOrDefault(u => u.Name == "IsTelephonyPresence").Value.ToLower() == "true"; 
                 }
 
 
                 // Checks run in priority order: an established call first, then TWS offline, then
                 // the calendar.
-                if (isTelephony == true && cmcpo.ConnectionState == EConnectionState.ESTABLISHED)
+                if (isTelephony == true && cmcpo.ConnectionState == EConnectionState.CallStateEstablished)
                     return Brushes.Crimson.ToString();
                 if (isTWS == true && cmcpo.PresenceTWS != null && cmcpo.PresenceTWS.StatusBusy == "OFFLINE")
                     return Brushes.Crimson.ToString();
@@ -325,12 +325,12 @@ namespace TWS_Models
                         // Only the delivered and established states wrap the name in the localized
                         // template through its "{0}" placeholder. Other states return the bare
                         // trimmed name.
-                        if (cgcs.m_currentState == EConnectionState.DELIVERED)
+                        if (cgcs.m_currentState == EConnectionState.CallStateAlerting)
                         {
                             result = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "CallFrom", LocalizeDictionary.Instance.Culture).Replace("{0}", result);
                             CLogger.Info("GetSupervisionMessage delivered");
                         }
-                        else if (cgcs.m_currentState == EConnectionState.ESTABLISHED)
+                        else if (cgcs.m_currentState == EConnectionState.CallStateEstablished)
                         {
                             result = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "SpeakingWith", LocalizeDictionary.Instance.Culture).Replace("{0}", result);
                             CLogger.Info("GetSupervisionMessage established");

@@ -164,14 +164,14 @@ namespace SOLRIREN
                         // A held call is retrieved; this test and the ringing test below are
                         // independent, but one state cannot be both on hold and ringing, so at
                         // most one action runs.
-                        if (call.m_currentState == TWS_Constants.EConnectionState.eOnHold)
+                        if (call.m_currentState == TWS_Constants.EConnectionState.CallStateHeld)
                         {
                             TWS_ContextPO.CContextPO.Controllers.CTIController.RetrieveCall(call.m_connectionId);
                         }
                         // Only incoming ringing calls are taken; outgoing or already connected
                         // calls dropped here are ignored.
-                        if (call.m_connectionDirection == TWS_Constants.EConnectionDirection.eIncomingCall
-                            && call.m_currentState == TWS_Constants.EConnectionState.eRinging)
+                        if (call.m_connectionDirection == TWS_Constants.EConnectionDirection.ConnectionDirectionIncoming
+                            && call.m_currentState == TWS_Constants.EConnectionState.CallStateAlerting)
                         {
                             // A ringing call still waiting in a queue is diverted from that queue
                             // to its device number rather than answered directly.
@@ -188,12 +188,12 @@ namespace SOLRIREN
 
                     if (call != null)
                     {
-                        if (call.m_currentState == TWS_Constants.EConnectionState.eOnHold)
+                        if (call.m_currentState == TWS_Constants.EConnectionState.CallStateHeld)
                         {
                             TWS_ContextPO.CContextPO.Controllers.CTIController.RetrieveCall(call.m_connectionId);
                         }
-                        if (call.m_connectionDirection == TWS_Constants.EConnectionDirection.eIncomingCall
-                            && call.m_currentState == TWS_Constants.EConnectionState.eRinging)
+                        if (call.m_connectionDirection == TWS_Constants.EConnectionDirection.ConnectionDirectionIncoming
+                            && call.m_currentState == TWS_Constants.EConnectionState.CallStateAlerting)
                         {
                             if (call.IsQueue)
                                 TWS_ContextPO.CContextPO.Controllers.CTIController.DivertCallFromQueue(call.m_connectionId, call.m_deviceNumber);

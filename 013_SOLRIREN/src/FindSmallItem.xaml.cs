@@ -114,7 +114,7 @@ namespace SOLRIREN
                         // Takes the first established or held call as the one whose parties are
                         // recorded. This can differ from the call that GetEstablishedCallId passed
                         // to the transfer.
-                        ICallBinding cE = CContextPO.Controllers.CallEventController.ActiveCallEvent.FirstOrDefault<ICallBinding>(u => u.m_currentState == EConnectionState.CS_ESTABLISHED || u.m_currentState == EConnectionState.CS_HELD);
+                        ICallBinding cE = CContextPO.Controllers.CallEventController.ActiveCallEvent.FirstOrDefault<ICallBinding>(u => u.m_currentState == EConnectionState.CallStateEstablished || u.m_currentState == EConnectionState.CallStateHeld);
                         if (cE != null)
                         {
                             // Records the caller by person id only when both person and domain ids
@@ -164,7 +164,7 @@ namespace SOLRIREN
                     {
                         // A held call is diverted from its device to this contact's number. Any
                         // other state is sent as a single-step transfer of that connection.
-                        if (dropCall.m_currentState == EConnectionState.CS_HELD)
+                        if (dropCall.m_currentState == EConnectionState.CallStateHeld)
                             CContextPO.Controllers.CTIController.DivertCall(dropCall.m_connectionId, dropCall.m_deviceNumber, DefaultPhoneNumber.Text);
                         else
                             CContextPO.Controllers.CTIController.SingleStepTransfert(DefaultPhoneNumber.Text, dropCall.m_connectionId);
@@ -204,7 +204,7 @@ namespace SOLRIREN
                     {
                         // Same rule as for a held call: a held queue entry is diverted, and any
                         // other state is transferred.
-                        if (dropCallQueue.m_currentState == EConnectionState.CS_HELD)
+                        if (dropCallQueue.m_currentState == EConnectionState.CallStateHeld)
                             CContextPO.Controllers.CTIController.DivertCall(dropCallQueue.m_connectionId, dropCallQueue.m_deviceNumber, DefaultPhoneNumber.Text);
                         else
                             CContextPO.Controllers.CTIController.SingleStepTransfert(DefaultPhoneNumber.Text, dropCallQueue.m_connectionId);

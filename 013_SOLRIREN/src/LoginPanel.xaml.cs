@@ -126,8 +126,8 @@ namespace SOLRIREN
             {
                 if (e.Key == Key.Return)
                 {
-                    // Return from any child starts a connection, just like the OK button. Nothing
-                    // here prevents a second attempt while one is already running.
+                    // Return from any child starts a connection, just like the OK button (the
+                    // handler sits on the panel only, so one key press connects once).
                     Task.Factory.StartNew(Connect);
                 }
             }

@@ -34,7 +34,7 @@ namespace SOLRIREN
         /// One popup host is shared by the disconnect, contacts and preference dialogs; each opener
         /// checks isOpen first, so only one of them can show at a time.
         /// </summary>
-        public CWpfPopUp ModalWindow = new CWpfPopUp();
+        public TWS_SharedComponents.CPopUp ModalWindow = new TWS_SharedComponents.CPopUp();
         private MainWindow mainWindow;
 
         /// <summary>

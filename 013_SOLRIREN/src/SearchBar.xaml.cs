@@ -213,7 +213,7 @@ namespace SOLRIREN
                         {
                             // A held call is diverted from its device; any other state uses a
                             // single-step transfer to the typed number.
-                            if (data.m_currentState == EConnectionState.eHeld)
+                            if (data.m_currentState == EConnectionState.CallStateHeld)
                             {
                                 CContextPO.Controllers.CTIController.DivertCall(data.m_connectionId, data.m_deviceNumber, searchBox.Text);
                             }
@@ -229,7 +229,7 @@ namespace SOLRIREN
                         TWS_Models.ICallBinding data = (TWS_Models.ICallBinding)e.Data.GetData("TWS_Models.CCallQueueEventBinding");
                         if (data != null)
                         {
-                            if (data.m_currentState == EConnectionState.eHeld)
+                            if (data.m_currentState == EConnectionState.CallStateHeld)
                             {
                                 CContextPO.Controllers.CTIController.DivertCall(data.m_connectionId, data.m_deviceNumber, searchBox.Text);
                             }

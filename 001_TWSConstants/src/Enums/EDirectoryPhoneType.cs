@@ -5,6 +5,11 @@ namespace TWS_Constants
     /// </summary>
     public enum EDirectoryPhoneType
     {
-        None
+        None,
+        // Kinds of a contact's default phone (SOLRIREN CDefaultPhoneImageConverter, CPhoneItem).
+        Assistant,
+        Mobile,
+        Home,
+        Standard
     }
 }

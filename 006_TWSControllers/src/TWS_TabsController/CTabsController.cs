@@ -108,7 +108,7 @@ namespace TWS_Controllers.TWS_TabsController
                 // Recomputed on every read, so a value set through the setter lasts only until the
                 // next get. A new contacts tab is allowed only while some list has no tab yet. For
                 // example, with 3 lists and 3 contacts tabs, this is false.
-                _canAddTab = CContextPO.Controllers.ContactsController.MyLists.Count > TabsView.Count(u => u.Type == TWS_Models.CEnum.ETabType.CONTACTS);
+                _canAddTab = CContextPO.Controllers.ContactsController.MyLists.Count > TabsView.Count(u => u.Type == TWS_Models.CEnum.ETabType.contact);
                 return _canAddTab;
             }
             set
@@ -168,7 +168,7 @@ namespace TWS_Controllers.TWS_TabsController
         {
             try
             {
-                CTabControl _tabRemove = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.SEARCH);
+                CTabControl _tabRemove = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.search);
                 if (_tabRemove != null)
                 {
                     _tabRemove.Contacts = CContextPO.Controllers.Search.SearchResult;
@@ -206,7 +206,7 @@ namespace TWS_Controllers.TWS_TabsController
         {
             try
             {
-                CTabControl _tabRemove = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.RELATIONS);
+                CTabControl _tabRemove = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.relationCalls);
                 if (_tabRemove != null)
                 {
                     _tabRemove.Contacts = CContextPO.Controllers.RelationCallsController.ContactsRelationsCalls;
@@ -261,7 +261,7 @@ namespace TWS_Controllers.TWS_TabsController
                 {
                     // Checked before the flags are reset, so this captures the contacts tab being
                     // left, not the one being entered.
-                    if (u.IsSelected && u.IsVisible && u.Type == TWS_Models.CEnum.ETabType.CONTACTS)
+                    if (u.IsSelected && u.IsVisible && u.Type == TWS_Models.CEnum.ETabType.contact)
                     {
                         _idLastSelectedContactTab = u.Id;
                     }
@@ -295,7 +295,7 @@ namespace TWS_Controllers.TWS_TabsController
             {
                 if (CanAddTab)
                 {
-                    if (type == TWS_Models.CEnum.ETabType.CONTACTS)
+                    if (type == TWS_Models.CEnum.ETabType.contact)
                     {
                         CContactsListBindable list = getFirstSelectedContactsList();
                         CTabControl tab = new CTabControl()
@@ -382,7 +382,7 @@ namespace TWS_Controllers.TWS_TabsController
         {
             try
             {
-                if (SelectedTab != null && SelectedTab.Type == TWS_Models.CEnum.ETabType.CONTACTS)
+                if (SelectedTab != null && SelectedTab.Type == TWS_Models.CEnum.ETabType.contact)
                 {
                     SelectedTab.Contacts = CContextPO.Controllers.ContactsController.ContactListView;
                     SelectedTab.SortManager();
@@ -440,7 +440,7 @@ namespace TWS_Controllers.TWS_TabsController
                 CTabControl _tabSelected = TabsView.FirstOrDefault(u => u.Id == _idLastSelectedContactTab);
                 if (_tabSelected == null)
                 {
-                    onSelectTab(TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.CONTACTS));
+                    onSelectTab(TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.contact));
                 }
                 else
                 {
@@ -497,7 +497,7 @@ namespace TWS_Controllers.TWS_TabsController
                             IsVisible = true,
                             ListGuid = "0000",
                             Name = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "All", LocalizeDictionary.Instance.Culture),
-                            Type = TWS_Models.CEnum.ETabType.CONTACTS,
+                            Type = TWS_Models.CEnum.ETabType.contact,
                             Contacts = CContextPO.Controllers.ContactsController.ContactListView
                         });
                     }
@@ -510,7 +510,7 @@ namespace TWS_Controllers.TWS_TabsController
                         IsVisible = false,
                         ListGuid = "",
                         Name = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "Search", LocalizeDictionary.Instance.Culture),
-                        Type = TWS_Models.CEnum.ETabType.SEARCH,
+                        Type = TWS_Models.CEnum.ETabType.search,
                         Contacts = CContextPO.Controllers.Search.SearchResult
                     });
 
@@ -521,7 +521,7 @@ namespace TWS_Controllers.TWS_TabsController
                         IsVisible = false,
                         ListGuid = "",
                         Name = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "Relationship", LocalizeDictionary.Instance.Culture),
-                        Type = TWS_Models.CEnum.ETabType.RELATIONS,
+                        Type = TWS_Models.CEnum.ETabType.relationCalls,
                         Contacts = CContextPO.Controllers.RelationCallsController.ContactsRelationsCalls
                     });
 
@@ -532,7 +532,7 @@ namespace TWS_Controllers.TWS_TabsController
                         // The search and relations tabs were just created with IsSelected true, so
                         // only contacts tabs are considered. The first contacts tab saved as
                         // selected wins.
-                        var selectedTabControl = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.CONTACTS && u.IsSelected);
+                        var selectedTabControl = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.contact && u.IsSelected);
                         if (selectedTabControl != null)
                         {
                             onSelectTab(selectedTabControl);
@@ -577,7 +577,7 @@ namespace TWS_Controllers.TWS_TabsController
                             // If the list guid is no longer in MyLists, this throws. The entry
                             // comes back null and is skipped on load.
                             ctc.Name = CContextPO.Controllers.ContactsController.MyLists.FirstOrDefault(u => u.Guid == ctc.ListGuid).Name;
-                            ctc.Type = TWS_Models.CEnum.ETabType.CONTACTS;
+                            ctc.Type = TWS_Models.CEnum.ETabType.contact;
                             if (tp.Length > 1)
                             {
                                 ctc.SetFilters(tp[1]);

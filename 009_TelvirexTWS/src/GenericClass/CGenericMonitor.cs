@@ -31,7 +31,7 @@ namespace Telvirex.TWS.GenericClass
     /// <summary>
     /// CGenericMonitor : Base generic class to inherit to plug a pbx
     /// </summary>
-    public class CGenericMonitor : MarshalByRefObject
+    public class CGenericMonitor : MarshalByRefObject, IGenericMonitor
     {
 		/// <summary>
 		/// genericProvider : a table to list all cti&voip providers (list in pbx_providers table )
@@ -182,7 +182,7 @@ namespace Telvirex.TWS.GenericClass
 									CGenericConnection.updateSpeakerInfo(conversation);
 
 									// The reason is set to EER_Intrude only for the length of this
-									// refresh event and reset to EER_Normal right after. An
+									// refresh event and reset to EventReasonNone right after. An
 									// exception from the send leaves it at EER_Intrude.
 									conversation.m_eventReason = TWS_Constants.EEventReason.EER_Intrude;
 									CGenericCCo[] genericCCOList = cgenericDeviceConversationContext.m_genericDevice.genericCCos;
@@ -191,7 +191,7 @@ namespace Telvirex.TWS.GenericClass
 									{
 										cgenericDeviceConversationContext.m_genericDevice.sendGenericEvent(genericCCOList);
 									}
-									conversation.m_eventReason = TWS_Constants.EEventReason.EER_Normal;
+									conversation.m_eventReason = TWS_Constants.EEventReason.EventReasonNone;
 									TWS_Logger.ClTrace.WriteLine("CGenericMonitor()->speakerUpdateWorkerThread->End({0})", cgenericDeviceConversationContext.m_genericDevice.m_Device);
 								}
 							}
@@ -235,7 +235,7 @@ namespace Telvirex.TWS.GenericClass
 						{
 							cgenericDeviceConversationContext.m_genericDevice.sendGenericEvent(genericCCOList);
 						}
-						conversation.m_eventReason = TWS_Constants.EEventReason.EER_Normal;
+						conversation.m_eventReason = TWS_Constants.EEventReason.EventReasonNone;
 						TWS_Logger.ClTrace.WriteLine("CGenericMonitor()->speakerUpdateWorkerThread->End({0})", cgenericDeviceConversationContext.m_genericDevice.m_Device);
 					}
 				}
@@ -285,11 +285,11 @@ namespace Telvirex.TWS.GenericClass
 							CGenericConnection.updateQueueSpeakerInfo(conversation);
 							TWS_Logger.ClTrace.WriteLine("speakerQueueUpdateThread()->CGenericConversation->updateSpeakerInfo->End()");
 
-							// The same temporary EER_Intrude/EER_Normal bracketing as for user
+							// The same temporary EER_Intrude/EventReasonNone bracketing as for user
 							// speakers, around the queue event.
 							conversation.m_eventReason = TWS_Constants.EEventReason.EER_Intrude;
 							cgenericDeviceConversationContext.m_genericDevice.sendGenericQueueEvent();
-							conversation.m_eventReason = TWS_Constants.EEventReason.EER_Normal;
+							conversation.m_eventReason = TWS_Constants.EEventReason.EventReasonNone;
 						}
 					}
 					catch (ThreadAbortException)
@@ -326,7 +326,7 @@ namespace Telvirex.TWS.GenericClass
 
 					conversation.m_eventReason = TWS_Constants.EEventReason.EER_Intrude;
 					cgenericDeviceConversationContext.m_genericDevice.sendGenericQueueEvent();
-					conversation.m_eventReason = TWS_Constants.EEventReason.EER_Normal;
+					conversation.m_eventReason = TWS_Constants.EEventReason.EventReasonNone;
 					TWS_Logger.ClTrace.WriteLine("CGenericMonitor()->speakerQueueUpdateThread->End({0})", cgenericDeviceConversationContext.m_genericDevice.m_Device);
 				}
 			}
@@ -381,7 +381,7 @@ namespace Telvirex.TWS.GenericClass
 
 		protected int iRawPduCounter = 0;
 
-		public delegate void RestartEvent();
+		public delegate void RestartEvent(string cpNumber);
 		public RestartEvent m_RestartEvent;
 
 		public delegate void DisconnectedEvent(string guid);
@@ -452,17 +452,17 @@ namespace Telvirex.TWS.GenericClass
 			if(m_Init != true)
 			{
 				TWS_Logger.ClTrace.WriteLine("CGenericMonitor->CGenericMonitor()");
+				m_Status = TWS_Constants.EServerStatus.ESS_STARTING;
+
+				m_monitorType = monitorType;
+				try
+				{ 
 				// Only logs the remoting lease values; the lease itself is not changed.
 				System.Runtime.Remoting.Lifetime.ILease lease = (System.Runtime.Remoting.Lifetime.ILease)InitializeLifetimeService();
 				TWS_Logger.ClTrace.WriteLine("Lease InitialLeaseTime: {0}",lease.InitialLeaseTime);
 				TWS_Logger.ClTrace.WriteLine("Lease RenewOnCallTime: {0}",lease.RenewOnCallTime);
 				TWS_Logger.ClTrace.WriteLine("Lease SponsorshipTimeout: {0}",lease.SponsorshipTimeout);
 
-				m_Status = TWS_Constants.EServerStatus.ESS_STARTING;
-
-				m_monitorType = monitorType;
-				try
-				{ 
 					TWS_Logger.ClTrace.WriteLine("CGenericMonitor()->CGenericMonitor()->TODO");
                     bPduTrace = TWS_Context.CContext.Controllers.Parameters.GetValue<bool>(m_monitorType.ToString() + "-StartPduTrace", false);
                     bRawPduTrace = TWS_Context.CContext.Controllers.Parameters.GetValue<bool>(m_monitorType.ToString() + "-StartRawPduTrace", false);
@@ -1927,7 +1927,7 @@ namespace Telvirex.TWS.GenericClass
 		/// <summary>
 		/// This only looks up the provider by id.
 		/// </summary>
-		public void SendMailOnProviderConnected(int id)
+		public void SendMailOnProviderConnected(string id)
 		{
 			IGenericProvider gn = (IGenericProvider)genericProvider[id];
 			if (gn == null)
@@ -1936,7 +1936,7 @@ namespace Telvirex.TWS.GenericClass
 			}
 
 		}
-		public void SendMailOnProviderDisconnected(int id)
+		public void SendMailOnProviderDisconnected(string id)
 		{
 			IGenericProvider gn = (IGenericProvider)genericProvider[id];
 			if (gn == null)
@@ -2378,6 +2378,29 @@ namespace Telvirex.TWS.GenericClass
 		public IGenericDevice GetDevice(string szDevice)
 		{
 			return (IGenericDevice)Devices[szDevice];
+		}
+
+		/// <summary>
+		/// Id of the provider that serves the device: the device's own provider when it is one of
+		/// this monitor's, else null. A plug-in that assigns providers overrides it.
+		/// </summary>
+		public virtual string GetMyProvider(IGenericDevice genericDevice, bool bMonitoring)
+		{
+			CGenericDevice device = genericDevice as CGenericDevice;
+			if (device == null || device.m_provider == null || genericProvider == null || !genericProvider.ContainsKey(device.m_provider.m_Id))
+				return null;
+			return device.m_provider.m_Id;
+		}
+
+		/// <summary>
+		/// Starts the monitoring of a softphone again (after its provider came back).
+		/// </summary>
+		public virtual TWS_Constants.EError RestoreSoftphoneMonitor(string szDevice)
+		{
+			IGenericDevice device = GetDevice(szDevice);
+			if (device == null)
+				return TWS_Constants.EError.ER_DEVICE_NOT_FOUND;
+			return StartMonitor(device);
 		}
 
 		public TWS_Constants.EError AlternateCall(string szActiveCall, string szActiveDev, string szHeldCall, string szHeldDev)

@@ -208,6 +208,7 @@ namespace Telvirex.TWS.Server
             try
             {
                 m_pbxLink = pbxLink;
+                m_pbxType = pbxLink.PbxType;
                 ClTrace.WriteLine("CGenericProvider()->CGenericProvider(): domain ={0}", domain.Name);
 
                 m_domain = domain;

@@ -174,7 +174,7 @@ namespace TWS_Models.Contact
 				{
 					_emailsExt = new List<CContactInfo>();
 					if (this.Emails != null)
-						this.Emails.ForEach(u => { if (u != null) _emailsExt.Add(CTools.CopyObject<CContactInfo, CContactInfo>(u)); });
+						this.Emails.ForEach(u => { if (u != null) _emailsExt.Add(CUtils.CopyObject<CContactInfo, CContactInfo>(u)); });
 				}
 				return _emailsExt;
 			}
@@ -298,7 +298,7 @@ namespace TWS_Models.Contact
 			set
 			{
 				_userName = value;
-				this.OnPropertyChanged("UserName");
+				this.OnPropertyChanged("Username");
 			}
 		}
 
@@ -383,7 +383,7 @@ namespace TWS_Models.Contact
 					// These are starting values that stand until state updates arrive.
 					this.ColorConnectionState = Brushes.Transparent.ToString();
 					this.ColorGlobalPresence =  Brushes.LimeGreen.ToString();
-					this.ConnectionState = EConnectionState.ClosedReason;
+					this.ConnectionState = EConnectionState.ConnectionCleared;
 					this.CreatedOn = cContact.CreatedOn;
 					this.Customs = cContact.Customs;
 					this.Devices = cContact.Devices;

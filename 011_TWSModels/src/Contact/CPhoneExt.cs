@@ -11,7 +11,7 @@ namespace TWS_Models.Contact
     /// </summary>
     public class CPhoneExt : CContactInfo
     {
-        private EConnectionState _connectionState = EConnectionState.Unknown;
+        private EConnectionState _connectionState = EConnectionState.CallStateNone;
         private bool _isSupervisable;
         private bool _isDefault;
         private bool _isCTI;

@@ -8,6 +8,11 @@ namespace TWS_Models.Extensions
     public static class CObservableCollectionExt
     {
         #region Méthodes Publiques
+        public static ObservableCollection<T> ToObservableCollection<T>(this IEnumerable<T> source)
+        {
+            return new ObservableCollection<T>(source);
+        }
+
         /// <summary>
         /// Raises one Add notification per element; an empty sequence changes nothing.
         /// </summary>

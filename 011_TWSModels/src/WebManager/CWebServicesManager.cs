@@ -2,12 +2,8 @@ using System;
 using System.ServiceModel;
 using System.Windows;
 using TWS_Constants;
-using TWS_GenericClass.Comparator;
 using TWS_Logger;
-using TWS_Models.ViewModels.Lobby;
 using TWS_Models.WebManager.WebServices;
-using TWS_Models.Messages.MsgProvider;
-using TWS_Models.Messages.TWS;
 
 namespace TWS_Models.WebManager
 {

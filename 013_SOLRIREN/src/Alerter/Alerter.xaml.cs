@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
-using Telvirex.TWS.Constants;
 using TWS_Constants;
 using TWS_ContextPO;
 using DorsaLix;
@@ -18,7 +17,6 @@ using TWS_Interface;
 using TWS_Logger;
 using TWS_Models;
 using TWS_Models.Launch;
-using TWS_Models.Model;
 using TWS_Models.PhoneQueues;
 using DradeNix;
 using WPFLocalizeExtension.Engine;
@@ -36,8 +34,8 @@ namespace SOLRIREN.Alerter
     public partial class Alerter : UserControl, INotificationToaster
     {
         private AlerterBuilder alerterBuilder = new AlerterBuilder();
-        private static EScreenDisplay _screenDisplay = EScreenDisplay.DeskTopDefault;
-        private static EScreenPosition _screenPosition = EScreenPosition.TopRight;
+        private static EScreenDisplay _screenDisplay = EScreenDisplay.PRIMARY;
+        private static EScreenPosition _screenPosition = EScreenPosition.RIGHT;
 
         private string _id = Guid.NewGuid().ToString();
         private EAlerterType _alerterType;
@@ -252,7 +250,7 @@ namespace SOLRIREN.Alerter
                             {
                                 HyperlinkButton link = new HyperlinkButton();
                                 link.Content = item["label"] != null ? item["label"].ToString() : "[null]";
-                                link.Tag = item["exe"];
+                                link.Tag = (string)item["exe"];
                                 link.NavigateUri = item["url"] != null ? new Uri(item["url"].ToString()) : null;
                                 link.Click += alerterButton_Click;
                                 link.FontSize = itemSize;
@@ -529,7 +527,7 @@ namespace SOLRIREN.Alerter
                 {
                     if (_tampon.ContainsKey(cco.m_ccoId))
                     {
-                        if (cco.m_Connections[0].m_currentState != EConnectionState.CONNECTED)
+                        if (cco.m_Connections[0].m_currentState != EConnectionState.CallStateAlerting)
                         {
                             CNotificationWindow.Close(cco.m_ccoId);
                             _tampon.Remove(cco.m_ccoId);
@@ -540,7 +538,7 @@ namespace SOLRIREN.Alerter
                             _tampon[cco.m_ccoId].Refresh(cco.m_Connections[0].m_Users[0], cb);
                         }
                     }
-                    else if (cco.m_Connections[0].m_currentState == EConnectionState.CONNECTED && cco.m_Connections[0].m_connectionDirection == EConnectionDirection.INCOMING)
+                    else if (cco.m_Connections[0].m_currentState == EConnectionState.CallStateAlerting && cco.m_Connections[0].m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming)
                     {
                         if (!canDisplayAlerter(alerterType))
                             return;
@@ -584,7 +582,7 @@ namespace SOLRIREN.Alerter
 
         public ENotificationType NotificationType
         {
-            get { return ENotificationType.Notification; }
+            get { return ENotificationType.ALERTER; }
         }
 
         public int OpeningTime

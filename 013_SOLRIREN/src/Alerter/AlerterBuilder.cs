@@ -16,6 +16,7 @@ namespace SOLRIREN.Alerter {
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using System.Xml.Linq;
+    using TWS_Constants;
     using TWS_ContextPO;
     using DorsaLix;
     using TWS_Logger;

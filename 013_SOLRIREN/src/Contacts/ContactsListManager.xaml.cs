@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SELDAREX_ContextPO;
-using SELDAREX_Style;
-using SELDAREX_Models;
+using TWS_ContextPO;
+using TWS_Style;
+using TWS_Models;
 using DorsaLix;
-using SELDAREX_Logger;
+using TWS_Logger;
 using SOLRIREN.ResultSpace;
-using SELDAREX_Constants;
-using SELDAREX_Models.Contact;
+using TWS_Constants;
+using TWS_Models.Contact;
 
 namespace SOLRIREN.Contacts
 {
@@ -24,7 +24,7 @@ namespace SOLRIREN.Contacts
         /// </summary>
         public static ContactsListManager Instance;
 
-        public CWpfPopUp ModalWindow = new CWpfPopUp();
+        public TWS_SharedComponents.CPopUp ModalWindow = new TWS_SharedComponents.CPopUp();
 
         public CContactsListBindable Cclb_selected;
 
@@ -37,6 +37,8 @@ namespace SOLRIREN.Contacts
         public ContactsListManager()
         {
             InitializeComponent();
+            // The lists and contacts shown are those of the contacts controller.
+            DataContext = CContextPO.Controllers.ContactsController;
 
             // The panel always opens on the user's own lists, which matches the list box starting
             // at index 1 in the XAML.

@@ -5,15 +5,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using SELDAREX_ContextPO;
-using SELDAREX_Logger;
-using SELDAREX_Models.Contact;
-using SELDAREX_Constants;
+using TWS_ContextPO;
+using TWS_Logger;
+using TWS_Models.Contact;
+using TWS_Constants;
 using Microsoft.Win32;
 using System.Windows.Input;
 using WPFLocalizeExtension.Engine;
 using DorsaLix;
-using SELDAREX_Models;
+using TWS_Models;
 using System.Windows.Media.TextFormatting;
 
 namespace SOLRIREN.Contacts
@@ -50,6 +50,10 @@ namespace SOLRIREN.Contacts
         {
             try
             {
+                // The boxes show the contact being created or edited; the controller sets it once
+                // the control is built (ContactsListManager.CreateContact), so it is read here.
+                this.DataContext = CContextPO.Controllers.ContactsController.EditingContact;
+
                 // Refreshes the contact's list membership before the counts below size the
                 // control.
                 CContextPO.Controllers.ContactsController.UpdateContactsListsOfEditingContact();

@@ -9,7 +9,7 @@ using TWS_Controllers;
 using TWS_Constants;
 using TWS_Models;
 using TWS_Models.Contact;
-using TWS_GenericClass;
+using Telvirex.TWS.GenericClass;
 using TWS_Logger;
 
 #endregion usings
@@ -76,7 +76,7 @@ namespace SOLRIREN.Contacts
                     {
                         // An offered call has not been answered yet, so it is diverted from its
                         // device; any other state goes through a single-step transfer.
-                        if (callBinding.m_currentState == EConnectionState.EConnectionOffered)
+                        if (callBinding.m_currentState == EConnectionState.CallStateAlerting)
                         {
                             CContextPO.Controllers.CTIController.DivertCall(callBinding.m_connectionId, callBinding.m_deviceNumber, txtNumber.Text);
                         }
@@ -92,7 +92,7 @@ namespace SOLRIREN.Contacts
                     ICallBinding callBinding = (ICallBinding)e.Data.GetData("TWS_Models.CCallQueueEventBinding");
                     if (callBinding != null)
                     {
-                        if (callBinding.m_currentState == EConnectionState.EConnectionOffered)
+                        if (callBinding.m_currentState == EConnectionState.CallStateAlerting)
                         {
                             CContextPO.Controllers.CTIController.DivertCall(callBinding.m_connectionId, callBinding.m_deviceNumber, txtNumber.Text);
                         }

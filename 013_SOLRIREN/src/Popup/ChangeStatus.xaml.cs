@@ -46,6 +46,7 @@ namespace SOLRIREN.Popup
 			if (CConfig.Instance.ForwardNumberOnDisconnect.Contains(number))
 				CConfig.Instance.ForwardNumberOnDisconnect.Remove(number);
 			CConfig.Instance.ForwardNumberOnDisconnect.Add(number);
+			CConfig.Instance.Save();
 		}
 
 		private void closeButton_Click_1(object sender, RoutedEventArgs e)

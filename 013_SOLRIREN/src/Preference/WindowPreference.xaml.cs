@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TWS_ContextPO;
 using TWS_Logger;
-using TWS_Models.Languages;
 using TWS_Models.Launch;
 
 namespace SOLRIREN.Preference
@@ -39,6 +38,11 @@ namespace SOLRIREN.Preference
             try
             {
                 CConfig.Instance.Save();
+                // A changed presence filter (General tab) applies to the contacts at once.
+                if (generalPref.IsPresencesFiltersChanged)
+                {
+                    CContextPO.Controllers.ContactsController.RefreshGlobalPresence();
+                }
                 MainUserControl.Instance.ModalWindow.Close(true);
             }
             catch (Exception e2)

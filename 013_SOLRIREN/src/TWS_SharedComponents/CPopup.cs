@@ -202,6 +202,15 @@ namespace TWS_SharedComponents
             isOpen = false;
         }
 
+        /// <summary>
+        /// Closes the popup from a dialog's own buttons; isCancel tells whether the dialog was
+        /// cancelled. The popup closes the same way in both cases.
+        /// </summary>
+        public void Close(bool isCancel)
+        {
+            this.Close();
+        }
+
         #region Helper Methods
 
         private Grid GetRootGrid()

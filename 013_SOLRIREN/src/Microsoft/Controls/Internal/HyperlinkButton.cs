@@ -58,6 +58,25 @@ namespace Microsoft.Controls.Internal
 
         #endregion TargetNameProperty
 
+        #region TextWrappingProperty
+
+        /// <summary>
+        /// How the link text wraps in the default template.
+        /// </summary>
+        public TextWrapping TextWrapping
+        {
+            get { return (TextWrapping)GetValue(TextWrappingProperty); }
+            set { SetValue(TextWrappingProperty, value); }
+        }
+
+        public static readonly DependencyProperty TextWrappingProperty =
+            DependencyProperty.Register("TextWrapping",
+                                        typeof(TextWrapping),
+                                        typeof(HyperlinkButton),
+                                        new PropertyMetadata(TextWrapping.NoWrap));
+
+        #endregion TextWrappingProperty
+
         #region Behavioral Properties
 
         /// <summary>

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using MongoDB.Bson.Serialization.Attributes;
+using TWS_Constants;
+
+namespace DorsaLix
+{
+    /// <summary>
+    /// An intercom group.
+    /// </summary>
+    [BsonIgnoreExtraElements]
+    [DataContract]
+    public class CIntercomGroup
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using MongoDB.Bson.Serialization.Attributes;
+using TWS_Constants;
+
+namespace DorsaLix
+{
+    /// <summary>
+    /// State of a licence.
+    /// </summary>
+    [DataContract]
+    public class CLicenceInfos
+    {
+    }
+}

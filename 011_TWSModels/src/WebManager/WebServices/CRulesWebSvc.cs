@@ -1,0 +1,23 @@
+using System.ServiceModel;
+using Telvirex.TWS.GenericClass;
+
+namespace TWS_Models.WebManager.WebServices
+{
+	/// <summary>
+	/// The TWS server's rules web service, with the operations the console calls.
+	/// </summary>
+	[ServiceContract(Namespace = "http://telvirex.fr")]
+	public interface IRulesService
+	{
+		[OperationContract]
+		SRuleState TWS_GetRulesByUserGuid(string token, string userGuid);
+	}
+
+	public class CRulesWebSvc : CWebSvc<IRulesService>
+	{
+		public CRulesWebSvc(WEBSERVICES_CONNECTION_TYPE connectionType, string serverName, int port)
+			: base(connectionType, serverName, port, "TWS_RulesWebSvc/TWS_RulesWebSvc.asmx")
+		{
+		}
+	}
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+using TWS_Logger;
+using TWS_Models.Launch;
+
+namespace TWS_Models.Xml.PO
+{
+	/// <summary>
+	/// Store of the relation calls, kept in an XML file beside the local settings: loaded on first
+	/// use, written back when the process ends.
+	/// </summary>
+	public class CXmlDataFormat
+	{
+		#region Private & Static
+
+		private static CXmlDataFormat _instance = null;
+		private static readonly object locker = new object();
+
+		private static string FilePath
+		{
+			get { return Path.Combine(CConfig.Folder, "RelationCalls.xml"); }
+		}
+
+		#endregion
+
+		#region Setters & Getters
+
+		public static CXmlDataFormat Instance
+		{
+			get
+			{
+				lock (locker)
+				{
+					if (_instance == null)
+					{
+						_instance = load();
+						AppDomain.CurrentDomain.ProcessExit += (s, e) => _instance.save();
+					}
+					return _instance;
+				}
+			}
+		}
+
+		public List<CDataRelationCalls> ListRelationCalls { get; set; } = new List<CDataRelationCalls>();
+
+		#endregion
+
+		private static CXmlDataFormat load()
+		{
+			try
+			{
+				if (File.Exists(FilePath))
+				{
+					using (StreamReader reader = new StreamReader(FilePath))
+					{
+						return (CXmlDataFormat)new XmlSerializer(typeof(CXmlDataFormat)).Deserialize(reader);
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				CLogger.Error(ex);
+			}
+			return new CXmlDataFormat();
+		}
+
+		private void save()
+		{
+			try
+			{
+				Directory.CreateDirectory(CConfig.Folder);
+				using (StreamWriter writer = new StreamWriter(FilePath))
+				{
+					new XmlSerializer(typeof(CXmlDataFormat)).Serialize(writer, this);
+				}
+			}
+			catch (Exception ex)
+			{
+				CLogger.Error(ex);
+			}
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System.Linq;
+using TWS_ContextPO;
+using TWS_Models;
+using TWS_Models.ViewModels.TabControl;
+using Xunit;
+
+namespace TWS.Tests.TWSControllers
+{
+    [Collection("TWS_Controllers")]
+    public class CTabsControllerTests
+    {
+        [Fact]
+        public void SaveTabs_StoresEachTabsListSelectionAndFilters_InTheTabsViewParameter()
+        {
+            CSession session = new CSession();
+            CTabControl filtered = new CTabControl() { ListGuid = "L2", Type = CEnum.ETabType.contact };
+            filtered.SetFilters("F");
+            CContextPO.Controllers.TabsController.TabsView.Add(new CTabControl() { ListGuid = "0000", Type = CEnum.ETabType.contact, IsSelected = true });
+            CContextPO.Controllers.TabsController.TabsView.Add(filtered);
+            CContextPO.Controllers.TabsController.TabsView.Add(new CTabControl() { ListGuid = "", Type = CEnum.ETabType.search });
+
+            CContextPO.Controllers.TabsController.SaveTabs();
+
+            global::DorsaLix.CMiniParameter saved = session.SavedParameters().Last();
+            Assert.Equal("TabsView", saved.Name);
+            Assert.Equal("TWS-SMT", saved.Application);
+            Assert.Equal("0000true_;L2_F;_;", saved.Value);
+        }
+
+        [Fact]
+        public void DeleteTab_RemovesADeletableTab_ButNotAnOtherOne()
+        {
+            new CSession();
+            CTabControl deletable = new CTabControl() { ListGuid = "L2", Type = CEnum.ETabType.contact, CanDeleted = true };
+            CTabControl kept = new CTabControl() { ListGuid = "L3", Type = CEnum.ETabType.contact, CanDeleted = false };
+            CContextPO.Controllers.TabsController.TabsView.Add(deletable);
+            CContextPO.Controllers.TabsController.TabsView.Add(kept);
+
+            CContextPO.Controllers.TabsController.Command_DeleteTab.Execute(deletable.Id);
+            CContextPO.Controllers.TabsController.Command_DeleteTab.Execute(kept.Id);
+
+            Assert.Equal(new[] { kept }, CContextPO.Controllers.TabsController.TabsView);
+        }
+    }
+}
