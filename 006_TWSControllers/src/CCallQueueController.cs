@@ -217,9 +217,9 @@ namespace TWS_Controllers
             try
             {
                 DispatcherObject dispatcherObject = _view as DispatcherObject;
-                // With no view the whole batch of events is ignored: the queue collections are
-                // bound to the view and are changed on its thread.
-                if (dispatcherObject == null)
+                // The handler only proceeds when called off the view's thread; with no view, or on
+                // the UI thread itself, the whole batch of events is ignored.
+                if (dispatcherObject == null || dispatcherObject.CheckAccess())
                     return;
 
                 //si je sui dans le thread achalndé

@@ -407,8 +407,8 @@ namespace TWS_Models
                         string firstName = string.Empty;
                         string lastName = string.Empty;
 
-                        // m_connectionDirection always reads ConnectionDirectionIncoming in this class, so the diverted-by
-                        // suffix is added only while the state is CallStateQueued.
+                        // m_connectionDirection always reads ConnectionDirectionIncoming in this class,
+                        // so the diverted-by suffix is added only while the state is CallStateQueued.
                         if ((m_currentState != EConnectionState.CallStateHeld && m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing)
                             || (m_currentState == EConnectionState.CallStateQueued && m_connectionDirection == EConnectionDirection.ConnectionDirectionIncoming))
                         {

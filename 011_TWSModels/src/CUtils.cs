@@ -144,6 +144,18 @@ namespace TWS_Models
 		}
 
 		/// <summary>
+		/// Writes value as XML to the file at path, making its folder first.
+		/// </summary>
+		internal static void XmlSave(string path, object value)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			using (StreamWriter writer = new StreamWriter(path))
+			{
+				new XmlSerializer(value.GetType()).Serialize(writer, value);
+			}
+		}
+
+		/// <summary>
 		/// The XML text read as T, or default(T) when it is not a T.
 		/// </summary>
 		public static T XmlDeserialize<T>(string xml)

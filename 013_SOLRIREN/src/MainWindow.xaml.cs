@@ -20,6 +20,18 @@ namespace SOLRIREN
             try
             {
                 InitializeComponent();
+
+                // Opens on the screen the console was last closed or moved on (MainUserControl
+                // stores its number).
+                int screenNumber;
+                System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
+                if (int.TryParse(CConfig.Instance.ScreenNumber, out screenNumber) && screenNumber > 0 && screenNumber < screens.Length)
+                {
+                    WindowStartupLocation = WindowStartupLocation.Manual;
+                    Left = screens[screenNumber].WorkingArea.Left;
+                    Top = screens[screenNumber].WorkingArea.Top;
+                }
+
                 loginPanel.onLoginCancel += loginPanel_onLoginCancel;
                 CContextPO.Controllers.Authentication.SetView(this);
             }

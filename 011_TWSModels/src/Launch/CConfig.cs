@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Serialization;
 using TWS_Logger;
 
 namespace TWS_Models.Launch
@@ -72,11 +71,7 @@ namespace TWS_Models.Launch
 		{
 			try
 			{
-				Directory.CreateDirectory(Folder);
-				using (StreamWriter writer = new StreamWriter(FilePath))
-				{
-					new XmlSerializer(typeof(CConfig)).Serialize(writer, this);
-				}
+				CUtils.XmlSave(FilePath, this);
 			}
 			catch (Exception ex)
 			{
@@ -92,12 +87,7 @@ namespace TWS_Models.Launch
 			try
 			{
 				if (File.Exists(FilePath))
-				{
-					using (StreamReader reader = new StreamReader(FilePath))
-					{
-						return (CConfig)new XmlSerializer(typeof(CConfig)).Deserialize(reader);
-					}
-				}
+					return CUtils.XmlDeserialize<CConfig>(File.ReadAllText(FilePath)) ?? new CConfig();
 			}
 			catch (Exception ex)
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Serialization;
 using TWS_Logger;
 using TWS_Models.Launch;
 
@@ -52,12 +51,7 @@ namespace TWS_Models.Xml.PO
 			try
 			{
 				if (File.Exists(FilePath))
-				{
-					using (StreamReader reader = new StreamReader(FilePath))
-					{
-						return (CXmlDataFormat)new XmlSerializer(typeof(CXmlDataFormat)).Deserialize(reader);
-					}
-				}
+					return CUtils.XmlDeserialize<CXmlDataFormat>(File.ReadAllText(FilePath)) ?? new CXmlDataFormat();
 			}
 			catch (Exception ex)
 			{
@@ -70,11 +64,7 @@ namespace TWS_Models.Xml.PO
 		{
 			try
 			{
-				Directory.CreateDirectory(CConfig.Folder);
-				using (StreamWriter writer = new StreamWriter(FilePath))
-				{
-					new XmlSerializer(typeof(CXmlDataFormat)).Serialize(writer, this);
-				}
+				CUtils.XmlSave(FilePath, this);
 			}
 			catch (Exception ex)
 			{
