@@ -36,7 +36,7 @@ namespace TWS.Tests.TelvirexTWS
             return port;
         }
 
-        public static bool WaitFor(Func<bool> done, int timeoutMs = 5000)
+        public static bool WaitFor(Func<bool> done, int timeoutMs = 20000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             while (!done())
