@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Reflection;
 using System.Runtime.Serialization;
 using MongoDB.Bson.Serialization.Attributes;
 using TWS_Constants;
@@ -17,11 +18,19 @@ namespace DorsaLix
         #region INotifyPropertyChanged
 
         public event PropertyChangedEventHandler PropertyChanged;
+        /// <summary>
+        /// Notifies the subscribers of this class's event and of the PropertyChanged event that a
+        /// derived class declares again (CContactExt), to which its bindings subscribe.
+        /// </summary>
         protected void RaisePropertyChanged(string propertyName)
         {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-                handler(this, new PropertyChangedEventArgs(propertyName));
+            for (Type type = GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                PropertyChangedEventHandler handler = field?.GetValue(this) as PropertyChangedEventHandler;
+                if (handler != null)
+                    handler(this, new PropertyChangedEventArgs(propertyName));
+            }
         }
 
         #endregion

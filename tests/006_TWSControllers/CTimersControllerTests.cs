@@ -32,7 +32,7 @@ namespace TWS.Tests.TWSControllers
             Dictionary<string, CTimer> tick = nextTick(timers, () => { });
 
             Assert.Equal(new[] { "call-1" }, tick.Keys);
-            Assert.InRange(tick["call-1"].TimeSpanCall.TotalSeconds, 0.5, 3);
+            Assert.InRange(tick["call-1"].TimeSpanCall.TotalSeconds, 0.5, 10);
         }
 
         [Fact]

@@ -88,15 +88,19 @@ namespace TWS.Tests.TWSModels
 		}
 
 		[Fact]
-		public void Username_NotifiesItsOwnName()
+		public void Username_AndTheContactsFields_NotifyTheirOwnNames()
 		{
 			CContactExt person = new CContactExt();
 			List<string> changed = new List<string>();
 			person.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
 			person.Username = "Berg Anna";
+			// DefaultPhone and the contact's own fields notify through CContact: the bindings,
+			// subscribed to CContactExt's event, hear them too.
+			person.DefaultPhone = "";
+			person.Firstname = "Anna";
 
-			Assert.Equal(new[] { "Username" }, changed);
+			Assert.Equal(new[] { "Username", "DefaultPhone", "Firstname" }, changed);
 		}
 
 		[Fact]
