@@ -124,7 +124,15 @@ namespace TWS_Controllers
 
         public string ColorQueue1
         {
-            get { return _colorQueue1; }
+            get
+            {
+                if (String.IsNullOrEmpty(_colorQueue1))
+                {
+                    // As for TimeQueue1: GetParameterValue assigns ColorQueue1 itself.
+                    GetParameterValue("TimeColorQueueSupervision1");
+                }
+                return _colorQueue1;
+            }
             set
             {
                 _colorQueue1 = value;
@@ -134,7 +142,15 @@ namespace TWS_Controllers
 
         public string ColorQueue2
         {
-            get { return _colorQueue2; }
+            get
+            {
+                if (String.IsNullOrEmpty(_colorQueue2))
+                {
+                    // As for TimeQueue2: GetParameterValue assigns ColorQueue2 itself.
+                    GetParameterValue("TimeColorQueueSupervision2");
+                }
+                return _colorQueue2;
+            }
             set
             {
                 _colorQueue2 = value;

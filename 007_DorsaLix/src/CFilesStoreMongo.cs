@@ -46,11 +46,11 @@ namespace DorsaLix
 
                 // An existing record for the guid is reused so a re-upload updates it instead of
                 // adding one.
-                CFile file = _database.Queryable<CFile>().Where(f => f.Guid == guid).FirstOrDefault();
+                CFile file = _database.Queryable<CFile>().Where(f => f.Guid == guid.ToLower()).FirstOrDefault();
                 if (file == null)
                     file = new CFile();
 
-                // Saved guids are lowercased, while lookups compare the guid as passed in.
+                // Guids are saved and looked up in lower case.
                 file.Guid = guid.ToLower();
                 file.Name = Path.GetFileName(filePath);
                 file.LastUpdated = DateTime.UtcNow;
@@ -76,7 +76,7 @@ namespace DorsaLix
             {
                 init();
 
-                CFile file = _database.Queryable<CFile>().Where(f => f.Guid == guid).FirstOrDefault();
+                CFile file = _database.Queryable<CFile>().Where(f => f.Guid == guid.ToLower()).FirstOrDefault();
 
                 if (file == null)
                     throw new CTwsException("File '" + guid + "' not found in database");

@@ -30,14 +30,13 @@ namespace DorsaLix
             // text is ignored.
             if (!string.IsNullOrWhiteSpace(search) && search.IndexOf("EQ") > 0)
             {
-                // The split is on the characters 'E' and 'Q', not on the string "EQ", so
-                // "NameEQBob" gives ["Name", "", "Bob"] and the value is read from index 2.
-                string[] toSearch = search.Split("EQ".ToCharArray());
+                // "NameEQBob" gives ["Name", "Bob"].
+                string[] toSearch = search.Split(new string[] { "EQ" }, 2, StringSplitOptions.None);
                 // Field names starting with "$" are refused, so the search text cannot inject an
                 // operator.
                 if (isFieldName(toSearch[0].Trim()))
                 {
-                    query = Query.And(query, Query.EQ(toSearch[0].Trim(), toSearch[2].Trim()));
+                    query = Query.And(query, Query.EQ(toSearch[0].Trim(), toSearch[1].Trim()));
                 }
             }
 
@@ -270,12 +269,12 @@ namespace DorsaLix
                     {
                         if (category.IndexOf("EQ") > 0)
                         {
-                            string[] fieldValue = category.Split("EQ".ToCharArray());
+                            string[] fieldValue = category.Split(new string[] { "EQ" }, 2, StringSplitOptions.None);
                             // Field names starting with "$" are refused, so the search text cannot
                             // inject an operator.
                             if (isFieldName(fieldValue[0]))
                             {
-                                query = Query.And(query, Query.EQ(fieldValue[0], fieldValue[2]));
+                                query = Query.And(query, Query.EQ(fieldValue[0], fieldValue[1]));
                             }
                         }
                         else

@@ -8,8 +8,8 @@ using TWS_Style;
 namespace SOLRIREN
 {
     /// <summary>
-    /// The program: builds the controllers, applies the style found beside the program, starts the
-    /// alerter and shows the main window with its login panel.
+    /// The program: builds the controllers, applies the style found beside the program and shows the
+    /// main window with its login panel; the alerter starts once a licensed user has logged in.
     /// </summary>
     public partial class App : Application
     {
@@ -24,9 +24,6 @@ namespace SOLRIREN
                 // Style*.dll beside the program supplies the window styles, fonts and "Images".
                 CustomStyles.Load();
                 CustomStyles.ActivateStyle(CustomStyles.Styles.FirstOrDefault());
-
-                // Ringing and queued calls open a toast from now on.
-                SOLRIREN.Alerter.Alerter.Init();
             }
             catch (Exception ex)
             {

@@ -30,6 +30,9 @@ namespace SOLRIREN
             {
                 InitializeComponent();
                 queueName.Text = queue.Name;
+                // A queue the user chose to hide (ListQueueController's IsDisplay) is not shown.
+                if (!queue.IsDisplay)
+                    Visibility = Visibility.Collapsed;
 
                 // The controller updates the queue collections on this view's thread.
                 CContextPO.Controllers.CallQueueController.SetView(this);

@@ -69,6 +69,11 @@ namespace SOLRIREN
             {
                 if (isAuthenticated)
                 {
+                    // Ringing and queued calls open a toast only for a user licensed for the alerter.
+                    if (CContextPO.Controllers.Authentication.IsAuthorizedAlerter)
+                    {
+                        SOLRIREN.Alerter.Alerter.Init();
+                    }
                     CDataUtils.InitAlerterInformation(CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterMode"),
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterUrl"),
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterWidth"),

@@ -10,7 +10,7 @@ namespace TWS.Tests.TWSControllers
     public class CTimersControllerTests
     {
         /// <summary>
-        /// The next TimersEvent after the call, as its sender, within 3 s.
+        /// The next TimersEvent after the call, as its sender, within 10 s (the tick runs on the thread pool, slow to start on a loaded machine).
         /// </summary>
         private static Dictionary<string, CTimer> nextTick(CTimersController timers, Action action)
         {
@@ -19,7 +19,7 @@ namespace TWS.Tests.TWSControllers
             EventHandler handler = (sender, e) => { result = (Dictionary<string, CTimer>)sender; ticked.Set(); };
             action();
             timers.TimersEvent += handler;
-            Assert.True(ticked.WaitOne(3000), "no TimersEvent");
+            Assert.True(ticked.WaitOne(10000), "no TimersEvent");
             timers.TimersEvent -= handler;
             return result;
         }

@@ -24,7 +24,8 @@ namespace TWS.Tests.DorsaLix
         [Fact]
         public void Store_ThenGet_GivesTheFileBack()
         {
-            string guid = Guid.NewGuid().ToString();
+            // in capitals: the file's record is kept in lower case
+            string guid = Guid.NewGuid().ToString().ToUpper();
             string path = Path.Combine(_root, "report.txt");
             File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4 });
 

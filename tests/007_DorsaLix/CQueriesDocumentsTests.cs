@@ -92,10 +92,13 @@ namespace TWS.Tests.DorsaLix
             save("callP1", EActionType.CALL, "p1", new[] { "me" });
             save("smsP1", EActionType.SMS, "p1", new[] { "me" });
             save("callP2", EActionType.CALL, "p2", new[] { "me" });
+            save("callQE", EActionType.CALL, "QE7", new[] { "me" });
 
             string[] acls = { "u:me" };
             // a field condition and an action type, separated by '|'
             Assert.Equal(new[] { "callP1" }, subjects(_queries.GetMyDocumentsWithAcls("owner", null, acls, 1, 10, "ToGuidEQp1|CALL")));
+            // a value holding the letters E and Q
+            Assert.Equal(new[] { "callQE" }, subjects(_queries.GetMyDocumentsWithAcls("owner", null, acls, 1, 10, "ToGuidEQQE7|CALL")));
             // a single entry is read as an action type
             Assert.Equal(new[] { "smsP1" }, subjects(_queries.GetMyDocumentsWithAcls("owner", null, acls, 1, 10, "SMS")));
         }

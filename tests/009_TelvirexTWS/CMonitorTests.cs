@@ -1,9 +1,12 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using DorsaLix;
 using Telvirex.TWS.GenericClass;
 using Telvirex.TWS.Server;
 using TWS_Constants;
+using TWS_Context;
 using Xunit;
 
 namespace TWS.Tests.TelvirexTWS
@@ -74,6 +77,7 @@ namespace TWS.Tests.TelvirexTWS
             Assert.Equal(EError.ER_None, monitor.AnswerCall("call-1", "201"));
             Assert.Equal(EError.ER_PBX_FAILURE, monitor.ClearConnection("call-1", "201"));
             Assert.Equal(EError.ER_REQUEST_CANT_BE_DONE, monitor.HoldCall("call-1", "201"));
+            Assert.Equal(EError.ER_REQUEST_CANT_BE_DONE, monitor.CallbackConnection("call-1", "201"));
             Assert.Equal(new[] { "answer call-1", "clear call-1" }, device.Requests);
         }
 
@@ -87,6 +91,21 @@ namespace TWS.Tests.TelvirexTWS
             Assert.Equal(EError.ER_DEVICE_NOT_FOUND, monitor.AnswerCall("call-1", "999"));
             Assert.Equal(EError.ER_DEVICE_NOT_FOUND, monitor.StopMonitor("999"));
             Assert.Equal(EError.ER_DEVICE_NOT_FOUND, monitor.RestoreSoftphoneMonitor("999"));
+        }
+
+        [Fact]
+        public void AFailedRequestByTokenLeavesTheMonitorFree()
+        {
+            C009TestHost.Init();
+            CTestMonitor monitor = new CTestMonitor();
+            // a user without devices: the request fails
+            CContact user = new CContact { Guid = Guid.NewGuid().ToString(), UserInfos = new CUserInfos { Username = "bob", Enabled = true } };
+            CContext.Database.Save<CContact>(user);
+            CToken token = new CToken { Guid = Guid.NewGuid().ToString(), UserGuid = user.Guid };
+            CContext.Database.Save<CToken>(token);
+
+            Assert.Equal(EError.ER_Failure, monitor.WebStartCTIMonitorByToken(token.Guid, "TWS-CAL"));
+            Assert.True(Task.Run(() => monitor.WebStopVTIMonitor("TWS-CAL", "201", "127.0.0.1", 1)).Wait(5000));
         }
 
         [Fact]

@@ -220,7 +220,9 @@ namespace TWS_Controllers.TWS_ContactsController
                 ensureLoaded();
                 if (!string.IsNullOrEmpty(personGuid))
                 {
-                    return _allContacts.FirstOrDefault(c => c.PersonGuid == personGuid);
+                    // A contact found by the directory search (a transfer to it) is known too.
+                    return _allContacts.FirstOrDefault(c => c.PersonGuid == personGuid)
+                        ?? CContextPO.Controllers.Search.SearchResult.FirstOrDefault(c => c.PersonGuid == personGuid);
                 }
             }
             catch (Exception ex)
@@ -352,7 +354,8 @@ namespace TWS_Controllers.TWS_ContactsController
                     contact.PersonalInfos.ContactsListsGuids.Remove(listGuid);
                     saveContact(contact);
 
-                    CContactsListBindable list = MyLists.FirstOrDefault(l => l.Guid == listGuid);
+                    // The list shown in the manager may be an earlier copy than the one in MyLists.
+                    CContactsListBindable list = _mySelectedListInManagerView != null && _mySelectedListInManagerView.Guid == listGuid ? _mySelectedListInManagerView : MyLists.FirstOrDefault(l => l.Guid == listGuid);
                     if (list != null)
                     {
                         list.RemoveContact(contact);
@@ -380,6 +383,9 @@ namespace TWS_Controllers.TWS_ContactsController
                 CContactExt contact = new CContactExt();
                 contact.IsEditable = true;
                 contact.PhonesExt = new List<CPhoneExt>();
+                // The editor shows one line per phone and can add none: the new contact starts
+                // with one empty line.
+                contact.AddPhone(string.Empty, null);
                 contact.EmailsExt = new List<CContactInfo>();
                 contact.PersonalInfos = new CPersonalInfos();
                 contact.PersonalInfos.ContactsListsGuids = new List<string>();
@@ -499,7 +505,8 @@ namespace TWS_Controllers.TWS_ContactsController
                     }
                 });
 
-                _allContacts = contacts == null ? new List<CContactExt>() : contacts.Where(c => c != null).Select(c => new CContactExt(c)).ToList();
+                // The user's own contacts can be edited; users of the directory cannot.
+                _allContacts = contacts == null ? new List<CContactExt>() : contacts.Where(c => c != null).Select(c => new CContactExt(c) { IsEditable = !c.IsUser }).ToList();
                 RefreshGlobalPresence();
                 refreshContactListView();
 
@@ -514,6 +521,8 @@ namespace TWS_Controllers.TWS_ContactsController
         private void onRefresh()
         {
             loadContacts();
+            // The list shown in the list manager takes the reloaded contacts.
+            MySelectedListInManagerView = _mySelectedListInManagerView;
             CContextPO.Controllers.TabsController.RefreshSelectedTabContacts();
         }
 
@@ -549,8 +558,8 @@ namespace TWS_Controllers.TWS_ContactsController
             CContact saved = CWebServicesManager.Instance.User.Client.TWS_SaveContact(CDataUtils.Token, contact.ToCContact());
             if (saved != null)
             {
-                CContactExt savedExt = new CContactExt(saved);
-                CContactExt old = GetPersonByPersonGuid(saved.PersonGuid);
+                CContactExt savedExt = new CContactExt(saved) { IsEditable = !saved.IsUser };
+                CContactExt old = _allContacts.FirstOrDefault(c => !string.IsNullOrEmpty(c.PersonGuid) && c.PersonGuid == saved.PersonGuid);
                 if (old != null)
                     _allContacts[_allContacts.IndexOf(old)] = savedExt;
                 else

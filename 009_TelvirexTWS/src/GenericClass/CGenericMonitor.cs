@@ -1220,7 +1220,7 @@ namespace Telvirex.TWS.GenericClass
 		{
 			TWS_Logger.ClTrace.WriteLine("CGenericMonitor({0})->WebStartCTIMonitorByToken->Monitor.TryEnter({1}-{2})", m_domain.Name, szApp, tokenGuid);
 			// Waits at most 500 ms for the monitor lock and continues even without it. The lock is
-			// released only when it was taken and no exception escaped.
+			// released only when it was taken.
 			bool bExit = Monitor.TryEnter(this, 500);
 			try
 			{
@@ -1240,6 +1240,8 @@ namespace Telvirex.TWS.GenericClass
 			catch (Exception ex)
 			{
 				writeException(ex, "WebStartCTIMonitorByToken()", tokenGuid);
+				if (bExit)
+					Monitor.Exit(this);
 				return TWS_Constants.EError.ER_Failure;
 			}
 			if (bExit)
@@ -1345,6 +1347,8 @@ namespace Telvirex.TWS.GenericClass
 			catch (Exception ex)
 			{
 				writeException(ex, "WebStartUserCTIMonitor()", tokenGuid);
+				if (bExit)
+					Monitor.Exit(this);
 				return TWS_Constants.EError.ER_Failure;
 			}
 
@@ -1426,6 +1430,8 @@ namespace Telvirex.TWS.GenericClass
 			catch (Exception ex)
 			{
 				writeException(ex, "WebResetCTIMonitorByToken()", tokenGuid);
+				if (bExit)
+					Monitor.Exit(this);
 				return TWS_Constants.EError.ER_Failure;
 			}
 			if (bExit)
@@ -3050,9 +3056,7 @@ namespace Telvirex.TWS.GenericClass
 
 			if (device != null)
 			{
-				// The device result is ignored and ER_DEVICE_NOT_FOUND is returned even when the
-				// device exists.
-				device.CallbackConnection(szCall);
+				return device.CallbackConnection(szCall);
 			}
 
 			return TWS_Constants.EError.ER_DEVICE_NOT_FOUND;
@@ -3064,7 +3068,7 @@ namespace Telvirex.TWS.GenericClass
 
 			if (device != null)
 			{
-				device.CallbackConnectionActive();
+				return device.CallbackConnectionActive();
 			}
 
 			return TWS_Constants.EError.ER_DEVICE_NOT_FOUND;

@@ -484,7 +484,7 @@ namespace Telvirex.TWS.Server
                     (m_pbxType != EPbxType.PBX_SIP_ED4) &&
                     (m_pbxType != EPbxType.PBX_SIP_ED3) &&
                     (m_pbxType != EPbxType.PBX_SIP_ED3_NP) &&
-                    (m_pbxType != EPbxType.PBX_CSTA) &&
+                    (m_pbxType != EPbxType.PBX_CISCO_TAPI_LEGACY) &&
                     (m_pbxType != EPbxType.PBX_UCA_CSTA_ED4) &&
                     (m_pbxType != EPbxType.PBX_SKILL) &&
                     (m_pbxType != EPbxType.PBX_SIP_ED3_UPDATE))
