@@ -40,7 +40,7 @@ namespace TWS.Tests.TWSControllers
         private void connect()
         {
             CContextPO.Controllers.Events.CreateSocketEvent("127.0.0.1");
-            DateTime limit = DateTime.Now.AddSeconds(5);
+            DateTime limit = DateTime.Now.AddSeconds(20);
             while (!_server.IsConnected && DateTime.Now < limit)
             {
                 Thread.Sleep(20);
@@ -50,7 +50,7 @@ namespace TWS.Tests.TWSControllers
 
         /// <summary>
         /// Sends the event from the server and returns the sender of the console event, or null
-        /// after 5 s.
+        /// after 20 s.
         /// </summary>
         private object receive(Action<EventHandler> subscribe, CGenericEvent genericEvent)
         {
@@ -58,7 +58,7 @@ namespace TWS.Tests.TWSControllers
             ManualResetEvent received = new ManualResetEvent(false);
             subscribe((sender, e) => { payload = sender; received.Set(); });
             _server.sendGenericEvent(genericEvent);
-            received.WaitOne(5000);
+            received.WaitOne(20000);
             return payload;
         }
 

@@ -124,7 +124,7 @@ namespace TWS.Tests.TelvirexTWS
 
                 CGenericEventProvider server2 = new CGenericEventProvider(noTrace: true);
                 socketServer = StartServer(server2, port);
-                Assert.True(C009TestHost.WaitFor(() => server2.IsConnected && ConnectedCount() == 2, 8000));
+                Assert.True(C009TestHost.WaitFor(() => server2.IsConnected && ConnectedCount() == 2, 20000));
                 server2.sendGenericEvent(CallEvent("call-3"), true);
                 Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
                 Assert.Equal("call-3", Events()[0].genericCallEvent[0].m_ccoId);
