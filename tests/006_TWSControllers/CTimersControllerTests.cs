@@ -44,11 +44,13 @@ namespace TWS.Tests.TWSControllers
             nextTick(timers, () => { });
             DateTime start = nextTick(timers, () => timers.AddTimer("call-1"))["call-1"].Start;
 
-            Dictionary<string, CTimer> tick = nextTick(timers, () => { timers.ResetTimer("call-1"); timers.DeleteTimer("call-2"); });
+            DateTime resetAt = DateTime.MinValue;
+            Dictionary<string, CTimer> tick = nextTick(timers, () => { resetAt = DateTime.Now; timers.ResetTimer("call-1"); timers.DeleteTimer("call-2"); });
 
             Assert.Equal(new[] { "call-1" }, tick.Keys);
             Assert.True(tick["call-1"].Start > start);
-            Assert.True(tick["call-1"].TimeSpanCall < TimeSpan.FromSeconds(1.1));
+            // Counted from the reset, not from the first start a tick or more earlier.
+            Assert.True(tick["call-1"].TimeSpanCall <= DateTime.Now - resetAt);
         }
     }
 }
