@@ -58,31 +58,7 @@ namespace TWS.Tests.TelvirexTWS
         }
 
         [Fact]
-        public void ServerEventReachesClient()
-        {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
-            CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
-            CGenericEventProvider client = new CGenericEventProvider("token-1", OnEvent, null, true, true);
-            SocketServer socketServer = StartServer(server, port);
-            SocketClient socketClient = StartClient(client, port);
-            try
-            {
-                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
-                server.sendGenericEvent(CallEvent("call-1"), true);
-                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
-                Assert.Equal("call-1", Events()[0].genericCallEvent[0].m_ccoId);
-                Assert.Equal("user-1", Events()[0].userGuid);
-            }
-            finally
-            {
-                socketClient.Stop();
-                socketServer.Stop();
-            }
-        }
-
-        [Fact]
-        public void AuditKeepAliveNeverReachesTheDelegate()
+        public void ServerEventReachesClient_AuditKeepAliveDoesNot()
         {
             C009TestHost.Init();
             int port = C009TestHost.FreePort();
@@ -99,6 +75,7 @@ namespace TWS.Tests.TelvirexTWS
                 Assert.True(C009TestHost.WaitFor(() => Events().Length >= 1));
                 Assert.Single(Events());
                 Assert.Equal("call-2", Events()[0].genericCallEvent[0].m_ccoId);
+                Assert.Equal("user-1", Events()[0].userGuid);
             }
             finally
             {
