@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using Telvirex.TWS.GenericClass;
 using Telvirex.TWS.Server.SocketsEx;
@@ -35,6 +36,10 @@ namespace TWS.Tests.TWSControllers
         public void Dispose()
         {
             _socketServer.Stop();
+            // The console's connection would otherwise keep reconnecting to this port for the rest
+            // of the run, and reach the server of another test that is given the same port.
+            SocketClient client = (SocketClient)typeof(CEventsController).GetField("_socketClient", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(CContextPO.Controllers.Events);
+            client?.Stop();
         }
 
         private void connect()
