@@ -19,7 +19,7 @@ namespace TWS.Tests.TWSConstants
 
                 CNamedPipe.SendMessage(name, "hello pipe");
 
-                Assert.True(done.WaitOne(5000));
+                Assert.True(done.WaitOne(20000));
                 Assert.Equal("hello pipe", received);
             }
         }

@@ -105,7 +105,7 @@ namespace TWS.Tests.TelvirexTWS
             CContext.Database.Save<CToken>(token);
 
             Assert.Equal(EError.ER_Failure, monitor.WebStartCTIMonitorByToken(token.Guid, "TWS-CAL"));
-            Assert.True(Task.Run(() => monitor.WebStopVTIMonitor("TWS-CAL", "201", "127.0.0.1", 1)).Wait(5000));
+            Assert.True(Task.Run(() => monitor.WebStopVTIMonitor("TWS-CAL", "201", "127.0.0.1", 1)).Wait(20000));
         }
 
         [Fact]

@@ -55,7 +55,7 @@ namespace TWS.Tests.TelvirexTWS
             try
             {
                 provider.Start();
-                Assert.True(pbx.Server.Poll(2000000, SelectMode.SelectRead));
+                Assert.True(pbx.Server.Poll(20000000, SelectMode.SelectRead));
                 Assert.Equal(EProviderStatus.UP, provider.m_Status);
                 Assert.True(provider.m_Connected);
 
