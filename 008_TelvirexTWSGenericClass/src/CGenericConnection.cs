@@ -348,7 +348,7 @@ namespace Telvirex.TWS.GenericClass
         /// </summary>
         public CGenericConnection(string szDomain, string userGuid, string szConnId)
         {
-            ClTrace.WriteLine("CGenericConnection()->CGenericConnection()->TODO");
+            m_connectionId = szConnId;
 
             m_speakers = new List<CSpeaker>();
 

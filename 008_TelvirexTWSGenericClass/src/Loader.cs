@@ -25,7 +25,7 @@ namespace Telvirex.TWS.GenericClass
       Assembly assembly = Assembly.LoadFrom(path);
       foreach (Type type in assembly.GetExportedTypes())
       {
-        if (!type.IsClass || type.IsAbstract)
+        if (!type.IsClass || type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
         {
           continue;
         }

@@ -104,7 +104,6 @@ namespace CtiExample
                 if (cco == null)
                 {
                     CGenericConnection connection = new CGenericConnection(m_domainGuid, m_UserGuid, line[1]);
-                    connection.m_connectionId = line[1];
                     connection.m_ccoId = line[1];
                     connection.m_deviceNumber = m_Device;
                     connection.m_connectionDirection = EConnectionDirection.ConnectionDirectionIncoming;

@@ -91,6 +91,7 @@ namespace TWS.Tests.TelvirexTWSGenericClass
             Assert.NotNull(row);
             Assert.Equal(history.CallId, row[0].ToString());
             Assert.Equal("201", row[1].ToString());
+            Assert.StartsWith("conn-", row[2].ToString());
             Assert.Equal(conn.m_connectionId, row[2].ToString());
             Assert.Equal("1", row[3].ToString());
             Assert.Equal("0", row[4].ToString());
@@ -130,7 +131,8 @@ namespace TWS.Tests.TelvirexTWSGenericClass
 
         /// <summary>
         /// A plug-in as a third party writes it: a class with Export(CCallHistory, object), here
-        /// writing the call id to a file named after the user, beside the plug-in.
+        /// writing the call id to a file named after the user, beside the plug-in. A class of the
+        /// same assembly with such a method but no parameterless constructor is not a plug-in.
         /// </summary>
         private static void CompilePlugIn(string path)
         {
@@ -140,6 +142,11 @@ namespace TWS.Tests.TelvirexTWSGenericClass
             }
             string code =
                 "using System.IO;\n" +
+                "public class AHelperWithoutDefaultConstructor\n" +
+                "{\n" +
+                "  public AHelperWithoutDefaultConstructor(string folder) { }\n" +
+                "  public void Export(DorsaLix.CCallHistory history, object genericElement) { }\n" +
+                "}\n" +
                 "public class ExportToFile\n" +
                 "{\n" +
                 "  public void Export(DorsaLix.CCallHistory history, object genericElement)\n" +

@@ -57,12 +57,12 @@ namespace TWS.Tests.TelvirexTWSGenericClass
         }
 
         /// <summary>
-        /// A connection of the user's device ringing with the given party.
+        /// A connection of the user's device ringing with the given party, added to a connection
+        /// list under its connection id as a plug-in does.
         /// </summary>
         public static CGenericConnection Ringing(string domainGuid, string userGuid, EConnectionDirection direction, string number)
         {
-            CGenericConnection conn = new CGenericConnection(domainGuid, userGuid, "conn-" + NewGuid());
-            conn.m_connectionId = NewGuid();
+            CGenericConnection conn = new CGenericonnectionList().Add(domainGuid, userGuid, "conn-" + NewGuid());
             conn.m_deviceNumber = "201";
             conn.m_connectionDirection = direction;
             conn.setSpeaker(0, domainGuid, direction, number);
