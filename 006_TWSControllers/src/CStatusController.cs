@@ -1,4 +1,6 @@
 using System;
+using DorsaLix;
+using TWS_Constants;
 using TWS_Interface.Controllers;
 using TWS_Logger;
 using TWS_Models;
@@ -19,7 +21,7 @@ namespace TWS_Controllers
 
         /// <summary>
         /// Puts the operator online. isForwarded true also removes the forward set when going
-        /// offline.
+        /// offline. Once the server agrees, CDataUtils.CurrentTwsPresence says ONLINE.
         /// </summary>
         public void SetOnlineStatusTws(bool isForwarded)
         {
@@ -27,6 +29,10 @@ namespace TWS_Controllers
             {
                 CEnum.EError err = (CEnum.EError)CWebServicesManager.Instance.User.Client.TWS_SetOnlineStatusTws(CDataUtils.Token, isForwarded);
                 CLogger.Info("SetOnlineStatusTws(" + isForwarded + ") : " + err.ToString());
+                if (err == CEnum.EError.ok)
+                {
+                    CDataUtils.CurrentTwsPresence = new CPresenceInfo() { Type = EPresenceType.User, StatusBusy = "ONLINE" };
+                }
             }
             catch (Exception ex)
             {
@@ -36,6 +42,7 @@ namespace TWS_Controllers
 
         /// <summary>
         /// Puts the operator offline; calls are forwarded to forwardNumber when it is not empty.
+        /// Once the server agrees, CDataUtils.CurrentTwsPresence says OFFLINE (no queue toasts).
         /// </summary>
         public void SetOfflineStatusTws(string forwardNumber)
         {
@@ -43,6 +50,10 @@ namespace TWS_Controllers
             {
                 CEnum.EError err = (CEnum.EError)CWebServicesManager.Instance.User.Client.TWS_SetOfflineStatusTws(CDataUtils.Token, forwardNumber);
                 CLogger.Info("SetOfflineStatusTws(" + forwardNumber + ") : " + err.ToString());
+                if (err == CEnum.EError.ok)
+                {
+                    CDataUtils.CurrentTwsPresence = new CPresenceInfo() { Type = EPresenceType.User, StatusBusy = "OFFLINE" };
+                }
             }
             catch (Exception ex)
             {

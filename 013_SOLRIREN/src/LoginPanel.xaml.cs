@@ -124,10 +124,10 @@ namespace SOLRIREN
         {
             try
             {
-                if (e.Key == Key.Return)
+                // A focused button already acted on the key-down of Return (OK connected), so
+                // only Return from the other children starts a connection, once per key press.
+                if (e.Key == Key.Return && !(e.OriginalSource is System.Windows.Controls.Primitives.ButtonBase))
                 {
-                    // Return from any child starts a connection, just like the OK button (the
-                    // handler sits on the panel only, so one key press connects once).
                     Task.Factory.StartNew(Connect);
                 }
             }

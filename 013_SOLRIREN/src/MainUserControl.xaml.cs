@@ -184,8 +184,10 @@ namespace SOLRIREN
                 {
                     TWS_Models.Launch.CConfig.Instance.ScreenNumber = "0";
                 }
-                // Tabs are saved before the window closes.
+                // Tabs and the configuration (screen, alerter preferences) are saved before the
+                // window closes.
                 CContextPO.Controllers.TabsController.SaveTabs();
+                TWS_Models.Launch.CConfig.Instance.Save();
 
                 mainWindow.Close();
             }

@@ -60,8 +60,9 @@ namespace SOLRIREN
         }
 
         /// <summary>
-        /// true: the alerter information is read from the alerter preferences and the console
-        /// replaces the login panel. false: the login form comes back, under the last message.
+        /// true: the alerter information is read from the alerter preferences, the user's
+        /// language is applied and the console replaces the login panel. false: the login form
+        /// comes back, under the last message.
         /// </summary>
         public void IsAuthenticated(bool isAuthenticated)
         {
@@ -78,6 +79,8 @@ namespace SOLRIREN
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterUrl"),
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterWidth"),
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterHeight"));
+                    // Texts, clock and date follow the language saved in the user's profile.
+                    WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture = System.Globalization.CultureInfo.GetCultureInfo(CContextPO.Controllers.PreferenceController.GetParameter<string>("Culture"));
                 }
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DorsaLix;
 using TWS_ContextPO;
+using TWS_Models;
 using TWS_Interface.Views.Search;
 using Xunit;
 
@@ -39,15 +40,18 @@ namespace TWS.Tests.TWSControllers
         }
 
         [Fact]
-        public void Status_GoesOnlineOrOfflineWithAForward_ThroughTheUserService()
+        public void Status_GoesOnlineOrOfflineWithAForward_ThroughTheUserService_AndIsTheCurrentPresence()
         {
             CSession session = new CSession();
 
             CContextPO.Controllers.StatusController.SetOfflineStatusTws("0600");
+            // offline: the alerter shows no queue toasts
+            Assert.Equal("OFFLINE", CDataUtils.CurrentTwsPresence.StatusBusy);
             CContextPO.Controllers.StatusController.SetOnlineStatusTws(true);
 
             Assert.Equal(new object[] { "token", "0600" }, session.User.Args("TWS_SetOfflineStatusTws"));
             Assert.Equal(new object[] { "token", true }, session.User.Args("TWS_SetOnlineStatusTws"));
+            Assert.Equal("ONLINE", CDataUtils.CurrentTwsPresence.StatusBusy);
         }
     }
 }
