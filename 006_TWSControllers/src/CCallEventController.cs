@@ -745,8 +745,9 @@ namespace TWS_Controllers
         }
 
         /// <summary>
-        /// A relation is saved only when ActiveCallEvent has both a held call and an established or
-        /// delivered one; it links the held contact to the current one. Both first users must be
+        /// A relation is saved only when there are both a held call (in ActiveCallEvent, else the
+        /// first of HoldCallEvent, as on a CTI PBX) and an established or delivered one in
+        /// ActiveCallEvent; it links the held contact to the current one. Both first users must be
         /// CContact instances.
         /// </summary>
         public void SaveTransfertInRelationCalls()
@@ -756,7 +757,7 @@ namespace TWS_Controllers
                 if (CContextPO.Controllers.RelationCallsController != null)
                 {
                     ICallBinding cceb = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.CallStateEstablished || u.m_currentState == EConnectionState.CallStateAlerting);
-                    ICallBinding ccebHold = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.CallStateHeld);
+                    ICallBinding ccebHold = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.CallStateHeld) ?? HoldCallEvent.FirstOrDefault(u => u != null);
                     if (cceb != null && ccebHold != null)
                     {
                         string idContact = ((CContact)cceb.m_Users[0]).PersonGuid;

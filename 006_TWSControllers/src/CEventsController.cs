@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Threading;
-using System.Xml.Serialization;
 using Telvirex.TWS.GenericClass;
 using Telvirex.TWS.Server.SocketsEx;
 using TWS_Constants;
@@ -187,14 +185,9 @@ namespace TWS_Controllers
                     raise(CallSupervisionEvent, genericEvent.genericCallSupervisionEvent);
                 }
 
-                // A rule change comes as a message event whose Class names CGenericRuleEvent and
-                // whose Message is that object in XML.
-                if (genericEvent.genericMessageEvent != null && genericEvent.genericMessageEvent.Class == typeof(CGenericRuleEvent).Name)
+                if (genericEvent.genericRuleEvent != null)
                 {
-                    using (StringReader reader = new StringReader(genericEvent.genericMessageEvent.Message))
-                    {
-                        raise(RuleEvent, (CGenericRuleEvent)new XmlSerializer(typeof(CGenericRuleEvent)).Deserialize(reader));
-                    }
+                    raise(RuleEvent, genericEvent.genericRuleEvent);
                 }
             }
             catch (Exception ex)

@@ -69,14 +69,20 @@ namespace SOLRIREN
             {
                 // A transparent connection colour means the contact's line is idle, so a click
                 // places a call. Any other colour means the line is in use, so the click picks up
-                // that call on its device. The brushes are compared by their string form.
-                if (((CContactExt)((FrameworkElement)sender).DataContext).ColorConnectionState.ToString() == Brushes.Transparent.ToString())
+                // that call on the device of its supervision session; with no session found, the
+                // click places a call as on an idle line. The brushes are compared by their string
+                // form.
+                Telvirex.TWS.GenericClass.CGenericConnectionSupervision conSup = null;
+                if (((CContactExt)((FrameworkElement)sender).DataContext).ColorConnectionState.ToString() != Brushes.Transparent.ToString())
+                {
+                    conSup = CContextPO.Controllers.Events.GetConnectionSupervisionByContactExt((CContactExt)((FrameworkElement)sender).DataContext);
+                }
+                if (conSup == null)
                 {
                     CContextPO.Controllers.CTIController.MakeCallByDefaultDevice(DefaultPhoneNumber.Text.ToString(), CContextPO.Controllers.PreferenceController.IsOverrideRule);
                 }
                 else
                 {
-                    Telvirex.TWS.GenericClass.CGenericConnectionSupervision conSup = CContextPO.Controllers.Events.GetConnectionSupervisionByContactExt((CContactExt)((FrameworkElement)sender).DataContext);
                     CContextPO.Controllers.CTIController.InterceptCallByDefaultDevice(conSup.m_deviceNumber);
                 }
 
@@ -168,6 +174,7 @@ namespace SOLRIREN
                             CContextPO.Controllers.CTIController.DivertCall(dropCall.m_connectionId, dropCall.m_deviceNumber, DefaultPhoneNumber.Text);
                         else
                             CContextPO.Controllers.CTIController.SingleStepTransfert(DefaultPhoneNumber.Text, dropCall.m_connectionId);
+                        loadRelationCallsOnDrop();
 
                         if (CContextPO.Controllers.RelationCallsController != null)
                         {
@@ -208,6 +215,7 @@ namespace SOLRIREN
                             CContextPO.Controllers.CTIController.DivertCall(dropCallQueue.m_connectionId, dropCallQueue.m_deviceNumber, DefaultPhoneNumber.Text);
                         else
                             CContextPO.Controllers.CTIController.SingleStepTransfert(DefaultPhoneNumber.Text, dropCallQueue.m_connectionId);
+                        loadRelationCallsOnDrop();
 
                         if (CContextPO.Controllers.RelationCallsController != null)
                         {
@@ -237,6 +245,22 @@ namespace SOLRIREN
             catch (System.Exception ex)
             {
                 CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// A call dropped on the contact shows (and activates, when set) the contact's relation
+        /// calls, as an outgoing call does for the called contact.
+        /// </summary>
+        private void loadRelationCallsOnDrop()
+        {
+            if (CContextPO.Controllers.RelationCallsController != null && CContextPO.Controllers.PreferenceController.IsDisplayRCOnDragAndDrop)
+            {
+                CContactExt contact = (CContactExt)this.DataContext;
+                string idContact = contact.PersonGuid;
+                if (String.IsNullOrEmpty(idContact) || String.IsNullOrEmpty(contact.DomainGuid))
+                    idContact = contact.DefaultPhone;
+                CContextPO.Controllers.RelationCallsController.LoadRelationCalls(idContact, CContextPO.Controllers.PreferenceController.IsActivateRCOnDragAndDrop);
             }
         }
 

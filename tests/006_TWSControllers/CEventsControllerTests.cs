@@ -8,6 +8,7 @@ using Telvirex.TWS.Server.SocketsEx;
 using TWS_Constants;
 using TWS_ContextPO;
 using TWS_Controllers;
+using TWS_Controllers.TWS_ContactsController;
 using TWS_Models.Contact;
 using Xunit;
 
@@ -104,12 +105,35 @@ namespace TWS.Tests.TWSControllers
         }
 
         [Fact]
-        public void RuleEvent_RaisesTheRuleChangeMessage()
+        public void CallSupervisionEvent_ShowsTheLineOnTheContactsHavingThatPhone_UntilItIsCleared()
         {
             connect();
-            string message = "<CGenericRuleEvent><UserGuid>U2</UserGuid></CGenericRuleEvent>";
+            CContactExt contact = new CContactExt() { Company = "Acme", PhonesExt = new List<CPhoneExt>() { new CPhoneExt() { Value = "2003" } } };
+            // The controller's own load builds its contacts with constructors that need PresentationCore.
+            object contacts = CContextPO.Controllers.ContactsController;
+            typeof(CContactsControllerV4).GetField("_isLoaded", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(contacts, true);
+            typeof(CContactsControllerV4).GetField("_allContacts", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(contacts, new List<CContactExt>() { contact });
+            // A server whose parameter CheckCallSupervisionResolver is set sends the parties.
+            typeof(CGenericEventProvider).GetField("_checkCallSupervisionResolver", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_server, true);
+            CGenericConnectionSupervision supervision = new CGenericConnectionSupervision() { m_deviceNumber = "2003", m_currentState = EConnectionState.TERMINAL_MODE, m_Users = new[] { new CGenericUser() { Lastname = "Berg", Firstname = "Anna" } } };
 
-            object ruleEvent = receive(h => CContextPO.Controllers.Events.RuleEvent += h, new CGenericEvent(CSession.UserGuid, "", "", new CGenericMessageEvent("CGenericRuleEvent", "TWS-SMT", message)));
+            receive(h => CContextPO.Controllers.Events.CallSupervisionEvent += h, new CGenericEvent() { userGuid = CSession.UserGuid, genericCallSupervisionEvent = supervision });
+            Assert.Equal(EConnectionState.TERMINAL_MODE, contact.ConnectionState);
+            Assert.Equal("Berg Anna", contact.ContactMessage);
+
+            supervision.m_currentState = EConnectionState.ConnectionCleared;
+            receive(h => CContextPO.Controllers.Events.CallSupervisionEvent += h, new CGenericEvent() { userGuid = CSession.UserGuid, genericCallSupervisionEvent = supervision });
+            Assert.Equal(EConnectionState.ConnectionCleared, contact.ConnectionState);
+            Assert.Equal("Acme", contact.ContactMessage);
+            Assert.Equal("#00FFFFFF", contact.ColorConnectionState);
+        }
+
+        [Fact]
+        public void RuleEvent_RaisesTheEventsRuleChange()
+        {
+            connect();
+
+            object ruleEvent = receive(h => CContextPO.Controllers.Events.RuleEvent += h, new CGenericEvent() { userGuid = CSession.UserGuid, genericRuleEvent = new CGenericRuleEvent() { UserGuid = "U2" } });
 
             Assert.Equal("U2", ((CGenericRuleEvent)ruleEvent).UserGuid);
         }

@@ -13,7 +13,7 @@ namespace TWS.Tests.TWSModels
 	/// </summary>
 	public class CAlerterInformationTests
 	{
-		private class CCall : ICallBinding
+		internal class CCall : ICallBinding
 		{
 			public CGenericUser genericForwardedUser { get; set; }
 			public CGenericUser genericLastRedirectedUser { get; set; }

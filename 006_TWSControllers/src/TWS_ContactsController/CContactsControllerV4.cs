@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Threading;
 using DorsaLix;
 using Telvirex.TWS.GenericClass;
+using TWS_Constants;
 using TWS_ContextPO;
 using TWS_Interface.Controllers;
 using TWS_Logger;
@@ -30,6 +31,11 @@ namespace TWS_Controllers.TWS_ContactsController
         #region Variables
 
         private const string allListGuid = "0000";
+
+        /// <summary>
+        /// Brushes.Transparent.ToString(): the connection colour of an idle line.
+        /// </summary>
+        private const string transparentColor = "#00FFFFFF";
 
         private List<CContactExt> _allContacts = new List<CContactExt>();
 
@@ -70,6 +76,10 @@ namespace TWS_Controllers.TWS_ContactsController
                 Command_Refresh = new DelegateCommand(onRefresh);
                 Command_ShowMyContactsList = new DelegateCommand(onShowMyContactsList);
                 Command_ShowPublicContactsList = new DelegateCommand(onShowPublicContactsList);
+                if (CContextPO.Controllers.Events != null)
+                {
+                    CContextPO.Controllers.Events.CallSupervisionEvent += events_CallSupervisionEvent;
+                }
             }
             catch (Exception ex)
             {
@@ -255,6 +265,36 @@ namespace TWS_Controllers.TWS_ContactsController
                 {
                     contactExt.ColorGlobalPresence = CDataUtils.GlobalPresence(contactExt, preference.IsTWSPresence, preference.IsCalendarPresence, preference.IsTelephonyPresence);
                 }
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// The state of a supervised device reaches the contacts and search results having that
+        /// phone: its state, its message and, while it rings, the delivered-call colour; a cleared
+        /// call sets them back to an idle line.
+        /// </summary>
+        private void events_CallSupervisionEvent(object sender, EventArgs e)
+        {
+            try
+            {
+                CGenericConnectionSupervision supervision = (CGenericConnectionSupervision)sender;
+                if (supervision == null || string.IsNullOrEmpty(supervision.m_deviceNumber))
+                    return;
+                bool isCleared = supervision.m_currentState == EConnectionState.ConnectionCleared || supervision.m_currentState == EConnectionState.CallStateNone;
+                runOnUIThread(() =>
+                {
+                    foreach (CContactExt contactExt in _allContacts.Concat(CContextPO.Controllers.Search.SearchResult).Where(c => c.PhonesExt != null && c.PhonesExt.Any(p => p != null && p.Value == supervision.m_deviceNumber)).ToArray())
+                    {
+                        contactExt.ConnectionState = isCleared ? EConnectionState.ConnectionCleared : supervision.m_currentState;
+                        contactExt.SupervisionMessage = isCleared ? string.Empty : CDataUtils.GetSupervisionMessage(supervision);
+                        contactExt.ColorConnectionState = supervision.m_currentState == EConnectionState.CallStateAlerting ? CContextPO.Controllers.PreferenceController.GetParameterValue("DeliveredCallColor") : transparentColor;
+                        contactExt.RefreshContactMessage();
+                    }
+                });
             }
             catch (Exception ex)
             {

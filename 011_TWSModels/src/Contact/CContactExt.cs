@@ -423,13 +423,14 @@ namespace TWS_Models.Contact
 		{
 			try
 			{
-				// The number doubles as the display name. This relies on Phones being non-null;
-				// otherwise the error is logged and no command is created.
+				// The number doubles as the display name, the only phone and the default phone.
 				this.Lastname = contactNumber;
 				var phoneInfo = new CContactInfo();
+				phoneInfo.Key = contactNumber;
 				phoneInfo.Value = contactNumber;
 				phoneInfo.Type = EContactInfoType.Phone;
-				this.Phones.Add(phoneInfo);
+				this.Phones = new List<CContactInfo>() { phoneInfo };
+				this.PersonalInfos = new CPersonalInfos() { DefaultPhone = contactNumber };
 				this.PhonesExt = this.getPhonesExtByPhonesAndDevices(this.Phones, this.Devices);
 
 				this.IsEditable = true;
