@@ -187,6 +187,8 @@ namespace SOLRIREN
         {
             try
             {
+                // A search still waiting on the timer is dropped with the text.
+                tempoSearch.Stop();
                 searchBarInfo.Text = "";
                 searchBox.Text = "";
                 searchImage.Visibility = Visibility.Visible;
