@@ -56,7 +56,10 @@ namespace TWS_Models
         private bool _isTwsDirectory;
 
         public CContactsListBindable()
-        { }
+        {
+            // The manager's rows show ListName_OwnerName: a new Name changes it too.
+            PropertyChanged += (sender, e) => { if (e.PropertyName == "Name") RaisePropertyChanged("ListName_OwnerName"); };
+        }
 
         /// <summary>
         /// La liste a le nom usuel retourné depuis le serveur, associé au propriétaire en paramètre.
