@@ -444,6 +444,8 @@ namespace TWS_Controllers.TWS_ContactsController
                     CContact saved = saveContact(EditingContact);
                     if (saved != null)
                     {
+                        // The contact card shows the saved contact.
+                        SelectedContact = GetPersonByPersonGuid(saved.PersonGuid);
                         CContextPO.Controllers.RelationCallsController.UpdateContactInRelationCalls(new CContactExt(saved));
                     }
                 }

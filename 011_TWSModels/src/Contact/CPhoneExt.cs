@@ -57,6 +57,27 @@ namespace TWS_Models.Contact
         }
 
         /// <summary>
+        /// Kind of the phone, from the start of its key as the alerter's phone tags read it
+        /// ("assistant", "mobile", "home", "standard"); any other key is None (the office icon).
+        /// </summary>
+        public EDirectoryPhoneType PhoneType
+        {
+            get
+            {
+                string key = Key == null ? string.Empty : Key.ToLower();
+                if (key.StartsWith("assistant"))
+                    return EDirectoryPhoneType.Assistant;
+                if (key.StartsWith("mobile"))
+                    return EDirectoryPhoneType.Mobile;
+                if (key.StartsWith("home"))
+                    return EDirectoryPhoneType.Home;
+                if (key.StartsWith("standard"))
+                    return EDirectoryPhoneType.Standard;
+                return EDirectoryPhoneType.None;
+            }
+        }
+
+        /// <summary>
         /// Read-only view of Label: assignments are discarded, and the text always derives from
         /// Label.
         /// </summary>

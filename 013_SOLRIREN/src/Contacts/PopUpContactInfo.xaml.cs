@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using TWS_ContextPO;
 using TWS_Logger;
 using TWS_SharedComponents;
@@ -28,7 +29,8 @@ namespace SOLRIREN.Contacts
             try
             {
                 InitializeComponent();
-                DataContext = CContextPO.Controllers.ContactsController.SelectedContact;
+                // The selected contact, and the saved one once an edit is saved.
+                SetBinding(DataContextProperty, new Binding("SelectedContact") { Source = CContextPO.Controllers.ContactsController });
                 Instance = this;
             }
             catch (Exception ex)
