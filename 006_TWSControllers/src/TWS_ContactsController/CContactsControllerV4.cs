@@ -383,8 +383,7 @@ namespace TWS_Controllers.TWS_ContactsController
                 CContactExt contact = new CContactExt();
                 contact.IsEditable = true;
                 contact.PhonesExt = new List<CPhoneExt>();
-                // The editor shows one line per phone and can add none: the new contact starts
-                // with one empty line.
+                // The new contact starts with one empty phone line.
                 contact.AddPhone(string.Empty, null);
                 contact.EmailsExt = new List<CContactInfo>();
                 contact.PersonalInfos = new CPersonalInfos();

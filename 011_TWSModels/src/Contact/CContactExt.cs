@@ -489,9 +489,14 @@ namespace TWS_Models.Contact
 		/// <returns></returns>
 		public object Clone()
 		{
-			// This is a shallow copy that shares lists, the calendar and the PropertyChanged
+			// A copy to edit: it has its own phone and e-mail lines and its own default-phone
+			// command, and shares the other lists, the calendar and the PropertyChanged
 			// subscribers with the original.
-			return this.MemberwiseClone();
+			CContactExt clone = (CContactExt)this.MemberwiseClone();
+			clone._phonesExt = this.PhonesExt.Select(p => CUtils.CopyObject<CPhoneExt, CPhoneExt>(p)).ToList();
+			clone._emailsExt = this.EmailsExt.Select(m => CUtils.CopyObject<CContactInfo, CContactInfo>(m)).ToList();
+			clone.Command_SetDefaultPhone = new DelegateCommand<CPhoneExt>(clone.onSetDefaultPhone);
+			return clone;
 		}
 		/// <summary>
 		/// Refresh supervision message

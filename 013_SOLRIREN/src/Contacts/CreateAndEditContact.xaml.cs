@@ -344,14 +344,58 @@ namespace SOLRIREN.Contacts
             CContextPO.Controllers.ContactsController.Command_Refresh.Execute(null);
         }
 
+        /// <summary>
+        /// "+" under the phones adds an empty phone line to the edited contact, the other "+" an
+        /// empty e-mail line; Save sends the lines shown.
+        /// </summary>
         private void ButtonClick_AddLine(object sender, RoutedEventArgs e)
         {
-            this.addLigne(1);
+            try
+            {
+                CContactExt contact = CContextPO.Controllers.ContactsController.EditingContact;
+                if (sender == this.ButtonAddPhone)
+                {
+                    contact.AddPhone(string.Empty, null);
+                    this.itemsPhones.Items.Refresh();
+                }
+                else
+                {
+                    contact.EmailsExt.Add(new CContactInfo() { Value = string.Empty });
+                    this.itemsEmails.Items.Refresh();
+                }
+                this.addLigne(1);
+            }
+            catch (Exception exception)
+            {
+                CLogger.Error(exception);
+            }
         }
 
+        /// <summary>
+        /// "-" takes its own line, a phone or an e-mail, out of the edited contact.
+        /// </summary>
         private void ButtonClick_RemoveLine(object sender, RoutedEventArgs e)
         {
-            this.removeLigne(1);
+            try
+            {
+                CContactExt contact = CContextPO.Controllers.ContactsController.EditingContact;
+                CContactInfo line = (CContactInfo)((Button)sender).DataContext;
+                if (line is CPhoneExt)
+                {
+                    contact.PhonesExt.Remove((CPhoneExt)line);
+                    this.itemsPhones.Items.Refresh();
+                }
+                else
+                {
+                    contact.EmailsExt.Remove(line);
+                    this.itemsEmails.Items.Refresh();
+                }
+                this.removeLigne(1);
+            }
+            catch (Exception exception)
+            {
+                CLogger.Error(exception);
+            }
         }
 
         /// <summary>

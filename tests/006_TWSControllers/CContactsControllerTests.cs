@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using DorsaLix;
+using TWS_Constants;
+using TWS_ContextPO;
+using TWS_Controllers.TWS_ContactsController;
+using TWS_Models.Contact;
+using Xunit;
+
+namespace TWS.Tests.TWSControllers
+{
+    /// <summary>
+    /// The contact editor. (Contacts read from the server become CContactExt through constructors
+    /// that need PresentationCore.)
+    /// </summary>
+    [Collection("TWS_Controllers")]
+    public class CContactsControllerTests
+    {
+        private static CContactsControllerV4 contacts
+        {
+            get { return (CContactsControllerV4)CContextPO.Controllers.ContactsController; }
+        }
+
+        [Fact]
+        public void EditingContact_HasItsOwnPhones_AndItsStarSetsItsOwnDefaultPhone()
+        {
+            CSession user = new CSession();
+            CContactExt shown = new CContactExt
+            {
+                PersonGuid = "P1",
+                Phones = new List<CContactInfo> { new CContactInfo { Key = "1000_office", Value = "1000", Type = EContactInfoType.Phone }, new CContactInfo { Key = "2001_home", Value = "0612345678", Type = EContactInfoType.Phone } },
+                PersonalInfos = new CPersonalInfos { DefaultPhone = "1000" }
+            };
+            contacts.SelectedContact = shown;
+
+            CContactExt editing = contacts.EditingContact;
+            editing.PhonesExt[0].Value = "1001";
+            editing.Command_SetDefaultPhone.Execute(editing.PhonesExt[1]);
+            contacts.CancelEditingContact();
+
+            Assert.Equal(new object[] { "token", "P1", "0612345678" }, user.User.Args("TWS_SetDefaultPhone"));
+            Assert.Equal("0612345678", editing.PersonalInfos.DefaultPhone);
+            Assert.Equal("1000", shown.PersonalInfos.DefaultPhone);
+            Assert.Equal(new[] { "1000", "0612345678" }, shown.PhonesExt.Select(p => p.Value));
+        }
+    }
+}
