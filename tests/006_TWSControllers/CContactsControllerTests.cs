@@ -4,14 +4,16 @@ using DorsaLix;
 using TWS_Constants;
 using TWS_ContextPO;
 using TWS_Controllers.TWS_ContactsController;
+using TWS_Models;
 using TWS_Models.Contact;
+using TWS.Tests.TWSModels;
 using Xunit;
 
 namespace TWS.Tests.TWSControllers
 {
     /// <summary>
-    /// The contact editor. (Contacts read from the server become CContactExt through constructors
-    /// that need PresentationCore.)
+    /// The list manager and the contact editor. (Contacts read from the server become CContactExt
+    /// through constructors that need PresentationCore: the sessions here have lists only.)
     /// </summary>
     [Collection("TWS_Controllers")]
     public class CContactsControllerTests
@@ -19,6 +21,33 @@ namespace TWS.Tests.TWSControllers
         private static CContactsControllerV4 contacts
         {
             get { return (CContactsControllerV4)CContextPO.Controllers.ContactsController; }
+        }
+
+        /// <summary>
+        /// A session whose user has the list L1.
+        /// </summary>
+        private static CSession session()
+        {
+            CSolrirenResources.Ensure();
+            CSession session = new CSession();
+            session.User.Reply = (name, args) =>
+                name == "TWS_GetMyContactsLists" ? new[] { new CContactsList { Guid = "L1", Name = "Mine", OwnerGuid = CSession.UserGuid } }
+                : (object)null;
+            contacts.Command_ShowMyContactsList.Execute(null);
+            return session;
+        }
+
+        [Fact]
+        public void Refresh_TheManagerShowsAndSelectsTheReloadedLists()
+        {
+            session();
+            contacts.MySelectedListInManagerView = contacts.ManagerViewLists.Single();
+
+            contacts.Command_Refresh.Execute(null);
+
+            CContactsListBindable reloaded = contacts.MyLists.Single(l => l.Guid == "L1");
+            Assert.Same(reloaded, contacts.ManagerViewLists.Single());
+            Assert.Same(reloaded, contacts.MySelectedListInManagerView);
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using TWS_ContextPO;
 using TWS_Models;
@@ -25,6 +27,20 @@ namespace TWS.Tests.TWSControllers
             Assert.Equal("TabsView", saved.Name);
             Assert.Equal("TWS-SMT", saved.Application);
             Assert.Equal("0000true_;L2_F;_;", saved.Value);
+        }
+
+        [Fact]
+        public void CreatingAList_LetsATabBeAddedForIt()
+        {
+            CSession session = new CSession();
+            session.User.Reply = (name, args) => name == "TWS_CreateContactsList" ? new global::DorsaLix.CContactsList { Guid = "L2" } : null;
+            List<string> changed = new List<string>();
+            ((INotifyPropertyChanged)CContextPO.Controllers.TabsController).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            CContextPO.Controllers.ContactsController.CreateContactsList("new", 1, false);
+
+            Assert.Contains("CanAddTab", changed);
+            Assert.True(CContextPO.Controllers.TabsController.CanAddTab);
         }
 
         [Fact]

@@ -33,6 +33,7 @@ namespace TWS.Tests.TWSModels
 				writer.AddResource("At", "at");
 				writer.AddResource("RDVPrivate", "Private appointment");
 				writer.AddResource("badLogin", "Wrong login or password");
+				writer.AddResource("All", "All");
 				builder.Save("SOLRIREN.dll");
 				Assembly.LoadFrom(Path.Combine(dir, "SOLRIREN.dll"));
 				loaded = true;

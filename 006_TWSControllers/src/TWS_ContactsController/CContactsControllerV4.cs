@@ -54,6 +54,11 @@ namespace TWS_Controllers.TWS_ContactsController
         private CContactsListBindable _mySelectedListInManagerView;
 
         /// <summary>
+        /// Set while the list manager shows the public lists rather than the user's own.
+        /// </summary>
+        private bool _isManagerViewPublic = false;
+
+        /// <summary>
         /// Set once the first use has read the lists and contacts from the server.
         /// </summary>
         private bool _isLoaded = false;
@@ -318,6 +323,8 @@ namespace TWS_Controllers.TWS_ContactsController
                     }
                     MyLists.Add(list);
                     onShowMyContactsList();
+                    // The new list has no tab yet: "+" for tabs is enabled again.
+                    CContextPO.Controllers.TabsController.CanAddTab = true;
                 }
             }
             catch (Exception ex)
@@ -522,13 +529,19 @@ namespace TWS_Controllers.TWS_ContactsController
         private void onRefresh()
         {
             loadContacts();
-            // The list shown in the list manager takes the reloaded contacts.
-            MySelectedListInManagerView = _mySelectedListInManagerView;
+            // The list manager shows and changes the reloaded lists; its selected list is the
+            // reloaded one, with the reloaded contacts.
+            if (_isManagerViewPublic)
+                onShowPublicContactsList();
+            else
+                onShowMyContactsList();
+            MySelectedListInManagerView = _mySelectedListInManagerView == null ? null : ManagerViewLists.FirstOrDefault(l => l.Guid == _mySelectedListInManagerView.Guid);
             CContextPO.Controllers.TabsController.RefreshSelectedTabContacts();
         }
 
         private void onShowMyContactsList()
         {
+            _isManagerViewPublic = false;
             ManagerViewLists = new ObservableCollection<CContactsListBindable>(MyLists.Where(l => l.Guid != allListGuid));
         }
 
@@ -536,6 +549,7 @@ namespace TWS_Controllers.TWS_ContactsController
         {
             try
             {
+                _isManagerViewPublic = true;
                 CContactsList[] lists = CWebServicesManager.Instance.User.Client.TWS_GetPublicContactsLists(CDataUtils.Token);
                 ManagerViewLists = new ObservableCollection<CContactsListBindable>(lists == null ? new CContactsListBindable[0] : lists.Where(l => l != null).Select(l => CUtils.CopyObject<CContactsListBindable, CContactsList>(l)));
             }
