@@ -6,6 +6,7 @@ using TWS_ContextPO;
 using TWS_Controllers.TWS_ContactsController;
 using TWS_Models;
 using TWS_Models.Contact;
+using TWS_Models.ViewModels.TabControl;
 using TWS.Tests.TWSModels;
 using Xunit;
 
@@ -24,7 +25,7 @@ namespace TWS.Tests.TWSControllers
         }
 
         /// <summary>
-        /// A session whose user has the list L1.
+        /// A session whose user has the list L1; a created list is L2.
         /// </summary>
         private static CSession session()
         {
@@ -32,9 +33,34 @@ namespace TWS.Tests.TWSControllers
             CSession session = new CSession();
             session.User.Reply = (name, args) =>
                 name == "TWS_GetMyContactsLists" ? new[] { new CContactsList { Guid = "L1", Name = "Mine", OwnerGuid = CSession.UserGuid } }
+                : name == "TWS_CreateContactsList" ? new CContactsList { Guid = "L2", Name = ((CContactsList)args[1]).Name, OwnerGuid = ((CContactsList)args[1]).OwnerGuid }
                 : (object)null;
             contacts.Command_ShowMyContactsList.Execute(null);
             return session;
+        }
+
+        [Fact]
+        public void AddPublicList_MakesAListOfTheUserReferringToIt_DeleteList_TakesAListAndItsTabAway_BothReload()
+        {
+            CSession user = session();
+            CContactsListBindable publicList = new CContactsListBindable { Guid = "P1", Name = "Suppliers", OwnerGuid = "U2", PublicIdentifier = "P1", OwnerLastname = "Berg", OwnerFirstname = "Anna" };
+
+            contacts.AddPublicContactsList(publicList);
+
+            CContactsList created = (CContactsList)user.User.Args("TWS_CreateContactsList")[1];
+            Assert.Equal(new[] { "Suppliers", CSession.UserGuid }, new[] { created.Name, created.OwnerGuid });
+            CContactsList updated = (CContactsList)user.User.Args("TWS_UpdateContactsList")[1];
+            Assert.Equal(new[] { "L2", "Suppliers", CSession.UserGuid, "P1", "Berg", "Anna" },
+                new[] { updated.Guid, updated.Name, updated.OwnerGuid, updated.PublicIdentifier, updated.OwnerLastname, updated.OwnerFirstname });
+            Assert.Equal(2, user.User.Count("TWS_GetMyContactsLists"));
+
+            CTabControl tab = new CTabControl() { ListGuid = "L1", Type = CEnum.ETabType.contact, CanDeleted = true };
+            CContextPO.Controllers.TabsController.TabsView.Add(tab);
+            contacts.DeleteContactsList("L1");
+
+            Assert.Equal(new object[] { "token", "L1" }, user.User.Args("TWS_DeleteContactsList"));
+            Assert.DoesNotContain(tab, CContextPO.Controllers.TabsController.TabsView);
+            Assert.Equal(3, user.User.Count("TWS_GetMyContactsLists"));
         }
 
         [Fact]

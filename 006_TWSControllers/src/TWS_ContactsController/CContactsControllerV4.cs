@@ -350,6 +350,62 @@ namespace TWS_Controllers.TWS_ContactsController
         }
 
         /// <summary>
+        /// Makes the public list one of the user's lists: a list of the user's that refers to it
+        /// and keeps its owner's names. Then reloads the lists.
+        /// </summary>
+        public void AddPublicContactsList(CContactsListBindable publicList)
+        {
+            try
+            {
+                CContactsList contactsList = new CContactsList();
+                contactsList.Name = publicList.Name;
+                contactsList.OwnerGuid = CDataUtils.UserProfile.User.Guid;
+
+                CContactsList created = CWebServicesManager.Instance.User.Client.TWS_CreateContactsList(CDataUtils.Token, contactsList);
+                if (created != null)
+                {
+                    CContactsListBindable list = CUtils.CopyObject<CContactsListBindable, CContactsList>(created);
+                    list.PublicIdentifier = publicList.PublicIdentifier;
+                    list.OwnerLastname = publicList.OwnerLastname;
+                    list.OwnerFirstname = publicList.OwnerFirstname;
+                    saveList(list);
+                    onRefresh();
+                    // The added list has no tab yet: "+" for tabs is enabled again.
+                    CContextPO.Controllers.TabsController.CanAddTab = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// Takes the list out of the user's lists (the server deletes it when the user owns it)
+        /// with its contacts tabs, then reloads the lists.
+        /// </summary>
+        public void DeleteContactsList(string listGuid)
+        {
+            try
+            {
+                CEnum.EError err = (CEnum.EError)CWebServicesManager.Instance.User.Client.TWS_DeleteContactsList(CDataUtils.Token, listGuid);
+                CLogger.Info("TWS_DeleteContactsList(" + listGuid + ") : " + err.ToString());
+                if (err == CEnum.EError.ok)
+                {
+                    foreach (var tab in CContextPO.Controllers.TabsController.TabsView.Where(t => t.ListGuid == listGuid).ToArray())
+                    {
+                        CContextPO.Controllers.TabsController.Command_DeleteTab.Execute(tab.Id);
+                    }
+                }
+                onRefresh();
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
         /// Takes the list out of the contact's lists and saves the contact.
         /// </summary>
         public void DeleteContactFromContactList(string listGuid, CContactExt contact)

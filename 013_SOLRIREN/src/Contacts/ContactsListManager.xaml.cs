@@ -300,6 +300,36 @@ namespace SOLRIREN.Contacts
         }
 
         /// <summary>
+        /// "Add": the selected public list joins the user's lists.
+        /// </summary>
+        private void AddContactsListButton_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                CContextPO.Controllers.ContactsController.AddPublicContactsList(Cclb_selected);
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// "Delete list": the selected list leaves the user's lists.
+        /// </summary>
+        private void RemoveContactsList_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                CContextPO.Controllers.ContactsController.DeleteContactsList(Cclb_selected.Guid);
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
         /// Handles the Click event of the Image control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>

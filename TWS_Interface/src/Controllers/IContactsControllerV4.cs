@@ -35,6 +35,8 @@ namespace TWS_Interface.Controllers
         void RenameList(string listGuid, string name);
         void CreateContactsList(string name, int n, bool isPublic);
         void SetPublicList(CContactsListBindable list, bool isPublic);
+        void AddPublicContactsList(CContactsListBindable publicList);
+        void DeleteContactsList(string listGuid);
         void DeleteContactFromContactList(string listGuid, CContactExt contact);
 
         void CreateContact(string listGuid);

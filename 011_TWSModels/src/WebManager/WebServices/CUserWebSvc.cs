@@ -54,6 +54,12 @@ namespace TWS_Models.WebManager.WebServices
 
 		[OperationContract]
 		int TWS_UpdateContactsList(string token, CContactsList contactsList);
+
+		/// <summary>
+		/// Takes the list out of the user's lists; the server deletes it when the user owns it.
+		/// </summary>
+		[OperationContract]
+		int TWS_DeleteContactsList(string token, string contactsListGuid);
 	}
 
 	/// <summary>
