@@ -60,6 +60,11 @@ namespace TWS_Controllers.TWS_ContactsController
         private CContactsListBindable _mySelectedListInManagerView;
 
         /// <summary>
+        /// Set while the list manager shows the public lists rather than the user's own.
+        /// </summary>
+        private bool _isManagerViewPublic = false;
+
+        /// <summary>
         /// Set once the first use has read the lists and contacts from the server.
         /// </summary>
         private bool _isLoaded = false;
@@ -358,6 +363,8 @@ namespace TWS_Controllers.TWS_ContactsController
                     }
                     MyLists.Add(list);
                     onShowMyContactsList();
+                    // The new list has no tab yet: "+" for tabs is enabled again.
+                    CContextPO.Controllers.TabsController.CanAddTab = true;
                 }
             }
             catch (Exception ex)
@@ -375,6 +382,62 @@ namespace TWS_Controllers.TWS_ContactsController
                     list.IsPublic = isPublic;
                     saveList(list);
                 }
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// Makes the public list one of the user's lists: a list of the user's that refers to it
+        /// and keeps its owner's names. Then reloads the lists.
+        /// </summary>
+        public void AddPublicContactsList(CContactsListBindable publicList)
+        {
+            try
+            {
+                CContactsList contactsList = new CContactsList();
+                contactsList.Name = publicList.Name;
+                contactsList.OwnerGuid = CDataUtils.UserProfile.User.Guid;
+
+                CContactsList created = CWebServicesManager.Instance.User.Client.TWS_CreateContactsList(CDataUtils.Token, contactsList);
+                if (created != null)
+                {
+                    CContactsListBindable list = CUtils.CopyObject<CContactsListBindable, CContactsList>(created);
+                    list.PublicIdentifier = publicList.PublicIdentifier;
+                    list.OwnerLastname = publicList.OwnerLastname;
+                    list.OwnerFirstname = publicList.OwnerFirstname;
+                    saveList(list);
+                    onRefresh();
+                    // The added list has no tab yet: "+" for tabs is enabled again.
+                    CContextPO.Controllers.TabsController.CanAddTab = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
+        }
+
+        /// <summary>
+        /// Takes the list out of the user's lists (the server deletes it when the user owns it)
+        /// with its contacts tabs, then reloads the lists.
+        /// </summary>
+        public void DeleteContactsList(string listGuid)
+        {
+            try
+            {
+                CEnum.EError err = (CEnum.EError)CWebServicesManager.Instance.User.Client.TWS_DeleteContactsList(CDataUtils.Token, listGuid);
+                CLogger.Info("TWS_DeleteContactsList(" + listGuid + ") : " + err.ToString());
+                if (err == CEnum.EError.ok)
+                {
+                    foreach (var tab in CContextPO.Controllers.TabsController.TabsView.Where(t => t.ListGuid == listGuid).ToArray())
+                    {
+                        CContextPO.Controllers.TabsController.Command_DeleteTab.Execute(tab.Id);
+                    }
+                }
+                onRefresh();
             }
             catch (Exception ex)
             {
@@ -423,8 +486,7 @@ namespace TWS_Controllers.TWS_ContactsController
                 CContactExt contact = new CContactExt();
                 contact.IsEditable = true;
                 contact.PhonesExt = new List<CPhoneExt>();
-                // The editor shows one line per phone and can add none: the new contact starts
-                // with one empty line.
+                // The new contact starts with one empty phone line.
                 contact.AddPhone(string.Empty, null);
                 contact.EmailsExt = new List<CContactInfo>();
                 contact.PersonalInfos = new CPersonalInfos();
@@ -484,6 +546,8 @@ namespace TWS_Controllers.TWS_ContactsController
                     CContact saved = saveContact(EditingContact);
                     if (saved != null)
                     {
+                        // The contact card shows the saved contact.
+                        SelectedContact = GetPersonByPersonGuid(saved.PersonGuid);
                         CContextPO.Controllers.RelationCallsController.UpdateContactInRelationCalls(new CContactExt(saved));
                     }
                 }
@@ -561,13 +625,19 @@ namespace TWS_Controllers.TWS_ContactsController
         private void onRefresh()
         {
             loadContacts();
-            // The list shown in the list manager takes the reloaded contacts.
-            MySelectedListInManagerView = _mySelectedListInManagerView;
+            // The list manager shows and changes the reloaded lists; its selected list is the
+            // reloaded one, with the reloaded contacts.
+            if (_isManagerViewPublic)
+                onShowPublicContactsList();
+            else
+                onShowMyContactsList();
+            MySelectedListInManagerView = _mySelectedListInManagerView == null ? null : ManagerViewLists.FirstOrDefault(l => l.Guid == _mySelectedListInManagerView.Guid);
             CContextPO.Controllers.TabsController.RefreshSelectedTabContacts();
         }
 
         private void onShowMyContactsList()
         {
+            _isManagerViewPublic = false;
             ManagerViewLists = new ObservableCollection<CContactsListBindable>(MyLists.Where(l => l.Guid != allListGuid));
         }
 
@@ -575,6 +645,7 @@ namespace TWS_Controllers.TWS_ContactsController
         {
             try
             {
+                _isManagerViewPublic = true;
                 CContactsList[] lists = CWebServicesManager.Instance.User.Client.TWS_GetPublicContactsLists(CDataUtils.Token);
                 ManagerViewLists = new ObservableCollection<CContactsListBindable>(lists == null ? new CContactsListBindable[0] : lists.Where(l => l != null).Select(l => CUtils.CopyObject<CContactsListBindable, CContactsList>(l)));
             }
