@@ -79,8 +79,12 @@ namespace SOLRIREN
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterUrl"),
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterWidth"),
                                                       CContextPO.Controllers.PreferenceController.GetParameter<string>("AlerterHeight"));
-                    // Texts, clock and date follow the language saved in the user's profile.
-                    WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture = System.Globalization.CultureInfo.GetCultureInfo(CContextPO.Controllers.PreferenceController.GetParameter<string>("Culture"));
+                    // Texts, clock and date follow the language saved in the user's profile, if any.
+                    string culture = CContextPO.Controllers.PreferenceController.GetParameterValue("Culture");
+                    if (!string.IsNullOrEmpty(culture))
+                    {
+                        WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture = System.Globalization.CultureInfo.GetCultureInfo(culture);
+                    }
                 }
             }
             catch (Exception ex)
