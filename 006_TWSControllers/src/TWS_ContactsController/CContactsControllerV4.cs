@@ -348,14 +348,9 @@ namespace TWS_Controllers.TWS_ContactsController
                     n++;
                 }
 
-                CContactsList contactsList = new CContactsList();
-                contactsList.Name = name + n;
-                contactsList.OwnerGuid = CDataUtils.UserProfile.User.Guid;
-
-                CContactsList created = CWebServicesManager.Instance.User.Client.TWS_CreateContactsList(CDataUtils.Token, contactsList);
-                if (created != null)
+                CContactsListBindable list = createList(name + n);
+                if (list != null)
                 {
-                    CContactsListBindable list = CUtils.CopyObject<CContactsListBindable, CContactsList>(created);
                     if (isPublic)
                     {
                         list.IsPublic = true;
@@ -397,14 +392,9 @@ namespace TWS_Controllers.TWS_ContactsController
         {
             try
             {
-                CContactsList contactsList = new CContactsList();
-                contactsList.Name = publicList.Name;
-                contactsList.OwnerGuid = CDataUtils.UserProfile.User.Guid;
-
-                CContactsList created = CWebServicesManager.Instance.User.Client.TWS_CreateContactsList(CDataUtils.Token, contactsList);
-                if (created != null)
+                CContactsListBindable list = createList(publicList.Name);
+                if (list != null)
                 {
-                    CContactsListBindable list = CUtils.CopyObject<CContactsListBindable, CContactsList>(created);
                     list.PublicIdentifier = publicList.PublicIdentifier;
                     list.OwnerLastname = publicList.OwnerLastname;
                     list.OwnerFirstname = publicList.OwnerFirstname;
@@ -653,6 +643,20 @@ namespace TWS_Controllers.TWS_ContactsController
             {
                 CLogger.Error(ex);
             }
+        }
+
+        /// <summary>
+        /// Creates a list of the user's named name through the web service; null when none is
+        /// created.
+        /// </summary>
+        private CContactsListBindable createList(string name)
+        {
+            CContactsList contactsList = new CContactsList();
+            contactsList.Name = name;
+            contactsList.OwnerGuid = CDataUtils.UserProfile.User.Guid;
+
+            CContactsList created = CWebServicesManager.Instance.User.Client.TWS_CreateContactsList(CDataUtils.Token, contactsList);
+            return created == null ? null : CUtils.CopyObject<CContactsListBindable, CContactsList>(created);
         }
 
         private void saveList(CContactsListBindable list)
