@@ -290,13 +290,16 @@ namespace TWS_Controllers.TWS_ContactsController
                 if (supervision == null || string.IsNullOrEmpty(supervision.m_deviceNumber))
                     return;
                 bool isCleared = supervision.m_currentState == EConnectionState.ConnectionCleared || supervision.m_currentState == EConnectionState.CallStateNone;
+                EConnectionState state = isCleared ? EConnectionState.ConnectionCleared : supervision.m_currentState;
+                string message = isCleared ? string.Empty : CDataUtils.GetSupervisionMessage(supervision);
+                string color = supervision.m_currentState == EConnectionState.CallStateAlerting ? CContextPO.Controllers.PreferenceController.GetParameterValue("DeliveredCallColor") : transparentColor;
                 runOnUIThread(() =>
                 {
                     foreach (CContactExt contactExt in _allContacts.Concat(CContextPO.Controllers.Search.SearchResult).Where(c => c.PhonesExt != null && c.PhonesExt.Any(p => p != null && p.Value == supervision.m_deviceNumber)).ToArray())
                     {
-                        contactExt.ConnectionState = isCleared ? EConnectionState.ConnectionCleared : supervision.m_currentState;
-                        contactExt.SupervisionMessage = isCleared ? string.Empty : CDataUtils.GetSupervisionMessage(supervision);
-                        contactExt.ColorConnectionState = supervision.m_currentState == EConnectionState.CallStateAlerting ? CContextPO.Controllers.PreferenceController.GetParameterValue("DeliveredCallColor") : transparentColor;
+                        contactExt.ConnectionState = state;
+                        contactExt.SupervisionMessage = message;
+                        contactExt.ColorConnectionState = color;
                         contactExt.RefreshContactMessage();
                     }
                 });
