@@ -37,10 +37,10 @@ namespace TWS_Interfaces
 
         /// <summary>
         /// The only operation marked IsInitiating = true. Every other operation keeps the WCF
-        /// default, which is also true, so this flag does not make a session start here. Because it
-        /// is a GET, the username and password travel in the query string.
+        /// default, which is also true, so this flag does not make a session start here. It is a
+        /// POST, so the username and password travel in the request body, not in the URL.
         /// </summary>
-        [OperationContract(IsInitiating = true), WebInvoke(Method = "GET")]
+        [OperationContract(IsInitiating = true), WebInvoke(Method = "POST")]
         CAdminUser TWS_CheckAdminUser(string username, string password);
 
         [OperationContract, WebInvoke(Method = "POST")]
@@ -136,16 +136,16 @@ namespace TWS_Interfaces
         int TWS_DeleteUsers(string[] guidsUsers);
 
         /// <summary>
-        /// These bulk state changes are GET operations even though they modify data. Anything that
-        /// follows or prefetches GET URLs can trigger them.
+        /// These bulk state changes modify data, so they are POST operations: following or
+        /// prefetching a URL cannot trigger them.
         /// </summary>
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         int TWS_DeleteDisabledUsers(string guidDomain);
 
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         int TWS_DisableUsers(string guidDomain);
 
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         int TWS_EnableUsers(string guidDomain);
         #endregion
 
@@ -480,20 +480,20 @@ namespace TWS_Interfaces
         CTwsService[] TWS_GetServicesStatus();
 
         /// <summary>
-        /// Start and stop take a service name as a GET argument. Service control can therefore be
-        /// triggered from a plain URL.
+        /// Start and stop take the service name in the body of a POST, so service control cannot
+        /// be triggered from a plain URL.
         /// </summary>
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         int TWS_StartService(string serviceName);
 
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         int TWS_StopService(string serviceName);
 
         /// <summary>
         /// Returns void, so a caller over HTTP gets no status from this call. The password is
-        /// passed in the query string.
+        /// passed in the body of the POST, not in the query string.
         /// </summary>
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         void TWS_SetLocalAdminUser(string username, string domain, string password);
 
         [OperationContract, WebInvoke(Method = "GET")]
