@@ -527,7 +527,7 @@ namespace TWS_Interfaces
         [OperationContract, WebInvoke(Method = "GET")]
         Object TWS_GetDefaultObject(string typeName, string parameter, string guidDomain);
 
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         int TWS_InitDefaultData(ETwsVariant variant);
 
         [OperationContract, WebInvoke(Method = "GET")]
@@ -543,7 +543,7 @@ namespace TWS_Interfaces
         /// Builds company, domain, phone-system link and dialing plan in one call. The password is
         /// expected already encrypted, not in clear text.
         /// </summary>
-        [OperationContract, WebInvoke(Method = "GET")]
+        [OperationContract, WebInvoke(Method = "POST")]
         CQuickConfigResult TWS_RunQuickConfig(string companyName, string domainName, string pbxType, string pbxIpAddress, int dialingPlanInternalLength, string dialingPlanLocalCountryPrefix, string dialingPlanExternalPrefix, string dialingPlanInternationalPrefix, string username, string encryptedPassword);
 
         [OperationContract, WebInvoke(Method = "GET")]
