@@ -35,8 +35,8 @@ namespace TWS_Style
         }
 
         /// <summary>
-        /// Scans the current working directory, not necessarily the executable's folder, for files
-        /// matching "Style*.dll". Each class whose direct base type is ResourceDictionary becomes
+        /// Scans the program's own folder (not the current working directory) for files matching
+        /// "Style*.dll". Each class whose direct base type is ResourceDictionary becomes
         /// one CustomStyle, created with its parameterless constructor. Subclasses of those classes
         /// are skipped because BaseType is compared exactly. A load failure or a GetTypes failure
         /// in any one file propagates out of this method, and Styles then keeps its previous value.
@@ -46,7 +46,7 @@ namespace TWS_Style
         {
             var customStyles = new CustomStyles();
 
-            var dlls = Directory.GetFiles(".", "Style*.dll");
+            var dlls = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "Style*.dll");
 
             foreach (var dllfile in dlls)
             {
