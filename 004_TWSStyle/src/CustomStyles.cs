@@ -71,8 +71,7 @@ namespace TWS_Style
         /// <summary>
         /// Replaces the application's resources with those of the given style. Must run where
         /// Application.Current is available and on its UI thread. A null style, or any other
-        /// failure, ends in the empty catch and leaves the application partly restyled with no
-        /// error reported.
+        /// failure, leaves the application partly restyled and reaches the caller as an exception.
         /// </summary>
         public static void ActivateStyle(CustomStyle style)
         {
@@ -80,8 +79,7 @@ namespace TWS_Style
             {
                 // Clear removes every application-level resource, including the "Images" entry and
                 // the implicit Image style from a previous activation, so the two Add calls below
-                // do not hit duplicate keys. Without it, a second activation would throw on Add
-                // and be swallowed by the catch.
+                // do not hit duplicate keys. Without it, a second activation would throw on Add.
                 Application.Current.Resources.Clear();
                 Application.Current.Resources.MergedDictionaries.Clear();
                 // The chosen style's dictionary becomes the only merged dictionary, so keys from a
@@ -209,6 +207,7 @@ namespace TWS_Style
             }
             catch (Exception)
             {
+                throw;
             }
         }
     }
