@@ -22,6 +22,15 @@ namespace TWS_Constants
 
         void onServerConnection(object state)
         {     
+            try
+            {
+                _server.EndWaitForConnection((IAsyncResult)state);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Disposed before any client connected: there is no message to read.
+                return;
+            }
             // Closing the reader also closes the server stream, so no further connection can be
             // accepted.
             var reader = new StreamReader(_server);
@@ -33,7 +42,10 @@ namespace TWS_Constants
 
         public void Dispose()
         {
-            _server.Disconnect();
+            // Once the message is read the stream is already closed, and before a client
+            // connects there is nothing to disconnect.
+            if (_server.IsConnected)
+                _server.Disconnect();
             _server.Dispose();
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.IO.Pipes;
+using System.Reflection;
 using System.Threading;
 using TWS_Constants;
 using Xunit;
@@ -21,7 +23,22 @@ namespace TWS.Tests.TWSConstants
 
                 Assert.True(done.WaitOne(20000));
                 Assert.Equal("hello pipe", received);
+
+                // Once the message is read the server closes its stream; disposing then succeeds.
+                var pipe = (NamedPipeServerStream)typeof(CNamedPipe).GetField("_server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+                Assert.True(SpinWait.SpinUntil(() => !pipe.IsConnected, 20000));
+                server.Dispose();
             }
+        }
+
+        [Fact]
+        public void Dispose_BeforeAnyClient_ReleasesThePipe()
+        {
+            string name = "tws_pipe_" + Guid.NewGuid().ToString("N");
+            new CNamedPipe(name).Dispose();
+
+            // The name is free again: a second server on it would fail while the first held it.
+            new CNamedPipe(name).Dispose();
         }
     }
 }
