@@ -39,8 +39,11 @@ namespace TWS_Context
                     {
                         if (_database == null)
                         {
-                            _database = new CDatabaseMongo();
-                            _database.Initialize( _databaseConnectionString );
+                            // Published only once initialised: a reader that skips the lock never
+                            // gets a database without its connection.
+                            IDatabase database = new CDatabaseMongo();
+                            database.Initialize( _databaseConnectionString );
+                            _database = database;
                         }
                     }
                 }
