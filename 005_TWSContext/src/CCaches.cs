@@ -127,6 +127,9 @@ namespace TWS_Context
         public CDomainsByCompanyCache()
         {
             subscribeToUpdate(EUpdateWhat.CloudCompanyDeleted);
+            // A domain notice names the domain, not its company: every company's list is read again.
+            CContext.Controllers.Update.Subscribe(EUpdateWhat.Domain, k => this.onExpiration(null));
+            CContext.Controllers.Update.Subscribe(EUpdateWhat.DomainDeleted, k => this.onExpiration(null));
         }
 
         //fonctions protegees

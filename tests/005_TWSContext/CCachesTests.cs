@@ -99,6 +99,24 @@ namespace TWS.Tests.TWSContext
         }
 
         [Fact]
+        public void DomainsByCompany_IsReadAgain_WhenADomainIsAddedOrRemoved()
+        {
+            var guidCompany = CContextSetup.NewGuid();
+            var guidDomain1 = CContextSetup.NewGuid();
+            var guidDomain2 = CContextSetup.NewGuid();
+            CContext.Database.Save(new CCloudDomain() { Guid = guidDomain1, CompanyGuid = guidCompany });
+            Assert.Equal(new[] { guidDomain1 }, CContext.Caches.DomainsByCompany.Get(guidCompany));
+
+            CContext.Database.Save(new CCloudDomain() { Guid = guidDomain2, CompanyGuid = guidCompany });
+            update.Publish(EUpdateWhat.Domain, guidDomain2);
+            Assert.Equal(new[] { guidDomain1, guidDomain2 }, CContext.Caches.DomainsByCompany.Get(guidCompany));
+
+            CContext.Database.Save(new CCloudDomain() { Guid = guidDomain1, CompanyGuid = CContextSetup.NewGuid() });
+            update.Publish(EUpdateWhat.DomainDeleted, guidDomain1);
+            Assert.Equal(new[] { guidDomain2 }, CContext.Caches.DomainsByCompany.Get(guidCompany));
+        }
+
+        [Fact]
         public void AnUpdateWithoutKey_EmptiesTheCache()
         {
             var guid = CContextSetup.NewGuid();
