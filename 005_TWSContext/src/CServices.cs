@@ -88,7 +88,14 @@ namespace TWS_Context
 
                     if (_servicesCache[serviceType].ContainsKey(guidDomainOrCompany))
                     {
-                        return (T)_servicesCache[serviceType][guidDomainOrCompany];
+                        var cached = (ICommunicationObject)_servicesCache[serviceType][guidDomainOrCompany];
+                        if (cached.State != CommunicationState.Faulted)
+                        {
+                            return (T)cached;
+                        }
+                        // A faulted client can make no more calls: a new one takes its place.
+                        cached.Abort();
+                        _servicesCache[serviceType].Remove(guidDomainOrCompany);
                     }
 
 
