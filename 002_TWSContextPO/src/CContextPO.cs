@@ -1,5 +1,7 @@
+using System;
 using TWS_Interface;
 using TWS_Interface.Controllers;
+using TWS_Logger;
 
 namespace TWS_ContextPO
 {
@@ -92,9 +94,9 @@ namespace TWS_ContextPO
         {
             get
             {
-                // Only this getter swallows factory exceptions. It returns null, and construction
-                // is retried on the next read, while the other getters let the exception reach the
-                // caller.
+                // Only this getter catches factory exceptions. It logs them and returns null, and
+                // construction is retried on the next read, while the other getters let the
+                // exception reach the caller.
                 try
                 {
                     if (_search == null)
@@ -102,7 +104,7 @@ namespace TWS_ContextPO
                         _search = _factory.BuildSearchController();
                     }
                 }
-                catch { }
+                catch (Exception ex) { CLogger.Error(ex); }
 
                 return _search;
             }
