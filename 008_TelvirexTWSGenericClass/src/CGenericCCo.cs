@@ -112,6 +112,12 @@ namespace Telvirex.TWS.GenericClass
             {
               ret = 0;
             }
+
+            // The pair rule, when it applies, decides alone.
+            if (ret > -1)
+            {
+              return ret;
+            }
           }
 
           // 2 connections in my CallID, but none active
@@ -160,7 +166,7 @@ namespace Telvirex.TWS.GenericClass
               }
               else if (ccos[i].m_Connections[j] != null &&
                   GetTopPriorityActiveConnectionStateForSupervisionEvent(GetConnState(conn.m_currentState, conn.m_connectionDirection),
-                                                            GetConnState(ccos[i].m_Connections[j].m_currentState, ccos[i].m_Connections[j].m_connectionDirection)) != conn.m_currentState)
+                                                            GetConnState(ccos[i].m_Connections[j].m_currentState, ccos[i].m_Connections[j].m_connectionDirection)) != GetConnState(conn.m_currentState, conn.m_connectionDirection))
               {
                 conn = ccos[i].m_Connections[j];
               }
@@ -264,9 +270,8 @@ namespace Telvirex.TWS.GenericClass
       int i = -1;
 
       i = GetIndexOfActiveConnection(cco);
-      if (i > -1)
+      if (i > -1 && cco.m_Connections[i] != null)
       {
-        // For a single-slot call the slot may be null, which makes this throw.
         state = cco.m_Connections[i].m_currentState;
       }
 
@@ -368,9 +373,9 @@ namespace Telvirex.TWS.GenericClass
               connectedConnection++;
             }
 
-            // Once false this stays false, so a slot checked before any Initiated one makes this
-            // false.
-            nothingHeldState &= (connectedConnection > 0 && cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.CallStateEstablished);
+            // The first Initiated slot itself keeps this true. Once false this stays false, so a
+            // slot checked before any Initiated one makes this false.
+            nothingHeldState &= ((possibleHeldConnection == i && connectedConnection == 1) || (connectedConnection > 0 && cco.m_Connections[i] != null && cco.m_Connections[i].m_currentState == EConnectionState.CallStateEstablished));
           }
 
           if (nothingHeldState && possibleHeldConnection != -1 && ret == -1)

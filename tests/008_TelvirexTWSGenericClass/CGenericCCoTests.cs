@@ -38,6 +38,21 @@ namespace TWS.Tests.TelvirexTWSGenericClass
         }
 
         [Fact]
+        public void InitiatedAndRinging_TheInitiatedSlotIsActiveInEitherOrder()
+        {
+            Assert.Equal(0, CGenericCCo.GetIndexOfActiveConnection(Call(EConnectionState.CallStateInitiated, EConnectionState.CallStateAlerting)));
+        }
+
+        [Fact]
+        public void SingleEmptySlot_HasNoActiveState()
+        {
+            CGenericCCo cco = new CGenericCCo();
+            cco.m_Connections = new CGenericConnection[1];
+
+            Assert.Equal(EConnectionState.CallStateNone, CGenericCCo.GetActiveConnectionState(cco));
+        }
+
+        [Fact]
         public void NoHeldSlot_GivesNoHeldConnection()
         {
             CGenericCCo cco = Call(EConnectionState.CallStateEstablished, EConnectionState.CallStateAlerting);
@@ -53,6 +68,12 @@ namespace TWS.Tests.TelvirexTWSGenericClass
         {
             Assert.True(CGenericCCo.IsOnLikelyHeldState(Call(EConnectionState.CallStateInitiated, EConnectionState.CallStateEstablished)));
             Assert.True(CGenericCCo.IsOnLikelyHeldState(Call(EConnectionState.CallStateEstablished, EConnectionState.CallStateHeld)));
+        }
+
+        [Fact]
+        public void LikelyHeld_AnInitiatedSlotFollowedByAConnectedOne()
+        {
+            Assert.Equal(0, CGenericCCo.GetIndexOfLikelyHeldConnection(Call(EConnectionState.CallStateInitiated, EConnectionState.CallStateEstablished)));
         }
 
         [Fact]
@@ -73,6 +94,17 @@ namespace TWS.Tests.TelvirexTWSGenericClass
 
             Assert.Equal("r", CGenericCCo.GetActiveConnectionForSupervisionEvent(new[] { connected, ringing }).m_connectionId);
             Assert.Null(CGenericCCo.GetActiveConnectionForSupervisionEvent(null));
+        }
+
+        [Fact]
+        public void SupervisionEvent_AnIncomingRingKeepsItsRankBeforeAHeldCall()
+        {
+            CGenericCCo ringing = new CGenericCCo();
+            ringing.m_Connections[0] = new CGenericConnection() { m_connectionId = "in", m_currentState = EConnectionState.CallStateAlerting, m_connectionDirection = EConnectionDirection.ConnectionDirectionIncoming };
+            CGenericCCo held = new CGenericCCo();
+            held.m_Connections[0] = new CGenericConnection() { m_connectionId = "h", m_currentState = EConnectionState.CallStateHeld, m_connectionDirection = EConnectionDirection.ConnectionDirectionOutgoing };
+
+            Assert.Equal("in", CGenericCCo.GetActiveConnectionForSupervisionEvent(new[] { ringing, held }).m_connectionId);
         }
     }
 }
