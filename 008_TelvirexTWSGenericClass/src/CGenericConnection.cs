@@ -1262,9 +1262,10 @@ namespace Telvirex.TWS.GenericClass
                                 genericConnexion.p_genericQueueSpeakers[0].m_needUpdate = false;
                                 ClTrace.WriteLine("UpdateQueueSpeaker Send: {0}-{1}", genericConnexion.m_deviceNumber, genericConnexion.p_genericQueueSpeakers[0].m_rawUserNumber);
                                 // The queue copy decides whether this branch runs, but the contact
-                                // resolved is the ordinary speaker 0.
+                                // resolved is the ordinary speaker 0, when there is one.
                                 CContact cp = genericConnexion.p_genericSpeakers != null && genericConnexion.p_genericSpeakers.Length > 0 ? genericConnexion.p_genericSpeakers[0] : null;
-                                CContext.Controllers.Contacts.Resolve(ref cp, genericConnexion.p_genericSpeakers[0].m_publicUserNumber, genericConnexion.m_userGuid, genericConnexion.m_domainGuid);
+                                if (cp != null)
+                                    CContext.Controllers.Contacts.Resolve(ref cp, genericConnexion.p_genericSpeakers[0].m_publicUserNumber, genericConnexion.m_userGuid, genericConnexion.m_domainGuid);
 
                                 if (cp != null && cp.PersonGuid == null)
                                 {
@@ -1310,7 +1311,7 @@ namespace Telvirex.TWS.GenericClass
                             }
                             else
                             {
-                                if (genericConnexion.p_genericSpeakers != null && genericConnexion.p_genericSpeakers.Length > 0)
+                                if (genericConnexion.p_genericSpeakers != null && genericConnexion.p_genericSpeakers.Length > 0 && genericConnexion.p_genericSpeakers[0] != null)
                                 {
                                     genericConnexion.p_genericSpeakers[0].m_needUpdate = false;
                                 }

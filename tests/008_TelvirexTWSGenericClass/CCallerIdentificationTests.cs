@@ -69,6 +69,21 @@ namespace TWS.Tests.TelvirexTWSGenericClass
         }
 
         [Fact]
+        public void QueueCallWhoseFirstPartyLeft_StillResolvesTheRedirectingParty()
+        {
+            CContact carl = CCallSetup.StoreContact(_domain, "Carl", "Dahl", "0655555555");
+            CGenericConnection conn = CCallSetup.Ringing(_domain, _user, EConnectionDirection.ConnectionDirectionIncoming, "0611111111");
+            conn.m_queueGuid = CCallSetup.NewGuid();
+            conn.genericLastRedirectedUser = new CGenericUser(_domain, EConnectionDirection.ConnectionDirectionIncoming, "0655555555");
+            conn.setSpeakerNull(0);
+
+            CGenericConnection.updateQueueSpeakerInfo(conn);
+
+            Assert.Equal(carl.PersonGuid, conn.genericLastRedirectedUser.PersonGuid);
+            Assert.False(conn.genericLastRedirectedUser.m_needUpdate);
+        }
+
+        [Fact]
         public void AnonymousCaller_IsShownAsStars_AndItsOutgoingCallIsNotLogged()
         {
             CGenericConnection conn = CCallSetup.Ringing(_domain, _user, EConnectionDirection.ConnectionDirectionOutgoing, null);
