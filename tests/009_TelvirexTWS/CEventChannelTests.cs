@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using DorsaLix;
 using Telvirex.TWS.GenericClass;
 using Telvirex.TWS.Server.SocketsEx;
 using TWS_Constants;
@@ -112,6 +113,64 @@ namespace TWS.Tests.TelvirexTWS
                 socketServer.Stop();
             }
         }
+        [Fact]
+        public void UnreadableMessageIsSkippedAndLaterEventsStillArrive()
+        {
+            C009TestHost.Init();
+            int port = C009TestHost.FreePort();
+            CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
+            CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
+            SocketServer socketServer = StartServer(server, port);
+            SocketClient socketClient = StartClient(client, port);
+            try
+            {
+                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                server.sendData(System.Text.Encoding.UTF8.GetBytes("<notAnEvent/>"));
+                server.sendGenericEvent(CallEvent("call-5"), true);
+                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
+                Assert.Equal("call-5", Events()[0].genericCallEvent[0].m_ccoId);
+            }
+            finally
+            {
+                socketClient.Stop();
+                socketServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void SentCallEventCarriesNoPasswordsBehindAnEmptySlot()
+        {
+            C009TestHost.Init();
+            int port = C009TestHost.FreePort();
+            CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
+            CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
+            SocketServer socketServer = StartServer(server, port);
+            SocketClient socketClient = StartClient(client, port);
+            CGenericEvent genericEvent = CallEvent("call-6");
+            CGenericConnection conn = new CGenericConnection() { m_connectionId = "conn-6" };
+            CGenericUser party = new CGenericUser("domain-1", EConnectionDirection.ConnectionDirectionIncoming, "201");
+            party.UserInfos = new CUserInfos { Username = "bob", Password = "secret" };
+            party.Devices = new List<CDevice> { null, new CDevice { Number = "201", Pass = "sip-secret" } };
+            conn.m_Users[0] = party;
+            // slot 0 empty, the party's connection in slot 1
+            genericEvent.genericCallEvent[0].m_Connections[1] = conn;
+            try
+            {
+                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                server.sendGenericEvent(genericEvent, true);
+                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
+                CGenericUser received = Events()[0].genericCallEvent[0].m_Connections.Single(c => c != null).m_Users[0];
+                Assert.Equal("bob", received.UserInfos.Username);
+                Assert.Null(received.UserInfos.Password);
+                Assert.Null(received.Devices.Single(d => d != null).Pass);
+            }
+            finally
+            {
+                socketClient.Stop();
+                socketServer.Stop();
+            }
+        }
+
         [Fact]
         public void TooLongMessageIsDroppedAndTheConnectionKept()
         {

@@ -312,14 +312,14 @@ namespace Telvirex.TWS.GenericClass
                         Event(genericEvent);
                     }
                 }
-                // Re-armed after every message, including ignored and empty ones. If
-                // deserialization throws, this call is skipped and receiving on this connection
-                // stops.
+                // Re-armed after every message, including ignored and empty ones, and by the catch
+                // below when deserialization or the delegate throws.
                 e.Connection.BeginReceive();
             }
             catch (Exception ex)
             {
                 CLogger.Error(ex);
+                e.Connection.BeginReceive();
                 // Only when deserialization failed is the raw buffer logged as text. A failure
                 // inside the delegate leaves genericEvent set, so nothing extra is logged.
                 if (genericEvent == null)
@@ -517,6 +517,9 @@ namespace Telvirex.TWS.GenericClass
                     {
                         foreach (CDevice device in user.Devices)
                         {
+                            if (device == null)
+                                continue;
+
                             if (device.AdminPassword != null)
                                 device.AdminPassword = null;
 
@@ -784,10 +787,11 @@ namespace Telvirex.TWS.GenericClass
                                 {
                                     if (gcco.m_Connections != null && gcco.m_Connections.Length > 0)
                                     {
-                                        // Connection entries are not null-checked. A null entry
-                                        // throws, and the whole cleanup stops at that point.
+                                        // Empty connection slots are skipped.
                                         foreach (CGenericConnection gconn in gcco.m_Connections)
                                         {
+                                            if (gconn == null)
+                                                continue;
                                             gconn.genericCalledUser = CleanContactCollections(gconn.genericCalledUser);
                                             gconn.genericForwardedUser = CleanContactCollections(gconn.genericForwardedUser);
                                             gconn.genericLastRedirectedUser = CleanContactCollections(gconn.genericLastRedirectedUser);
