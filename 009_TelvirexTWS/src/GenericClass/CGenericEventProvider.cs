@@ -204,14 +204,15 @@ namespace Telvirex.TWS.GenericClass
         #region PollingManagement
 
         /// <summary>
-        /// Runs on a thread-pool thread. m_connection can become null between the check and the
-        /// send, because OnDisconnected clears it without locking.
+        /// Runs on a thread-pool thread. OnDisconnected clears m_connection without locking, so the
+        /// connection is read once.
         /// </summary>
         private void PollingTimerCallBack(object timer)
         {
-            if ((m_polling != null) && (m_connection != null))
+            ISocketConnection connection = m_connection;
+            if ((m_polling != null) && (connection != null))
             {
-                m_connection.BeginSend(m_polling);
+                connection.BeginSend(m_polling);
             }
         }
 
@@ -370,13 +371,11 @@ namespace Telvirex.TWS.GenericClass
                 _isConnected = false;
                 if ((e != null) && (e.Connection != null))
                 {
-                    // The null check on e.Connection does not cover LocalEndPoint or Host. If
-                    // either is null this throws, and the catch skips the timer stop and the
-                    // reconnect below.
+                    // Host and LocalEndPoint may be null (a connection that never connected).
                     CLogger.Info("socketId={0} ip={1}:{2} - disconnected? " + e.Connection.CompletelyDisconnected.ToString(),
-                        e.Connection.Host.SocketId.ToString(),
-                            e.Connection.LocalEndPoint.Address.ToString(),
-                                e.Connection.LocalEndPoint.Port.ToString());
+                        e.Connection.Host?.SocketId.ToString(),
+                            e.Connection.LocalEndPoint?.Address.ToString(),
+                                e.Connection.LocalEndPoint?.Port.ToString());
                 }
                 if (m_polling != null)
                 {
@@ -409,8 +408,8 @@ namespace Telvirex.TWS.GenericClass
                             _countReconnectionList[e.Connection.ConnectionId] = nbreco + 1;
                             CLogger.Info("Reconnect connId={0} ip={1}:{2} - waited {3}ms before beginReconnect now",
                                 e.Connection.ConnectionId,
-                                e.Connection.LocalEndPoint.Address.ToString(),
-                                e.Connection.LocalEndPoint.Port.ToString(),
+                                e.Connection.LocalEndPoint?.Address.ToString(),
+                                e.Connection.LocalEndPoint?.Port.ToString(),
                                 nbreco * nbreco * 5000);
                         }
                         lConnection.BeginReconnect();
