@@ -106,6 +106,42 @@ namespace TWS.Tests.TelvirexTWS
 
             Assert.Equal(EError.ER_Failure, monitor.WebStartCTIMonitorByToken(token.Guid, "TWS-CAL"));
             Assert.True(Task.Run(() => monitor.WebStopVTIMonitor("TWS-CAL", "201", "127.0.0.1", 1)).Wait(20000));
+            Assert.Equal(EError.ER_Failure, monitor.WebStopCTIMonitorByToken(token.Guid, "TWS-CAL"));
+            Assert.True(Task.Run(() => monitor.WebStopVTIMonitor("TWS-CAL", "201", "127.0.0.1", 1)).Wait(20000));
+        }
+
+        [Fact]
+        public void AContactWithoutUserInfoIsStartedAndStopped()
+        {
+            C009TestHost.Init();
+            CTestMonitor monitor = new CTestMonitor();
+            monitor.SetRunning();
+            CContact contact = new CContact { Guid = Guid.NewGuid().ToString() };
+            CDevice phone = new CDevice { Number = "201" };
+
+            Assert.Equal(EError.ER_None, monitor.WebStartCTIMonitorUserOneDevice(contact, phone));
+            Assert.NotNull(monitor.GetDevice("201"));
+            Assert.Equal(EError.ER_None, monitor.WebStopCTIMonitorUserOneDevice(contact, phone));
+            Assert.Null(monitor.GetDevice("201"));
+        }
+
+        [Fact]
+        public void UpdatingAUserStopsOnlyTheDevicesItNoLongerHas()
+        {
+            C009TestHost.Init();
+            CTestMonitor monitor = new CTestMonitor();
+            CContact user = new CContact { Guid = Guid.NewGuid().ToString(), Devices = new List<CDevice> { new CDevice { Number = "201" } } };
+            CContext.Database.Save<CContact>(user);
+            CTestDevice kept = monitor.AddDevice("201");
+            CTestDevice removed = monitor.AddDevice("202");
+            kept.m_UserGuid = user.Guid;
+            removed.m_UserGuid = user.Guid;
+
+            Assert.Equal(EError.ER_None, monitor.StopUserMonitor(user.Guid, true));
+            Assert.Equal(new[] { "stop" }, removed.Requests);
+            Assert.Null(monitor.GetDevice("202"));
+            Assert.Empty(kept.Requests);
+            Assert.Same(kept, monitor.GetDevice("201"));
         }
 
         [Fact]

@@ -1108,14 +1108,14 @@ namespace Telvirex.TWS.GenericClass
 				TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebStartCTIMonitorUserOneDevice()-> user null or user not enabled");
 				return TWS_Constants.EError.ER_REQUEST_CANT_BE_DONE;
 			}
-			TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebStartCTIMonitorUserOneDevice()->Enter {0}", user.UserInfos.Username);
+			TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebStartCTIMonitorUserOneDevice()->Enter {0}", user.UserInfos?.Username);
 
 			try
 			{
 				bool bStart = false;
 				bool bVirtualSipSet = false;
 
-				TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->virtualSipDevice.Contains()-> {0}", user.UserInfos.Username);
+				TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->virtualSipDevice.Contains()-> {0}", user.UserInfos?.Username);
 
 				// A pending virtual SIP registration for this number is consumed here, so the
 				// background register thread will not register it again.
@@ -1130,17 +1130,17 @@ namespace Telvirex.TWS.GenericClass
 
 				if (iDevice == null)
 				{
-					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->Devices.createDevice()-> {0}", user.UserInfos.Username);
+					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->Devices.createDevice()-> {0}", user.UserInfos?.Username);
 					CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
 					iDevice = Devices.createDevice(user, device, m_domain, ref genericApplication);
 					bStart = true;
 				}
 				else
 				{
-					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->iDevice.getMyProperties()-> {0}", user.UserInfos.Username);
+					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->iDevice.getMyProperties()-> {0}", user.UserInfos?.Username);
 					iDevice.getMyProperties();
 				}
-				TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->iDevice.ResetConnections()-> {0}", user.UserInfos.Username);
+				TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->iDevice.ResetConnections()-> {0}", user.UserInfos?.Username);
 
 				if (m_autoResetConnection)
 				{
@@ -1159,12 +1159,12 @@ namespace Telvirex.TWS.GenericClass
 					iDevice.m_DeviceType ==  TWS_Constants.EServiceDeviceType.EST_LCS ||
 					iDevice.m_LastError != TWS_Constants.EServerError.SE_ServicesDown) // Restart always for LCS
 				{
-					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->StartMonitor()-> {0}", user.UserInfos.Username);
+					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->StartMonitor()-> {0}", user.UserInfos?.Username);
 					currentStartMonitor = iDevice.m_Device;
 					(this as IGenericMonitor).StartMonitor(iDevice);
 				} else
 				{
-					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->WebClientSendServerErrorEvent()-> {0}", user.UserInfos.Username);
+					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->WebClientSendServerErrorEvent()-> {0}", user.UserInfos?.Username);
 					cDevice.WebClientSendServerErrorEvent(cDevice.m_LastError);
 					if (iDevice.m_LastError == TWS_Constants.EServerError.SE_ServicesDown)
 					{
@@ -1212,7 +1212,7 @@ namespace Telvirex.TWS.GenericClass
 				writeException(ex, "WebStartCTIMonitorUserOneDevice()", device.Number);
 				return TWS_Constants.EError.ER_Failure;
 			}
-			TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->Exit()-> {0}", user.UserInfos.Username);
+			TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->Exit()-> {0}", user.UserInfos?.Username);
 			return eReturn;
 		}
 
@@ -1308,7 +1308,7 @@ namespace Telvirex.TWS.GenericClass
 				TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebStopCTIMonitorUserOneDevice()-> user null");
 				return TWS_Constants.EError.ER_REQUEST_CANT_BE_DONE;
 			}
-			TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebStopCTIMonitorUserOneDevice()->Enter {0}", user.UserInfos.Username);
+			TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebStopCTIMonitorUserOneDevice()->Enter {0}", user.UserInfos?.Username);
 
 			try
 			{
@@ -1321,7 +1321,7 @@ namespace Telvirex.TWS.GenericClass
 				writeException(ex, "WebStopCTIMonitorUserOneDevice()", device.Number);
 				eReturn = TWS_Constants.EError.ER_Failure;
 			}
-			TWS_Logger.ClTrace.WriteLine("WebStopCTIMonitorUserOneDevice()->Exit()-> {0}", user.UserInfos.Username);
+			TWS_Logger.ClTrace.WriteLine("WebStopCTIMonitorUserOneDevice()->Exit()-> {0}", user.UserInfos?.Username);
 			return eReturn;
 		}
 
@@ -1394,7 +1394,7 @@ namespace Telvirex.TWS.GenericClass
 				TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebResetCTIMonitorUserOneDevice()-> user null");
 				return TWS_Constants.EError.ER_REQUEST_CANT_BE_DONE;
 			}
-			TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebResetCTIMonitorUserOneDevice()->Enter {0}", user.UserInfos.Username);
+			TWS_Logger.ClTrace.WriteLine("CGenericMonitor()" + "->" + "WebResetCTIMonitorUserOneDevice()->Enter {0}", user.UserInfos?.Username);
 
 			try
 			{
@@ -1405,7 +1405,7 @@ namespace Telvirex.TWS.GenericClass
 				writeException(ex, "WebResetCTIMonitorUserOneDevice()", device.Number);
 				eReturn = TWS_Constants.EError.ER_Failure;
 			}
-			TWS_Logger.ClTrace.WriteLine("WebResetCTIMonitorUserOneDevice()->Exit()-> {0}", user.UserInfos.Username);
+			TWS_Logger.ClTrace.WriteLine("WebResetCTIMonitorUserOneDevice()->Exit()-> {0}", user.UserInfos?.Username);
 			return eReturn;
 		}
 
@@ -2001,8 +2001,8 @@ namespace Telvirex.TWS.GenericClass
 		public TWS_Constants.EError StopUserMonitor(string szUserGuid, bool update=false)
 		{
 			// When update is true, a device is kept only if the user still lists its number and
-			// has some device on an unlinked or matching PBX link. update is reset to false on the
-			// first failing device and stays false for the remaining ones.
+			// has some device on an unlinked or matching PBX link; each device is checked on its
+			// own.
 			TWS_Constants.EError eRes = TWS_Constants.EError.ER_None;
 			try
 			{
@@ -2015,17 +2015,18 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice iDevice = (IGenericDevice)Devices.GetByIndex(i);
 						if (iDevice.m_UserGuid == szUserGuid)
 						{
+							bool bStop = !update;
 							if (update)
 							{
 								DorsaLix.CContact contact = (TWS_Context.CContext.Database.Queryable<DorsaLix.CContact>().Where(c => c.Guid == szUserGuid)).FirstOrDefault();
 								if (contact == null || contact.Devices == null || contact.Devices.Count == 0 || !contact.Devices.Any(d => d.Number == iDevice.m_Device) 
 									|| !contact.Devices.Any(d => string.IsNullOrEmpty(d.PbxLinkGuid) || d.PbxLinkGuid.ToLower() == iDevice.m_cpNumber.ToLower()))
 								{
-									update = false;
+									bStop = true;
 								}
 
 							}
-							if (!update)
+							if (bStop)
 							{
 								eRes = StopMonitor(iDevice);
 								Devices.Remove(iDevice.m_Device);
