@@ -57,9 +57,9 @@ namespace Telvirex.TWS.GenericClass
 		public bool m_bLogToExternalDB = false;
 
 		//Queue to manage incoming call logging
-		private Queue m_callLogQueue = new Queue();
-		private Queue m_speakerUpdateQueue = new Queue();
-		private Queue m_speakerQueueUpdateQueue = new Queue();
+		private Queue m_callLogQueue = Queue.Synchronized(new Queue());
+		private Queue m_speakerUpdateQueue = Queue.Synchronized(new Queue());
+		private Queue m_speakerQueueUpdateQueue = Queue.Synchronized(new Queue());
 
 		public void startCallLogThread()
 		{
@@ -91,8 +91,7 @@ namespace Telvirex.TWS.GenericClass
 				{
 					try
 					{
-						// The Queue is not synchronized, and producers enqueue from other threads
-						// without taking a lock.
+						// The Queue is synchronized: producers enqueue from other threads.
 						object element = m_callLogQueue.Dequeue();
 						if (element is CGenericConnection)
 						{
