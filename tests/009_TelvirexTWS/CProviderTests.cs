@@ -46,6 +46,22 @@ namespace TWS.Tests.TelvirexTWS
         }
 
         [Fact]
+        public void AnUpdatedGatewayLinkStillGoesThroughTheLocalGateway()
+        {
+            C009TestHost.Init();
+            CPbxLink link = Link(EPbxType.PBX_MITAI, 4000);
+            link.Ip = "127.0.0.2";
+            CTestProvider provider = new CTestProvider(link);
+            CPbxLink updated = Link(EPbxType.PBX_MITAI, 4000);
+            updated.Ip = "127.0.0.2";
+            updated.Capacity = 20;
+
+            Assert.False(provider.updateProperties(updated));
+            Assert.Equal("127.0.0.1", provider.m_pbxLink.Ip);
+            Assert.Equal(2556, provider.m_pbxLink.Port);
+        }
+
+        [Fact]
         public void ConnectsToThePbxAndStops()
         {
             C009TestHost.Init();

@@ -318,13 +318,19 @@ namespace Telvirex.TWS.Server
             bool ConnectionChanged = false;
             m_pbxLink = pbxLink;
 
-            if (m_pbxLink.PbxType == EPbxType.PBX_CISCO_TAPI_LEGACY)
+            // The same gateway as the constructor's: its settings, else the local default.
+            if (m_pbxLink.PbxType == EPbxType.PBX_CISCO_TAPI_LEGACY || m_pbxLink.PbxType == EPbxType.PBX_MITAI || m_pbxLink.PbxType == EPbxType.PBX_ASTERISK)
             {
+                string gateway = m_pbxLink.PbxType == EPbxType.PBX_CISCO_TAPI_LEGACY ? "Cisco" : (m_pbxLink.PbxType == EPbxType.PBX_MITAI ? "Mitai" : "Asterisk");
                 remoteIp = pbxLink.Ip;
                 remotePort = pbxLink.Port;
 
-                pbxLink.Ip = "127.0.0.1";
-                pbxLink.Port = 2555;
+                pbxLink.Ip = System.Configuration.ConfigurationManager.AppSettings[gateway + "ServerIp"] ?? "127.0.0.1";
+                pbxLink.Port = m_pbxLink.PbxType == EPbxType.PBX_CISCO_TAPI_LEGACY ? 2555 : (m_pbxLink.PbxType == EPbxType.PBX_MITAI ? 2556 : 2557);
+                if (System.Configuration.ConfigurationManager.AppSettings[gateway + "ServerPort"] != null)
+                {
+                    pbxLink.Port = System.Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings[gateway + "ServerPort"]);
+                }
             }
 
             m_Id = pbxLink.Guid;
