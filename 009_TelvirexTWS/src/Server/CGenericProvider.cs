@@ -790,7 +790,8 @@ namespace Telvirex.TWS.Server
             {
                 try
                 {
-                    IPAddress myipaddr = IPAddress.Parse("192.168.111.24");
+                    // The local address to receive on: the SipEd5LocalIp setting, else the default.
+                    IPAddress myipaddr = IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["SipEd5LocalIp"] ?? "192.168.111.24");
                     localEndPoint = new IPEndPoint(myipaddr, 5090);
 
                     // Binding the UDP client fails if the address is not local or the port is
