@@ -204,14 +204,15 @@ namespace Telvirex.TWS.GenericClass
         #region PollingManagement
 
         /// <summary>
-        /// Runs on a thread-pool thread. m_connection can become null between the check and the
-        /// send, because OnDisconnected clears it without locking.
+        /// Runs on a thread-pool thread. OnDisconnected clears m_connection without locking, so the
+        /// connection is read once.
         /// </summary>
         private void PollingTimerCallBack(object timer)
         {
-            if ((m_polling != null) && (m_connection != null))
+            ISocketConnection connection = m_connection;
+            if ((m_polling != null) && (connection != null))
             {
-                m_connection.BeginSend(m_polling);
+                connection.BeginSend(m_polling);
             }
         }
 
@@ -312,14 +313,14 @@ namespace Telvirex.TWS.GenericClass
                         Event(genericEvent);
                     }
                 }
-                // Re-armed after every message, including ignored and empty ones. If
-                // deserialization throws, this call is skipped and receiving on this connection
-                // stops.
+                // Re-armed after every message, including ignored and empty ones, and by the catch
+                // below when deserialization or the delegate throws.
                 e.Connection.BeginReceive();
             }
             catch (Exception ex)
             {
                 CLogger.Error(ex);
+                e.Connection.BeginReceive();
                 // Only when deserialization failed is the raw buffer logged as text. A failure
                 // inside the delegate leaves genericEvent set, so nothing extra is logged.
                 if (genericEvent == null)
@@ -370,13 +371,11 @@ namespace Telvirex.TWS.GenericClass
                 _isConnected = false;
                 if ((e != null) && (e.Connection != null))
                 {
-                    // The null check on e.Connection does not cover LocalEndPoint or Host. If
-                    // either is null this throws, and the catch skips the timer stop and the
-                    // reconnect below.
+                    // Host and LocalEndPoint may be null (a connection that never connected).
                     CLogger.Info("socketId={0} ip={1}:{2} - disconnected? " + e.Connection.CompletelyDisconnected.ToString(),
-                        e.Connection.Host.SocketId.ToString(),
-                            e.Connection.LocalEndPoint.Address.ToString(),
-                                e.Connection.LocalEndPoint.Port.ToString());
+                        e.Connection.Host?.SocketId.ToString(),
+                            e.Connection.LocalEndPoint?.Address.ToString(),
+                                e.Connection.LocalEndPoint?.Port.ToString());
                 }
                 if (m_polling != null)
                 {
@@ -409,8 +408,8 @@ namespace Telvirex.TWS.GenericClass
                             _countReconnectionList[e.Connection.ConnectionId] = nbreco + 1;
                             CLogger.Info("Reconnect connId={0} ip={1}:{2} - waited {3}ms before beginReconnect now",
                                 e.Connection.ConnectionId,
-                                e.Connection.LocalEndPoint.Address.ToString(),
-                                e.Connection.LocalEndPoint.Port.ToString(),
+                                e.Connection.LocalEndPoint?.Address.ToString(),
+                                e.Connection.LocalEndPoint?.Port.ToString(),
                                 nbreco * nbreco * 5000);
                         }
                         lConnection.BeginReconnect();
@@ -517,6 +516,9 @@ namespace Telvirex.TWS.GenericClass
                     {
                         foreach (CDevice device in user.Devices)
                         {
+                            if (device == null)
+                                continue;
+
                             if (device.AdminPassword != null)
                                 device.AdminPassword = null;
 
@@ -784,10 +786,11 @@ namespace Telvirex.TWS.GenericClass
                                 {
                                     if (gcco.m_Connections != null && gcco.m_Connections.Length > 0)
                                     {
-                                        // Connection entries are not null-checked. A null entry
-                                        // throws, and the whole cleanup stops at that point.
+                                        // Empty connection slots are skipped.
                                         foreach (CGenericConnection gconn in gcco.m_Connections)
                                         {
+                                            if (gconn == null)
+                                                continue;
                                             gconn.genericCalledUser = CleanContactCollections(gconn.genericCalledUser);
                                             gconn.genericForwardedUser = CleanContactCollections(gconn.genericForwardedUser);
                                             gconn.genericLastRedirectedUser = CleanContactCollections(gconn.genericLastRedirectedUser);
