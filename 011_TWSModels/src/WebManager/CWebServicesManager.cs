@@ -31,7 +31,9 @@ namespace TWS_Models.WebManager
 			{
 				lock( locker ) //VERY IMPORTANT TO RETURN THE SAME INSTANCE WHEN MANY THREADS ARE SIMULTANEOUSLY CREATED
 				{
-					if ( _instance == null )
+					// Rules is made last: a manager without it is one whose constructor failed, and it
+					// is made again rather than kept.
+					if ( _instance == null || _instance.Rules == null )
 					{
 						_instance = new CWebServicesManager();
 					}
