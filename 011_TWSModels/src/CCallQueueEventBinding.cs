@@ -98,7 +98,7 @@ namespace TWS_Models
             get
             {
                 // True once CreatedOn is later than DateTime.MinValue. Refresh sets that date.
-                return (m_Users != null && ((CContact)m_Users[0]).CreatedOn > DateTime.MinValue);
+                return (m_Users[0] != null && ((CContact)m_Users[0]).CreatedOn > DateTime.MinValue);
             }
             // The value is ignored. It comes from CreatedOn; this setter only tells the screen to
             // re-read it.
