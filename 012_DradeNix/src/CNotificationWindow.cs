@@ -288,8 +288,9 @@ namespace DradeNix
                         // Content to be a UserControl; otherwise the exception reaches onError.
                         Animate.Start((System.Windows.Controls.UserControl)toaster.Window.Content, Window.OpacityProperty);
 
-                        // Closes the window after 300 ms whichever way the fade goes.
-                        // doubleAnimationCompleted may also close it once the fade ends.
+                        // Closes the window after 300 ms whichever way the fade goes, unless
+                        // doubleAnimationCompleted has closed it first: each one closes it, and
+                        // raises Closed, only while it is still open.
                         DispatcherTimer timer = new DispatcherTimer
                         { Interval = new TimeSpan(0, 0, 0, 0, 300) };
                         timer.Tick += (sender, e) =>
@@ -298,6 +299,9 @@ namespace DradeNix
 
                             lock (locker)
                             {
+                                if (!_openedToaster.Contains(toaster))
+                                    return;
+
                                 toaster.Window.Close();
 
                                 if (Closed != null)
@@ -423,8 +427,8 @@ namespace DradeNix
             finally
             {
                 // Pending opens are replayed before pending closes, each one in arrival order. A
-                // replayed Close can set isClosingWindow again and send later items back into the
-                // queue.
+                // replayed Close that starts closing a window sets isClosingWindow again; the
+                // later closes then stay queued until that window is closed.
                 if (isClosingWindow == true)
                 {
                     isClosingWindow = false;
@@ -434,7 +438,7 @@ namespace DradeNix
                         Open(pendingNotification.Dequeue());
                     }
 
-                    while (pendingClosingNotification.Count > 0)
+                    while (pendingClosingNotification.Count > 0 && isClosingWindow == false)
                     {
                         Close(pendingClosingNotification.Dequeue());
                     }
@@ -448,6 +452,9 @@ namespace DradeNix
             lock (locker)
             {
                 CNotificationToaster toaster = (CNotificationToaster)e.UserState;
+                if (!_openedToaster.Contains(toaster))
+                    return;
+
                 toaster.Window.Close();
 
                 if (Closed != null)
