@@ -284,9 +284,8 @@ namespace DradeNix
 
                         MyDoubleAnimation Animate = new MyDoubleAnimation(1, 0, new TimeSpan(0, 0, 0, 0, 500), toaster);
                         Animate.Completed += doubleAnimationCompleted;
-                        // Fades the content's opacity from 1 to 0 over 500 ms. The cast requires
-                        // Content to be a UserControl; otherwise the exception reaches onError.
-                        Animate.Start((System.Windows.Controls.UserControl)toaster.Window.Content, Window.OpacityProperty);
+                        // Fades the content's opacity from 1 to 0 over 500 ms.
+                        Animate.Start((UIElement)toaster.Window.Content, Window.OpacityProperty);
 
                         // Closes the window after 300 ms whichever way the fade goes, unless
                         // doubleAnimationCompleted has closed it first: each one closes it, and

@@ -36,7 +36,7 @@ namespace DradeNix
             }
         }
 
-        public void Start(UserControl control, DependencyProperty property)
+        public void Start(UIElement control, DependencyProperty property)
         {
             control.BeginAnimation(property, _doubleAnimation);
         }
