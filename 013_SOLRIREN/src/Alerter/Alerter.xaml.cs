@@ -145,7 +145,7 @@ namespace SOLRIREN.Alerter
                             CLogger.Info("before replace URL=" + url);
 
                             url = replaceTags(url, person, connection, true);
-                            exe = replaceTags(exe, person, connection, true);
+                            exe = AlerterBuilder.replaceCommandLineTags(exe, person, connection);
 
                             CLogger.Info("after replace URL=" + url + " / IsWellFormed=" + Uri.IsWellFormedUriString(url, UriKind.Absolute));
 
@@ -286,7 +286,7 @@ namespace SOLRIREN.Alerter
                         param = string.Empty;
 
                         for (int i = 1; i < arg.Length; i++)
-                            param += arg[i] + " ";
+                            param += AlerterBuilder.quoteArgument(arg[i]) + " ";
 
                         param = param.Trim();
                     }

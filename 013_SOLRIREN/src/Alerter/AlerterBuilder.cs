@@ -315,7 +315,7 @@ namespace SOLRIREN.Alerter {
         /// out empty, because one of its tags had no value, the whole command becomes empty and no
         /// program is started.
         /// </summary>
-        private static string replaceCommandLineTags(string commandLine, CContact person, ICallBinding connection) {
+        internal static string replaceCommandLineTags(string commandLine, CContact person, ICallBinding connection) {
             // A blank or null command line goes through replaceTags only, which hands it back
             // unchanged apart from a trim.
             if (string.IsNullOrWhiteSpace(commandLine)) {
@@ -339,7 +339,7 @@ namespace SOLRIREN.Alerter {
         /// it back unchanged. An argument with no space, tab, newline, vertical tab or quote is
         /// returned as is. An empty argument is always quoted, so it is not lost.
         /// </summary>
-        private static string quoteArgument(string arg) {
+        internal static string quoteArgument(string arg) {
             if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '\n', '\v', '"' }) < 0) {
                 return arg;
             }
