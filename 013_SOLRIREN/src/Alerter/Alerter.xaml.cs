@@ -158,7 +158,9 @@ namespace SOLRIREN.Alerter
                             elt = new HyperlinkButton();
                             (elt as HyperlinkButton).Content = txt;
                             (elt as HyperlinkButton).Tag = exe;
-                            (elt as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.RelativeOrAbsolute) ? new Uri(url) : null;
+                            // Only an absolute address can be opened: a relative or empty one leaves the button
+                            // its command only.
+                            (elt as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.Absolute) ? new Uri(url) : null;
                             (elt as HyperlinkButton).Click += alerterButton_Click;
                             (elt as HyperlinkButton).FontSize = 12;
                             (elt as HyperlinkButton).FontWeight = isBold ? FontWeights.Bold : FontWeights.Normal;
@@ -174,7 +176,7 @@ namespace SOLRIREN.Alerter
                             if (!string.IsNullOrWhiteSpace(urlImage) && Uri.IsWellFormedUriString(urlImage, UriKind.RelativeOrAbsolute))
                             {
                                 elt = new System.Windows.Controls.Image();
-                                (elt as System.Windows.Controls.Image).Source = new BitmapImage(new Uri(urlImage));
+                                (elt as System.Windows.Controls.Image).Source = new BitmapImage(new Uri(urlImage, UriKind.RelativeOrAbsolute));
                             }
                         }
                         break;

@@ -134,7 +134,9 @@ namespace SOLRIREN.Alerter {
                         control = new HyperlinkButton();
                         (control as HyperlinkButton).Content = lbl;
                         (control as HyperlinkButton).Tag = exe;
-                        (control as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.RelativeOrAbsolute) ? new System.Uri(url) : null;
+                        // Only an absolute address can be opened: a relative or empty one leaves the button
+                        // its command only.
+                        (control as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.Absolute) ? new System.Uri(url) : null;
                         (control as HyperlinkButton).Click += alerterButton_Click;
                         (control as HyperlinkButton).FontSize = 12;
                         (control as HyperlinkButton).FontWeight = isBold ? FontWeights.Bold : FontWeights.Normal;
@@ -148,7 +150,7 @@ namespace SOLRIREN.Alerter {
 
                     if (!string.IsNullOrWhiteSpace(imgUri) && Uri.IsWellFormedUriString(imgUri, UriKind.RelativeOrAbsolute)) {
                         control = new Image();
-                        (control as Image).Source = new BitmapImage(new Uri(imgUri));
+                        (control as Image).Source = new BitmapImage(new Uri(imgUri, UriKind.RelativeOrAbsolute));
                     }
                     break;
                 case "list":
