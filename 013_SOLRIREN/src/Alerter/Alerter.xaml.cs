@@ -38,6 +38,9 @@ namespace SOLRIREN.Alerter
         private static EScreenPosition _screenPosition = EScreenPosition.RIGHT;
 
         private string _id = Guid.NewGuid().ToString();
+        // Set while the tags of the "url" mode's address are filled: replaceTag then escapes
+        // each value, so that it stays one value of the address.
+        private bool _escapeTagValues;
         private EAlerterType _alerterType;
 
         private static Dictionary<string, Alerter> _tampon = new Dictionary<string, Alerter>();
@@ -98,10 +101,12 @@ namespace SOLRIREN.Alerter
 
         private void buildAlerterUrl(string url, CContact person, ICallBinding connection)
         {
+            _escapeTagValues = true;
             url = replaceTags(url, person, connection);
+            _escapeTagValues = false;
 
             var WBrowser = new System.Windows.Controls.WebBrowser();
-            WBrowser.Source = new Uri(Uri.EscapeUriString(url));
+            WBrowser.Source = new Uri(url);
 
             AlerterPanelRoot.Children.Add(WBrowser);
         }
@@ -464,6 +469,8 @@ namespace SOLRIREN.Alerter
                         return string.Empty;
 
                     value = (value ?? string.Empty).Trim();
+                    if (_escapeTagValues)
+                        value = Uri.EscapeDataString(value);
                     text = Regex.Replace(text, Regex.Escape("[-" + tag + "-]"), value, RegexOptions.IgnoreCase);
 
                     if (tag == "PhoneNumber")

@@ -26,6 +26,9 @@ namespace SOLRIREN.Alerter {
 
     public class AlerterBuilder {
         static Grid _alerterPanelRoot = new Grid();
+        // Set while the tags of the "url" mode's address are filled: replaceTag then escapes
+        // each value, so that it stays one value of the address.
+        static bool _escapeTagValues;
 
         /// <summary>
         /// Builds a new panel on every call and stores it in the shared static field, which the
@@ -70,12 +73,14 @@ namespace SOLRIREN.Alerter {
         }
 
         private static void buildAlerterUrl(string url, CContact person, ICallBinding connection) {
+            _escapeTagValues = true;
             url = replaceTags(url, person, connection);
+            _escapeTagValues = false;
 
             WebBrowser alerter = new WebBrowser();
-            // The tags are filled before escaping, so that the values inserted into the URL are
-            // escaped as well.
-            alerter.Source = new System.Uri(Uri.EscapeUriString(url));
+            // The values inserted into the URL are escaped as they are filled in, so a reserved
+            // character of a value (& or # for example) cannot change the address's parameters.
+            alerter.Source = new System.Uri(url);
 
             _alerterPanelRoot.Children.Add(alerter);
         }
@@ -589,6 +594,10 @@ namespace SOLRIREN.Alerter {
                         value = string.Empty;
 
                     value = value.Trim();
+
+                    if (_escapeTagValues) {
+                        value = Uri.EscapeDataString(value);
+                    }
 
                     // Remplacement
                     text = System.Text.RegularExpressions.Regex.Replace(text, search, value, RegexOptions.IgnoreCase);
