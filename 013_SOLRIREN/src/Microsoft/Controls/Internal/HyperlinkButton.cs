@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using System.Windows.Automation;
+using TWS_Logger;
 
 namespace Microsoft.Controls.Internal
 {
@@ -15,6 +16,8 @@ namespace Microsoft.Controls.Internal
     public class HyperlinkButton : ButtonBase
     {
         private ContentControl hyperlinkControl;
+        // The page opened by the last click with a target name; the next click closes it.
+        private Popup popup;
 
         #region NavigateUriProperty
 
@@ -147,22 +150,33 @@ namespace Microsoft.Controls.Internal
                         string surl = NavigateUri.ToString();
                         if (surl != null && surl.StartsWith("file://"))
                         {
-                            string path = NavigateUri.Host + ":" + NavigateUri.AbsolutePath.Replace("/", "\\");
+                            string path = NavigateUri.Host + ":" + Uri.UnescapeDataString(NavigateUri.AbsolutePath).Replace("/", "\\");
                             startInfo = new ProcessStartInfo(path);
                             startInfo.UseShellExecute = true;
                         }
                         else
                         {
-                            startInfo = new ProcessStartInfo(NavigateUri.AbsolutePath);
+                            startInfo = new ProcessStartInfo(NavigateUri.AbsoluteUri);
                             startInfo.UseShellExecute = true;
                         }
                         if (startInfo != null)
                             Process.Start(startInfo);
                     }
-                    finally { }
+                    catch (Exception ex)
+                    {
+                        CLogger.Error(ex);
+                    }
                 }
                 else
                 {
+                    // The page of an earlier click is closed, and its browser released, before
+                    // another one is opened.
+                    if (popup != null)
+                    {
+                        popup.IsOpen = false;
+                        ((System.Windows.Controls.WebBrowser)popup.Child).Dispose();
+                    }
+
                     var pop = new Popup();
                     var webb = new System.Windows.Controls.WebBrowser();
 
@@ -174,6 +188,7 @@ namespace Microsoft.Controls.Internal
                     pop.Height = 850;
                     pop.Width = 850;
                     pop.IsOpen = true;
+                    popup = pop;
 
                 }
             }
