@@ -229,6 +229,12 @@ namespace TWS_SharedComponents
                     {
                         res = reference.Parent as FrameworkElement;
                     }
+                    else
+                    {
+                        // A parent that is no FrameworkElement (a content element, say) ends the
+                        // walk at the element below it.
+                        break;
+                    }
                 }
 
                 return ((res as System.Windows.Controls.ContentControl).Content as Grid);
