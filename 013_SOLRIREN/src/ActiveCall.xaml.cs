@@ -19,8 +19,8 @@ namespace SOLRIREN
         /// </summary>
         public ActiveCall()
         {
-            // Any exception from loading the XAML or wiring the controllers is swallowed, so the
-            // control can come up without being registered as the view of the controllers.
+            // Any exception from loading the XAML or wiring the controllers is logged; the control
+            // then comes up without being registered as the view of the controllers.
             try
             {
                 this.InitializeComponent();
@@ -28,7 +28,10 @@ namespace SOLRIREN
                 // XAML has been loaded.
                 initCallController();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                CLogger.Error(ex);
+            }
         }
         #endregion
 
