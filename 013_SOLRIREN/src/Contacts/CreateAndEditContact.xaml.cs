@@ -182,7 +182,7 @@ namespace SOLRIREN.Contacts
         {
             if (this.Height < MainUserControl.Instance.resultPanel.ActualHeight - 54)
             {
-                this.Height = this.Height + (34 * n);
+                this.Height = Math.Min(this.Height + (34 * n), MainUserControl.Instance.resultPanel.ActualHeight - 54);
             }                              
         }
 
