@@ -117,10 +117,9 @@ namespace SOLRIREN
 
                     if (CContextPO.Controllers.RelationCallsController != null)
                     {
-                        // Takes the first established or held call as the one whose parties are
-                        // recorded. This can differ from the call that GetEstablishedCallId passed
-                        // to the transfer.
-                        ICallBinding cE = CContextPO.Controllers.CallEventController.ActiveCallEvent.FirstOrDefault<ICallBinding>(u => u.m_currentState == EConnectionState.CallStateEstablished || u.m_currentState == EConnectionState.CallStateHeld);
+                        // Takes the first established call, the one GetEstablishedCallId passed to
+                        // the transfer, as the one whose parties are recorded.
+                        ICallBinding cE = CContextPO.Controllers.CallEventController.ActiveCallEvent.FirstOrDefault<ICallBinding>(u => u.m_currentState == EConnectionState.CallStateEstablished);
                         if (cE != null)
                         {
                             // Records the caller by person id only when both person and domain ids
