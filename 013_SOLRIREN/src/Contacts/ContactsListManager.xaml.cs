@@ -231,8 +231,9 @@ namespace SOLRIREN.Contacts
                 ListBoxItem myListBoxItem = (ListBoxItem)(myContactsListsName.ItemContainerGenerator.ContainerFromItem(b.DataContext));
                 ContentPresenter myContentPresenter = CUtils.FindVisualChild<ContentPresenter>(myListBoxItem);
                 TextBox tb = (TextBox)myContentPresenter.ContentTemplate.FindName("editListName", myContentPresenter);
-                // A new LostFocus handler is attached on every click and never detached. Repeated
-                // edits of the same row therefore call RenameList once for each attachment.
+                // The LostFocus handler is detached before it is attached, so repeated edits of the
+                // same row call RenameList once.
+                tb.LostFocus -= new RoutedEventHandler(textBox_LostFocus);
                 tb.LostFocus += new RoutedEventHandler(textBox_LostFocus);
 
                 tb.Visibility = Visibility.Visible;
