@@ -284,12 +284,12 @@ namespace DradeNix
 
                         MyDoubleAnimation Animate = new MyDoubleAnimation(1, 0, new TimeSpan(0, 0, 0, 0, 500), toaster);
                         Animate.Completed += doubleAnimationCompleted;
-                        // Fades the content's opacity from 1 to 0 over 500 ms. The cast requires
-                        // Content to be a UserControl; otherwise the exception reaches onError.
-                        Animate.Start((System.Windows.Controls.UserControl)toaster.Window.Content, Window.OpacityProperty);
+                        // Fades the content's opacity from 1 to 0 over 500 ms.
+                        Animate.Start((UIElement)toaster.Window.Content, Window.OpacityProperty);
 
-                        // Closes the window after 300 ms whichever way the fade goes.
-                        // doubleAnimationCompleted may also close it once the fade ends.
+                        // Closes the window after 300 ms whichever way the fade goes, unless
+                        // doubleAnimationCompleted has closed it first: each one closes it, and
+                        // raises Closed, only while it is still open.
                         DispatcherTimer timer = new DispatcherTimer
                         { Interval = new TimeSpan(0, 0, 0, 0, 300) };
                         timer.Tick += (sender, e) =>
@@ -298,6 +298,9 @@ namespace DradeNix
 
                             lock (locker)
                             {
+                                if (!_openedToaster.Contains(toaster))
+                                    return;
+
                                 toaster.Window.Close();
 
                                 if (Closed != null)
@@ -423,8 +426,8 @@ namespace DradeNix
             finally
             {
                 // Pending opens are replayed before pending closes, each one in arrival order. A
-                // replayed Close can set isClosingWindow again and send later items back into the
-                // queue.
+                // replayed Close that starts closing a window sets isClosingWindow again; the
+                // later closes then stay queued until that window is closed.
                 if (isClosingWindow == true)
                 {
                     isClosingWindow = false;
@@ -434,7 +437,7 @@ namespace DradeNix
                         Open(pendingNotification.Dequeue());
                     }
 
-                    while (pendingClosingNotification.Count > 0)
+                    while (pendingClosingNotification.Count > 0 && isClosingWindow == false)
                     {
                         Close(pendingClosingNotification.Dequeue());
                     }
@@ -448,6 +451,9 @@ namespace DradeNix
             lock (locker)
             {
                 CNotificationToaster toaster = (CNotificationToaster)e.UserState;
+                if (!_openedToaster.Contains(toaster))
+                    return;
+
                 toaster.Window.Close();
 
                 if (Closed != null)

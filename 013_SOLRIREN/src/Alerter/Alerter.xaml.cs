@@ -38,6 +38,9 @@ namespace SOLRIREN.Alerter
         private static EScreenPosition _screenPosition = EScreenPosition.RIGHT;
 
         private string _id = Guid.NewGuid().ToString();
+        // Set while the tags of the "url" mode's address are filled: replaceTag then escapes
+        // each value, so that it stays one value of the address.
+        private bool _escapeTagValues;
         private EAlerterType _alerterType;
 
         private static Dictionary<string, Alerter> _tampon = new Dictionary<string, Alerter>();
@@ -98,10 +101,12 @@ namespace SOLRIREN.Alerter
 
         private void buildAlerterUrl(string url, CContact person, ICallBinding connection)
         {
+            _escapeTagValues = true;
             url = replaceTags(url, person, connection);
+            _escapeTagValues = false;
 
             var WBrowser = new System.Windows.Controls.WebBrowser();
-            WBrowser.Source = new Uri(Uri.EscapeUriString(url));
+            WBrowser.Source = new Uri(url);
 
             AlerterPanelRoot.Children.Add(WBrowser);
         }
@@ -145,7 +150,7 @@ namespace SOLRIREN.Alerter
                             CLogger.Info("before replace URL=" + url);
 
                             url = replaceTags(url, person, connection, true);
-                            exe = replaceTags(exe, person, connection, true);
+                            exe = AlerterBuilder.replaceCommandLineTags(exe, person, connection);
 
                             CLogger.Info("after replace URL=" + url + " / IsWellFormed=" + Uri.IsWellFormedUriString(url, UriKind.Absolute));
 
@@ -158,7 +163,9 @@ namespace SOLRIREN.Alerter
                             elt = new HyperlinkButton();
                             (elt as HyperlinkButton).Content = txt;
                             (elt as HyperlinkButton).Tag = exe;
-                            (elt as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.RelativeOrAbsolute) ? new Uri(url) : null;
+                            // Only an absolute address can be opened: a relative or empty one leaves the button
+                            // its command only.
+                            (elt as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.Absolute) ? new Uri(url) : null;
                             (elt as HyperlinkButton).Click += alerterButton_Click;
                             (elt as HyperlinkButton).FontSize = 12;
                             (elt as HyperlinkButton).FontWeight = isBold ? FontWeights.Bold : FontWeights.Normal;
@@ -174,7 +181,7 @@ namespace SOLRIREN.Alerter
                             if (!string.IsNullOrWhiteSpace(urlImage) && Uri.IsWellFormedUriString(urlImage, UriKind.RelativeOrAbsolute))
                             {
                                 elt = new System.Windows.Controls.Image();
-                                (elt as System.Windows.Controls.Image).Source = new BitmapImage(new Uri(urlImage));
+                                (elt as System.Windows.Controls.Image).Source = new BitmapImage(new Uri(urlImage, UriKind.RelativeOrAbsolute));
                             }
                         }
                         break;
@@ -286,7 +293,7 @@ namespace SOLRIREN.Alerter
                         param = string.Empty;
 
                         for (int i = 1; i < arg.Length; i++)
-                            param += arg[i] + " ";
+                            param += AlerterBuilder.quoteArgument(arg[i]) + " ";
 
                         param = param.Trim();
                     }
@@ -462,6 +469,8 @@ namespace SOLRIREN.Alerter
                         return string.Empty;
 
                     value = (value ?? string.Empty).Trim();
+                    if (_escapeTagValues)
+                        value = Uri.EscapeDataString(value);
                     text = Regex.Replace(text, Regex.Escape("[-" + tag + "-]"), value, RegexOptions.IgnoreCase);
 
                     if (tag == "PhoneNumber")

@@ -26,6 +26,9 @@ namespace SOLRIREN.Alerter {
 
     public class AlerterBuilder {
         static Grid _alerterPanelRoot = new Grid();
+        // Set while the tags of the "url" mode's address are filled: replaceTag then escapes
+        // each value, so that it stays one value of the address.
+        static bool _escapeTagValues;
 
         /// <summary>
         /// Builds a new panel on every call and stores it in the shared static field, which the
@@ -70,12 +73,14 @@ namespace SOLRIREN.Alerter {
         }
 
         private static void buildAlerterUrl(string url, CContact person, ICallBinding connection) {
+            _escapeTagValues = true;
             url = replaceTags(url, person, connection);
+            _escapeTagValues = false;
 
             WebBrowser alerter = new WebBrowser();
-            // The tags are filled before escaping, so that the values inserted into the URL are
-            // escaped as well.
-            alerter.Source = new System.Uri(Uri.EscapeUriString(url));
+            // The values inserted into the URL are escaped as they are filled in, so a reserved
+            // character of a value (& or # for example) cannot change the address's parameters.
+            alerter.Source = new System.Uri(url);
 
             _alerterPanelRoot.Children.Add(alerter);
         }
@@ -134,7 +139,9 @@ namespace SOLRIREN.Alerter {
                         control = new HyperlinkButton();
                         (control as HyperlinkButton).Content = lbl;
                         (control as HyperlinkButton).Tag = exe;
-                        (control as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.RelativeOrAbsolute) ? new System.Uri(url) : null;
+                        // Only an absolute address can be opened: a relative or empty one leaves the button
+                        // its command only.
+                        (control as HyperlinkButton).NavigateUri = url != null && Uri.IsWellFormedUriString(url, UriKind.Absolute) ? new System.Uri(url) : null;
                         (control as HyperlinkButton).Click += alerterButton_Click;
                         (control as HyperlinkButton).FontSize = 12;
                         (control as HyperlinkButton).FontWeight = isBold ? FontWeights.Bold : FontWeights.Normal;
@@ -148,7 +155,7 @@ namespace SOLRIREN.Alerter {
 
                     if (!string.IsNullOrWhiteSpace(imgUri) && Uri.IsWellFormedUriString(imgUri, UriKind.RelativeOrAbsolute)) {
                         control = new Image();
-                        (control as Image).Source = new BitmapImage(new Uri(imgUri));
+                        (control as Image).Source = new BitmapImage(new Uri(imgUri, UriKind.RelativeOrAbsolute));
                     }
                     break;
                 case "list":
@@ -315,7 +322,7 @@ namespace SOLRIREN.Alerter {
         /// out empty, because one of its tags had no value, the whole command becomes empty and no
         /// program is started.
         /// </summary>
-        private static string replaceCommandLineTags(string commandLine, CContact person, ICallBinding connection) {
+        internal static string replaceCommandLineTags(string commandLine, CContact person, ICallBinding connection) {
             // A blank or null command line goes through replaceTags only, which hands it back
             // unchanged apart from a trim.
             if (string.IsNullOrWhiteSpace(commandLine)) {
@@ -339,7 +346,7 @@ namespace SOLRIREN.Alerter {
         /// it back unchanged. An argument with no space, tab, newline, vertical tab or quote is
         /// returned as is. An empty argument is always quoted, so it is not lost.
         /// </summary>
-        private static string quoteArgument(string arg) {
+        internal static string quoteArgument(string arg) {
             if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '\n', '\v', '"' }) < 0) {
                 return arg;
             }
@@ -587,6 +594,10 @@ namespace SOLRIREN.Alerter {
                         value = string.Empty;
 
                     value = value.Trim();
+
+                    if (_escapeTagValues) {
+                        value = Uri.EscapeDataString(value);
+                    }
 
                     // Remplacement
                     text = System.Text.RegularExpressions.Regex.Replace(text, search, value, RegexOptions.IgnoreCase);
