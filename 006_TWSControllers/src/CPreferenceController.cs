@@ -956,6 +956,15 @@ namespace TWS_Controllers
         public void SetDeliveredSupervisionColor(string color)
         {
             CMiniParameter param = ParamsTWSCAL.FirstOrDefault(u => u.Name == "DeliveredCallColor");
+            if (param == null)
+            {
+                param = new CMiniParameter()
+                {
+                    Application = "TWS-CAL",
+                    Category = "Display",
+                    Name = "DeliveredCallColor"
+                };
+            }
             param.Value = color;
             saveMiniParameter(param);
             _colorSupervision = color;
