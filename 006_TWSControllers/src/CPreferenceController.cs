@@ -983,7 +983,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision1");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision1"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
@@ -1025,7 +1031,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision2");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision2"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
@@ -1066,7 +1078,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision1");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision1"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
@@ -1099,7 +1117,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision2");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision2"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
