@@ -83,9 +83,9 @@ namespace TWS_Controllers
                         }
                     }
 
-                    // This lock covers only the per-device list, so the check and the add happen
-                    // as one step for each device.
-                    lock (this[deviceNumber])
+                    // The dictionary's lock also covers the per-device list, so the lookup runs
+                    // while no other device is added, and the check and the add happen as one step.
+                    lock (this)
                     {
                         if (this[deviceNumber].Contains(key))
                             return false;
@@ -114,7 +114,7 @@ namespace TWS_Controllers
                 string[] infos = sid.Split(";".ToCharArray());
                 // The device entry is never removed from the dictionary, so this lookup still
                 // finds the list after its key goes.
-                lock (this[infos[0]])
+                lock (this)
                 {
                     CLogger.Error("CCheckDoucbleCallEvent - Remove - deviceNumber : " + infos[0]);
                     this[infos[0]].Remove(infos[1]);
