@@ -119,7 +119,16 @@ namespace TWS_Controllers {
             {
                 while (queueRC.Count > 0)
                 {
-                    treatRC(queueRC.Dequeue());
+                    // The ten threads share the queue: the last check and the dequeue are one step
+                    // under its lock.
+                    CDataRelationCalls cdrc;
+                    lock (queueRC)
+                    {
+                        if (queueRC.Count == 0)
+                            break;
+                        cdrc = queueRC.Dequeue();
+                    }
+                    treatRC(cdrc);
                 }
             }
             catch (Exception e)
@@ -166,7 +175,10 @@ namespace TWS_Controllers {
                     {
 
                         CLogger.Info("CRelationCalls - initDataRelationCalls - Pas d'ajout à l'index des relations car le contact n'est pas reconnu");
-                        CXmlDataFormat.Instance.ListRelationCalls.Remove(cdrc);
+                        lock (CXmlDataFormat.Instance.ListRelationCalls)
+                        {
+                            CXmlDataFormat.Instance.ListRelationCalls.Remove(cdrc);
+                        }
                         CLogger.Warn("CXmlDataFormat.Instance.ListRelationCalls.Remove(cdrc)");
                    }
                 }
