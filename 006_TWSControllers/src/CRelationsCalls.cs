@@ -599,7 +599,8 @@ namespace TWS_Controllers {
 
         /// <summary>
         /// An empty id means the caller is taken from the first active call, and only when that
-        /// call is not inbound and connected. The method then calls itself with that caller's key.
+        /// call is not inbound and connected. The method then calls itself with that caller's key,
+        /// when the caller has one.
         /// </summary>
         public void LoadRelationCalls(string relationCallsId, bool isActivate = false) {
             try {
@@ -637,7 +638,10 @@ namespace TWS_Controllers {
                             // This falls back to the public number when the person or domain GUID
                             // is missing, matching how relations to unknown callers are keyed.
                             if (string.IsNullOrEmpty(personGuid) || string.IsNullOrEmpty(CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0].DomainGuid)) personGuid = CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0].m_publicUserNumber;
-                            LoadRelationCalls(personGuid, isActivate);
+                            // A caller with no number either (withheld) has no key: calling again
+                            // with an empty id would come back here without end.
+                            if (!string.IsNullOrEmpty(personGuid))
+                                LoadRelationCalls(personGuid, isActivate);
                         }
                     }
                     else
