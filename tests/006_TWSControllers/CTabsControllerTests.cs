@@ -44,6 +44,26 @@ namespace TWS.Tests.TWSControllers
         }
 
         [Fact]
+        public void SelectTab_SelectsTheTabAndItsListFilterAtOnce_SoQuickSelectionsApplyInOrder()
+        {
+            new CSession();
+            CTabControl all = new CTabControl() { ListGuid = "0000", Type = CEnum.ETabType.contact, IsVisible = true };
+            CTabControl other = new CTabControl() { ListGuid = "L2", Type = CEnum.ETabType.contact, IsVisible = true };
+            CContextPO.Controllers.TabsController.TabsView.Add(all);
+            CContextPO.Controllers.TabsController.TabsView.Add(other);
+
+            for (int i = 0; i < 20; i++)
+            {
+                CTabControl tab = i % 2 == 0 ? other : all;
+                CContextPO.Controllers.TabsController.Command_SelectTab.Execute(tab);
+
+                Assert.Same(tab, CContextPO.Controllers.TabsController.SelectedTab);
+                Assert.Equal(new[] { tab }, CContextPO.Controllers.TabsController.TabsView.Where(t => t.IsSelected));
+                Assert.Equal(tab.ListGuid, CContextPO.Controllers.ContactsController.ListGuidFilter);
+            }
+        }
+
+        [Fact]
         public void DeleteTab_RemovesADeletableTab_ButNotAnOtherOne()
         {
             new CSession();

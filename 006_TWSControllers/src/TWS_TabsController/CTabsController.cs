@@ -241,10 +241,9 @@ namespace TWS_Controllers.TWS_TabsController
         {
             try
             {
-                // Selection runs on a new thread, so the caller returns before SelectedTab and the
-                // list filter change. Code right after onSelectTab still sees the old selection.
-                Thread t = new Thread(setNewSelectTab);
-                t.Start(tab);
+                // Selection runs on the caller's thread, as in AddTab, so quick selections apply in
+                // order and code right after onSelectTab sees the new selection.
+                setNewSelectTab(tab);
             }
             catch (Exception e)
             {
