@@ -98,10 +98,9 @@ namespace TWS_Controllers
                     if (param != null && !string.IsNullOrEmpty(param.Value))
                     {
                         int pos = param.Value.Split(';').ToList().IndexOf(queueExt.Guid);
-                        // CPhoneQueues is still being filled here, so an unsaved queue gets the
-                        // number of queues added before it; with no saved order, Position is left
-                        // as copied.
-                        queueExt.Position = pos != -1 ? pos : CPhoneQueues.Count;
+                        // An unsaved queue gets the number of saved entries, past every saved
+                        // position; with no saved order, Position is left as copied.
+                        queueExt.Position = pos != -1 ? pos : param.Value.Split(';').Length;
                     }
                 }
             }
