@@ -500,6 +500,9 @@ namespace TWS_Controllers.TWS_TabsController
                             Contacts = CContextPO.Controllers.ContactsController.ContactListView
                         });
                     }
+                    // A second load finds the hidden tabs already in and adds nothing more.
+                    if (_tabsView.Any(u => u.Type == TWS_Models.CEnum.ETabType.search))
+                        return;
                     // The hidden tabs go in after the first tab. For example, restored [A, B]
                     // becomes [A, Search, Relations, B].
                     _tabsView.Insert(1, new CTabControl()
