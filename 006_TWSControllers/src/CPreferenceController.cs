@@ -956,6 +956,15 @@ namespace TWS_Controllers
         public void SetDeliveredSupervisionColor(string color)
         {
             CMiniParameter param = ParamsTWSCAL.FirstOrDefault(u => u.Name == "DeliveredCallColor");
+            if (param == null)
+            {
+                param = new CMiniParameter()
+                {
+                    Application = "TWS-CAL",
+                    Category = "Display",
+                    Name = "DeliveredCallColor"
+                };
+            }
             param.Value = color;
             saveMiniParameter(param);
             _colorSupervision = color;
@@ -974,7 +983,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision1");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision1"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
@@ -1016,7 +1031,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision2");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision2"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
@@ -1057,7 +1078,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision1");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision1"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))
@@ -1090,7 +1117,13 @@ namespace TWS_Controllers
                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision2");
                 if (param == null)
                 {
-                    param = new CMiniParameter();
+                    param = new CMiniParameter
+                    {
+                        Application = "TWS-PHP",
+                        Category = "Theme",
+                        Name = "TimeColorQueueSupervision2"
+                    };
+                    ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
                 CPhoneQueueColor tmpCPQC;
                 if (string.IsNullOrEmpty(param.Value))

@@ -119,7 +119,16 @@ namespace TWS_Controllers {
             {
                 while (queueRC.Count > 0)
                 {
-                    treatRC(queueRC.Dequeue());
+                    // The ten threads share the queue: the last check and the dequeue are one step
+                    // under its lock.
+                    CDataRelationCalls cdrc;
+                    lock (queueRC)
+                    {
+                        if (queueRC.Count == 0)
+                            break;
+                        cdrc = queueRC.Dequeue();
+                    }
+                    treatRC(cdrc);
                 }
             }
             catch (Exception e)
@@ -166,7 +175,10 @@ namespace TWS_Controllers {
                     {
 
                         CLogger.Info("CRelationCalls - initDataRelationCalls - Pas d'ajout à l'index des relations car le contact n'est pas reconnu");
-                        CXmlDataFormat.Instance.ListRelationCalls.Remove(cdrc);
+                        lock (CXmlDataFormat.Instance.ListRelationCalls)
+                        {
+                            CXmlDataFormat.Instance.ListRelationCalls.Remove(cdrc);
+                        }
                         CLogger.Warn("CXmlDataFormat.Instance.ListRelationCalls.Remove(cdrc)");
                    }
                 }
@@ -587,7 +599,8 @@ namespace TWS_Controllers {
 
         /// <summary>
         /// An empty id means the caller is taken from the first active call, and only when that
-        /// call is not inbound and connected. The method then calls itself with that caller's key.
+        /// call is not inbound and connected. The method then calls itself with that caller's key,
+        /// when the caller has one.
         /// </summary>
         public void LoadRelationCalls(string relationCallsId, bool isActivate = false) {
             try {
@@ -625,7 +638,10 @@ namespace TWS_Controllers {
                             // This falls back to the public number when the person or domain GUID
                             // is missing, matching how relations to unknown callers are keyed.
                             if (string.IsNullOrEmpty(personGuid) || string.IsNullOrEmpty(CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0].DomainGuid)) personGuid = CContextPO.Controllers.CallEventController.ActiveCallEvent[0].m_Users[0].m_publicUserNumber;
-                            LoadRelationCalls(personGuid, isActivate);
+                            // A caller with no number either (withheld) has no key: calling again
+                            // with an empty id would come back here without end.
+                            if (!string.IsNullOrEmpty(personGuid))
+                                LoadRelationCalls(personGuid, isActivate);
                         }
                     }
                     else
