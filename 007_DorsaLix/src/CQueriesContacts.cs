@@ -105,15 +105,14 @@ namespace DorsaLix
    return result;
   }
   /// <summary>
-  /// Each element is turned into raw Bson bytes with ToBson, so the array holds binary values
-  /// rather than nested documents; a null element throws.
+  /// Each element is turned into a nested document of its own type; a null element throws.
   /// </summary>
   public static BsonArray ToBsonDocumentArray(IEnumerable list)
   {
    BsonArray ar = new BsonArray();
    foreach(Object o in list)
    {
-    ar.Add(o.ToBson());
+    ar.Add(o.ToBsonDocument(o.GetType()));
    }
    return ar;
   }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DorsaLix;
+using MongoDB.Bson;
 using TWS_Constants;
 using Xunit;
 
@@ -120,6 +121,18 @@ namespace TWS.Tests.DorsaLix
             Assert.True(first.Ok, first.ErrorMessage);
             Assert.True(second.Ok, second.ErrorMessage);
             Assert.Equal(new[] { "42", "3" }, get(contact.Guid).Customs.Select(c => c.Value).ToArray());
+        }
+
+        [Fact]
+        public void ToBsonDocumentArray_HoldsTheObjectsAsDocuments()
+        {
+            BsonArray array = CQueriesContacts.ToBsonDocumentArray(new List<CContactInfo>
+            {
+                new CContactInfo { Label = "Badge", Value = "42" },
+                new CContactInfo { Label = "Floor", Value = "3" },
+            });
+
+            Assert.Equal(new[] { "42", "3" }, array.Select(v => v.AsBsonDocument["Value"].AsString).ToArray());
         }
 
         [Fact]
