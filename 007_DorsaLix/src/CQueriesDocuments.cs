@@ -233,9 +233,8 @@ namespace DorsaLix
         {
             var collection = _databaseMongo.getCollection<CCurrentConversation>();
 
-            // Matches the first conversation containing any one of the guids, not necessarily all
-            // of them.
-            var queryCurrentConversation = Query.In("PersonGuids", new BsonArray(personGuids));
+            // Matches the conversation holding exactly these guids, in any order.
+            var queryCurrentConversation = Query.And(Query.All("PersonGuids", new BsonArray(personGuids)), Query.Size("PersonGuids", personGuids.Length));
             var currentConversation = collection.Find(queryCurrentConversation).FirstOrDefault();
 
             // When nothing matches, a conversation for exactly these guids is saved and its Guid

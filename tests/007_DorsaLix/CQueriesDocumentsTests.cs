@@ -131,12 +131,15 @@ namespace TWS.Tests.DorsaLix
         {
             IDatabase database = _database;
 
+            string withP3 = database.GetCurrentConversationIdByPersonGuids(new[] { "p1", "p3" });
             string created = database.GetCurrentConversationIdByPersonGuids(new[] { "p1", "p2" });
-            string found = database.GetCurrentConversationIdByPersonGuids(new[] { "p2" });
+            string found = database.GetCurrentConversationIdByPersonGuids(new[] { "p2", "p1" });
 
             Assert.False(string.IsNullOrEmpty(created));
+            // p1 already talks with p3: the conversation of p1 and p2 is another one
+            Assert.NotEqual(withP3, created);
             Assert.Equal(created, found);
-            Assert.NotEqual(created, database.GetCurrentConversationIdByPersonGuids(new[] { "p3" }));
+            Assert.NotEqual(created, database.GetCurrentConversationIdByPersonGuids(new[] { "p2" }));
         }
 
         #endregion

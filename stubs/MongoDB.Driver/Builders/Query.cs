@@ -35,6 +35,18 @@ namespace MongoDB.Driver.Builders
             return new QueryComplete(new BsonDocument(name, new BsonDocument("$nin", values)));
         }
 
+        /// <summary>{ name : { $all : values } }; matches an array holding every one of the values.</summary>
+        public static QueryComplete All(string name, BsonArray values)
+        {
+            return new QueryComplete(new BsonDocument(name, new BsonDocument("$all", values)));
+        }
+
+        /// <summary>{ name : { $size : size } }; matches an array of that many elements.</summary>
+        public static QueryComplete Size(string name, int size)
+        {
+            return new QueryComplete(new BsonDocument(name, new BsonDocument("$size", size)));
+        }
+
         /// <summary>Every non-null query must match; null when there is none.</summary>
         public static QueryComplete And(params IMongoQuery[] queries)
         {

@@ -1,7 +1,7 @@
 // Stand-in for the legacy MongoDB 1.x C# driver (not served by any registry): the query side of the
 // in-process store. It evaluates a query document against a stored document the way the server does
-// for the operators the callers build (equality, $ne, $in, $nin, $and, $or), with dotted paths that
-// reach into embedded documents and arrays of documents.
+// for the operators the callers build (equality, $ne, $in, $nin, $all, $size, $and, $or), with dotted
+// paths that reach into embedded documents and arrays of documents.
 using System;
 using System.Collections.Generic;
 using MongoDB.Bson;
@@ -81,6 +81,23 @@ namespace MongoDB.Driver.Internal
                             return false;
                     }
                     return true;
+                case "$all":
+                    // an empty $all matches nothing
+                    if (op.Value.AsBsonArray.Count == 0)
+                        return false;
+                    foreach (BsonValue wanted in op.Value.AsBsonArray)
+                    {
+                        if (!matchesEquality(values, wanted))
+                            return false;
+                    }
+                    return true;
+                case "$size":
+                    foreach (BsonValue value in values)
+                    {
+                        if (value != null && value.IsBsonArray && value.AsBsonArray.Count == op.Value.ToInt32())
+                            return true;
+                    }
+                    return false;
                 default:
                     throw new InvalidOperationException("Unsupported query operator " + op.Name);
             }
