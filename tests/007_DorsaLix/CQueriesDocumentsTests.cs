@@ -103,6 +103,18 @@ namespace TWS.Tests.DorsaLix
             Assert.Equal(new[] { "smsP1" }, subjects(_queries.GetMyDocumentsWithAcls("owner", null, acls, 1, 10, "SMS")));
         }
 
+        [Fact]
+        public void GetDocumentsWithAcls_SearchesByField()
+        {
+            save("callP1", EActionType.CALL, "p1", new[] { "me" });
+            save("callQE", EActionType.CALL, "QE7", new[] { "me" });
+
+            // a value holding the letters E and Q
+#pragma warning disable 612
+            Assert.Equal(new[] { "callQE" }, subjects(_queries.GetDocumentsWithAcls(new[] { "me" }, 1, 10, "ToGuidEQQE7")));
+#pragma warning restore 612
+        }
+
         #endregion
 
         #region ACLs
