@@ -63,12 +63,11 @@ namespace DorsaLix
         public DateTime TimeReference { get; set; }
         
         /// <summary>
-        /// Uses IsNullOrEmpty while IsValid uses IsNullOrWhiteSpace, so a whitespace-only message
-        /// makes the key invalid yet does not throw.
+        /// Throws exactly when IsValid is false.
         /// </summary>
         public void ThrowIfError()
         {
-            if (!string.IsNullOrEmpty(ErrorMessage))
+            if (!string.IsNullOrWhiteSpace(ErrorMessage))
                 throw new CTwsException(ErrorMessage);
         }
     }

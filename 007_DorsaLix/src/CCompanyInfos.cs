@@ -75,10 +75,6 @@ namespace DorsaLix
             }
         }
 
-        /// <summary>
-        /// The setter raises "PaymentInfos", not "Payment", so bindings on Payment are not told of
-        /// changes.
-        /// </summary>
         [DataMember]
         public CCloudPayment Payment
         {
@@ -86,7 +82,7 @@ namespace DorsaLix
             set
             {
                 _payment = value;
-                RaisePropertyChanged("PaymentInfos");
+                RaisePropertyChanged("Payment");
             }
         }
 

@@ -173,11 +173,10 @@ namespace DorsaLix
         public EProducts Product
         {
             get { return _product; }
-            // The setter raises "Products", not "Product".
             set
             {
                 _product = value;
-                RaisePropertyChanged("Products");
+                RaisePropertyChanged("Product");
             }
         }
 
