@@ -34,8 +34,8 @@ namespace DorsaLix
    try
    {
     var contacts = _databaseMongo.getCollection<CContact>();
-    // DirectoryInfos is matched by a dotted path, so a contact matches when any DirectoryInfos
-    // element carries this guid.
+    // DirectoryInfos is the contact's single embedded CDirectoryInfos document, matched by a dotted
+    // path.
     QueryDocument query = new QueryDocument("DirectoryInfos.DirectoryGuid",guidDirectory);
     // Without a positional $ in the path, this $set is only valid when DirectoryInfos is a single
     // embedded document; on an array the server rejects the update.
