@@ -34,8 +34,8 @@ namespace DorsaLix
    try
    {
     var contacts = _databaseMongo.getCollection<CContact>();
-    // DirectoryInfos is matched by a dotted path, so a contact matches when any DirectoryInfos
-    // element carries this guid.
+    // DirectoryInfos is the contact's single embedded CDirectoryInfos document, matched by a dotted
+    // path.
     QueryDocument query = new QueryDocument("DirectoryInfos.DirectoryGuid",guidDirectory);
     // Without a positional $ in the path, this $set is only valid when DirectoryInfos is a single
     // embedded document; on an array the server rejects the update.
@@ -105,15 +105,14 @@ namespace DorsaLix
    return result;
   }
   /// <summary>
-  /// Each element is turned into raw Bson bytes with ToBson, so the array holds binary values
-  /// rather than nested documents; a null element throws.
+  /// Each element is turned into a nested document of its own type; a null element throws.
   /// </summary>
   public static BsonArray ToBsonDocumentArray(IEnumerable list)
   {
    BsonArray ar = new BsonArray();
    foreach(Object o in list)
    {
-    ar.Add(o.ToBson());
+    ar.Add(o.ToBsonDocument(o.GetType()));
    }
    return ar;
   }

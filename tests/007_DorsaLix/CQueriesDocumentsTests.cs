@@ -103,6 +103,18 @@ namespace TWS.Tests.DorsaLix
             Assert.Equal(new[] { "smsP1" }, subjects(_queries.GetMyDocumentsWithAcls("owner", null, acls, 1, 10, "SMS")));
         }
 
+        [Fact]
+        public void GetDocumentsWithAcls_SearchesByField()
+        {
+            save("callP1", EActionType.CALL, "p1", new[] { "me" });
+            save("callQE", EActionType.CALL, "QE7", new[] { "me" });
+
+            // a value holding the letters E and Q
+#pragma warning disable 612
+            Assert.Equal(new[] { "callQE" }, subjects(_queries.GetDocumentsWithAcls(new[] { "me" }, 1, 10, "ToGuidEQQE7")));
+#pragma warning restore 612
+        }
+
         #endregion
 
         #region ACLs
@@ -131,12 +143,15 @@ namespace TWS.Tests.DorsaLix
         {
             IDatabase database = _database;
 
+            string withP3 = database.GetCurrentConversationIdByPersonGuids(new[] { "p1", "p3" });
             string created = database.GetCurrentConversationIdByPersonGuids(new[] { "p1", "p2" });
-            string found = database.GetCurrentConversationIdByPersonGuids(new[] { "p2" });
+            string found = database.GetCurrentConversationIdByPersonGuids(new[] { "p2", "p1" });
 
             Assert.False(string.IsNullOrEmpty(created));
+            // p1 already talks with p3: the conversation of p1 and p2 is another one
+            Assert.NotEqual(withP3, created);
             Assert.Equal(created, found);
-            Assert.NotEqual(created, database.GetCurrentConversationIdByPersonGuids(new[] { "p3" }));
+            Assert.NotEqual(created, database.GetCurrentConversationIdByPersonGuids(new[] { "p2" }));
         }
 
         #endregion
