@@ -63,11 +63,12 @@ namespace DorsaLix
         public DateTime TimeReference { get; set; }
         
         /// <summary>
-        /// Throws exactly when IsValid is false.
+        /// Uses IsNullOrEmpty while IsValid uses IsNullOrWhiteSpace, so a whitespace-only message
+        /// makes the key invalid yet does not throw.
         /// </summary>
         public void ThrowIfError()
         {
-            if (!string.IsNullOrWhiteSpace(ErrorMessage))
+            if (!string.IsNullOrEmpty(ErrorMessage))
                 throw new CTwsException(ErrorMessage);
         }
     }
