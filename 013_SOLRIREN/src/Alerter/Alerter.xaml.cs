@@ -469,7 +469,8 @@ namespace SOLRIREN.Alerter
                         return string.Empty;
 
                     value = (value ?? string.Empty).Trim();
-                    if (_escapeTagValues)
+                    // The contact's own addresses (Url, Picture) stay whole: they can be the address itself.
+                    if (_escapeTagValues && !tag.StartsWith("Url") && tag != "Picture")
                         value = Uri.EscapeDataString(value);
                     text = Regex.Replace(text, Regex.Escape("[-" + tag + "-]"), value, RegexOptions.IgnoreCase);
 

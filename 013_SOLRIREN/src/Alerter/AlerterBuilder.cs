@@ -595,7 +595,8 @@ namespace SOLRIREN.Alerter {
 
                     value = value.Trim();
 
-                    if (_escapeTagValues) {
+                    // The contact's own addresses (Url, Picture) stay whole: they can be the address itself.
+                    if (_escapeTagValues && !tag.StartsWith("Url") && tag != "Picture") {
                         value = Uri.EscapeDataString(value);
                     }
 
