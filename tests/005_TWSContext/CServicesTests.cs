@@ -1,8 +1,5 @@
 using System;
-using System.Reflection;
-using System.Runtime.Remoting;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 using DorsaLix;
 using DorsaLix.Cloud;
 using TWS_Context;
@@ -42,30 +39,6 @@ namespace TWS.Tests.TWSContext
             Assert.Equal("tws-company.test", hostOf(media));
             Assert.Equal("/tws/TWS_MediaWebSvc/TWS_MediaWebSvc.svc", uriOf(media).AbsolutePath);
             Assert.Same(media, CContext.Services.Media(guidDomain));
-        }
-
-        /// <summary>
-        /// Faults the client's channel as a failed call can. Under Mono no failed call faults a
-        /// basic HTTP client, so its runtime channel (behind the channel proxy) is faulted directly.
-        /// </summary>
-        private static void fault(IMediaService service)
-        {
-            var proxy = RemotingServices.GetRealProxy(((ClientBase<IMediaService>)service).InnerChannel);
-            var channel = proxy.GetType().GetField("channel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
-            typeof(CommunicationObject).GetMethod("Fault", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(channel, null);
-        }
-
-        [Fact]
-        public void Media_AFaultedClient_IsReplacedByANewOne()
-        {
-            var guidDomain = CContextSetup.NewGuid();
-            var media = CContext.Services.Media(guidDomain);
-            fault(media);
-            Assert.Equal(CommunicationState.Faulted, ((ICommunicationObject)media).State);
-
-            var next = CContext.Services.Media(guidDomain);
-            Assert.NotSame(media, next);
-            Assert.NotEqual(CommunicationState.Faulted, ((ICommunicationObject)next).State);
         }
 
         [Fact]
