@@ -113,6 +113,7 @@ namespace TWS.Tests.TelvirexTWS
                 socketServer.Stop();
             }
         }
+
         [Fact]
         public void UnreadableMessageIsSkippedAndLaterEventsStillArrive()
         {
