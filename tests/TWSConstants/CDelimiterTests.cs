@@ -5,7 +5,7 @@ using Xunit;
 namespace TWS.Tests.TWSConstants
 {
     /// <summary>
-    /// Tag extraction on messages as the event channel (009 CGenericEventProvider) builds them.
+    /// Tag extraction on messages as the event channel (CGenericEventProvider) builds them.
     /// </summary>
     public class CDelimiterTests
     {

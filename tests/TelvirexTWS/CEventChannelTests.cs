@@ -61,19 +61,19 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void ServerEventReachesClient_AuditKeepAliveDoesNot()
         {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
+            CTelvirexTestHost.Init();
+            int port = CTelvirexTestHost.FreePort();
             CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
             CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
             SocketServer socketServer = StartServer(server, port);
             SocketClient socketClient = StartClient(client, port);
             try
             {
-                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
                 server.sendData(CDelimiter.AUDITBUFFER);
                 server.sendData(CDelimiter.AUDITANDDELIMITERBUFFER);
                 server.sendGenericEvent(CallEvent("call-2"), true);
-                Assert.True(C009TestHost.WaitFor(() => Events().Length >= 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => Events().Length >= 1));
                 Assert.Single(Events());
                 Assert.Equal("call-2", Events()[0].genericCallEvent[0].m_ccoId);
                 Assert.Equal("user-1", Events()[0].userGuid);
@@ -88,23 +88,23 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void ClientReconnectsAfterServerRestart()
         {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
+            CTelvirexTestHost.Init();
+            int port = CTelvirexTestHost.FreePort();
             CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
             CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
             SocketServer socketServer = StartServer(server, port);
             SocketClient socketClient = StartClient(client, port);
             try
             {
-                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
                 socketServer.Stop();
-                Assert.True(C009TestHost.WaitFor(() => !client.IsConnected));
+                Assert.True(CTelvirexTestHost.WaitFor(() => !client.IsConnected));
 
                 CGenericEventProvider server2 = new CGenericEventProvider(noTrace: true);
                 socketServer = StartServer(server2, port);
-                Assert.True(C009TestHost.WaitFor(() => server2.IsConnected && ConnectedCount() == 2, 20000));
+                Assert.True(CTelvirexTestHost.WaitFor(() => server2.IsConnected && ConnectedCount() == 2, 20000));
                 server2.sendGenericEvent(CallEvent("call-3"), true);
-                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => Events().Length == 1));
                 Assert.Equal("call-3", Events()[0].genericCallEvent[0].m_ccoId);
             }
             finally
@@ -117,18 +117,18 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void UnreadableMessageIsSkippedAndLaterEventsStillArrive()
         {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
+            CTelvirexTestHost.Init();
+            int port = CTelvirexTestHost.FreePort();
             CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
             CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
             SocketServer socketServer = StartServer(server, port);
             SocketClient socketClient = StartClient(client, port);
             try
             {
-                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
                 server.sendData(System.Text.Encoding.UTF8.GetBytes("<notAnEvent/>"));
                 server.sendGenericEvent(CallEvent("call-5"), true);
-                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => Events().Length == 1));
                 Assert.Equal("call-5", Events()[0].genericCallEvent[0].m_ccoId);
             }
             finally
@@ -141,8 +141,8 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void SentCallEventCarriesNoPasswordsBehindAnEmptySlot()
         {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
+            CTelvirexTestHost.Init();
+            int port = CTelvirexTestHost.FreePort();
             CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
             CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
             SocketServer socketServer = StartServer(server, port);
@@ -157,9 +157,9 @@ namespace TWS.Tests.TelvirexTWS
             genericEvent.genericCallEvent[0].m_Connections[1] = conn;
             try
             {
-                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
                 server.sendGenericEvent(genericEvent, true);
-                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => Events().Length == 1));
                 CGenericUser received = Events()[0].genericCallEvent[0].m_Connections.Single(c => c != null).m_Users[0];
                 Assert.Equal("bob", received.UserInfos.Username);
                 Assert.Null(received.UserInfos.Password);
@@ -175,8 +175,8 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void TooLongMessageIsDroppedAndTheConnectionKept()
         {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
+            CTelvirexTestHost.Init();
+            int port = CTelvirexTestHost.FreePort();
             CGenericEventProvider server = new CGenericEventProvider(noTrace: true);
             CGenericEventProvider client = new CGenericEventProvider("", OnEvent, null, true, true);
             SocketServer socketServer = StartServer(server, port);
@@ -185,10 +185,10 @@ namespace TWS.Tests.TelvirexTWS
             socketClient.Start();
             try
             {
-                Assert.True(C009TestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => server.IsConnected && ConnectedCount() == 1));
                 server.sendData(System.Text.Encoding.UTF8.GetBytes(new string('x', 20000)));
                 server.sendGenericEvent(CallEvent("call-4"), true);
-                Assert.True(C009TestHost.WaitFor(() => Events().Length == 1));
+                Assert.True(CTelvirexTestHost.WaitFor(() => Events().Length == 1));
                 Assert.Equal("call-4", Events()[0].genericCallEvent[0].m_ccoId);
                 Assert.True(client.IsConnected);
                 Assert.Equal(1, ConnectedCount());

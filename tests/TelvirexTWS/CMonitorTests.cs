@@ -70,7 +70,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void CallControlIsForwardedToTheDevice()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             CTestDevice device = monitor.AddDevice("201");
 
@@ -84,7 +84,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void RequestsForAnUnknownDeviceAreRefused()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             monitor.SetRunning();
 
@@ -96,7 +96,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void AFailedRequestByTokenLeavesTheMonitorFree()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             // a user without devices: the request fails
             CContact user = new CContact { Guid = Guid.NewGuid().ToString(), UserInfos = new CUserInfos { Username = "bob", Enabled = true } };
@@ -113,7 +113,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void AContactWithoutUserInfoIsStartedAndStopped()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             monitor.SetRunning();
             CContact contact = new CContact { Guid = Guid.NewGuid().ToString() };
@@ -128,7 +128,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void UpdatingAUserStopsOnlyTheDevicesItNoLongerHas()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             CContact user = new CContact { Guid = Guid.NewGuid().ToString(), Devices = new List<CDevice> { new CDevice { Number = "201" } } };
             CContext.Database.Save<CContact>(user);
@@ -147,7 +147,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void StopAndResetNeedARunningService()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             CTestDevice device = monitor.AddDevice("201");
 
@@ -164,7 +164,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void ADeviceStartsOnlyThroughOneOfTheMonitorsProviders()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CTestMonitor monitor = new CTestMonitor();
             CTestDevice device = monitor.AddDevice("201");
 

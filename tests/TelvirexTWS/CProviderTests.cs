@@ -48,7 +48,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void AnUpdatedGatewayLinkStillGoesThroughTheLocalGateway()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             CPbxLink link = Link(EPbxType.PBX_MITAI, 4000);
             link.Ip = "127.0.0.2";
             CTestProvider provider = new CTestProvider(link);
@@ -64,7 +64,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void ConnectsToThePbxAndStops()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             TcpListener pbx = new TcpListener(IPAddress.Loopback, 0);
             pbx.Start();
             CTestProvider provider = new CTestProvider(Link(EPbxType.PBX_CSTA, ((IPEndPoint)pbx.LocalEndpoint).Port));
@@ -89,7 +89,7 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void RestartsWhenThePbxDropsTheLink()
         {
-            C009TestHost.Init();
+            CTelvirexTestHost.Init();
             TcpListener pbx = new TcpListener(IPAddress.Loopback, 0);
             pbx.Start();
             CTestProvider provider = new CTestProvider(Link(EPbxType.PBX_CSTA, ((IPEndPoint)pbx.LocalEndpoint).Port));
@@ -104,9 +104,9 @@ namespace TWS.Tests.TelvirexTWS
                 first.Close();
 
                 Socket second = null;
-                Assert.True(C009TestHost.WaitFor(() => pbx.Pending()));
+                Assert.True(CTelvirexTestHost.WaitFor(() => pbx.Pending()));
                 second = pbx.AcceptSocket();
-                Assert.True(C009TestHost.WaitFor(() => { lock (restarted) return restarted.Count == 1; }));
+                Assert.True(CTelvirexTestHost.WaitFor(() => { lock (restarted) return restarted.Count == 1; }));
                 Assert.Equal(new[] { provider.m_Id }, disconnected);
                 Assert.Equal(new[] { provider.m_Id }, restarted);
                 Assert.Equal(EProviderStatus.UP, provider.m_Status);
@@ -123,8 +123,8 @@ namespace TWS.Tests.TelvirexTWS
         [Fact]
         public void UaCstaLinkListensForThePbx()
         {
-            C009TestHost.Init();
-            int port = C009TestHost.FreePort();
+            CTelvirexTestHost.Init();
+            int port = CTelvirexTestHost.FreePort();
             CTestProvider provider = new CTestProvider(Link(EPbxType.PBX_UCA_CSTA_ED3, port));
             try
             {

@@ -1,5 +1,5 @@
 // Stand-in for the WPFLocalizeExtension library (not served by any registry): the xaml namespace
-// that 013's xaml declares maps to the stand-in's namespaces.
+// that SOLRIREN's xaml declares maps to the stand-in's namespaces.
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://wpflocalizeextension.codeplex.com", "WPFLocalizeExtension.Engine")]

@@ -7,16 +7,16 @@ using TWS_Context;
 namespace TWS.Tests.TelvirexTWS
 {
     /// <summary>
-    /// What the tests of 009 share: the host's context (server factory, stand-in store), a free
+    /// What the tests of Telvirex.TWS share: the host's context (server factory, stand-in store), a free
     /// loopback port and a bounded wait.
     /// </summary>
-    internal static class C009TestHost
+    internal static class CTelvirexTestHost
     {
         private static bool s_init;
 
         public static void Init()
         {
-            lock (typeof(C009TestHost))
+            lock (typeof(CTelvirexTestHost))
             {
                 if (!s_init)
                 {
