@@ -164,13 +164,13 @@ namespace DorsaLix
     // With no entry of this Type, a new one is pushed; a delete request skips this branch.
     if((contacts.FindOne(andQuery) == null) && !delete)
     {
-     CContact rrr = contacts.FindOne(query);
+     CContact contact = contacts.FindOne(query);
      // Push onto a field holding null fails on the server, so an empty list is saved first.
-     if((rrr != null) && (rrr.Presences == null))
+     if((contact != null) && (contact.Presences == null))
      {
-      rrr.Presences = new List<CPresenceInfo>(0);
-      SafeModeResult resultfix = contacts.Save(rrr);
-      CLogger.Info("New save done={0} - contact={1}",resultfix.Ok.ToString(),((rrr.UserInfos != null) && !String.IsNullOrEmpty(rrr.UserInfos.Username)) ? rrr.UserInfos.Username : "");
+      contact.Presences = new List<CPresenceInfo>(0);
+      SafeModeResult resultfix = contacts.Save(contact);
+      CLogger.Info("New save done={0} - contact={1}",resultfix.Ok.ToString(),((contact.UserInfos != null) && !String.IsNullOrEmpty(contact.UserInfos.Username)) ? contact.UserInfos.Username : "");
      }
      UpdateBuilder push = Update.Push("Presences",presenceInfo.ToBsonDocument());
      status = contacts.Update(query,push);
