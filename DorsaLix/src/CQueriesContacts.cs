@@ -125,8 +125,8 @@ namespace DorsaLix
     QueryComplete query = Query.EQ("_id",guidUser);
     // Finds out whether Customs already exists, which decides between pushing onto it and creating
     // it.
-    QueryConditionList queryCustomer = Query.NE("Customs",BsonNull.Value);
-    QueryComplete andQuery = Query.And(query,queryCustomer);
+    QueryConditionList queryCustoms = Query.NE("Customs",BsonNull.Value);
+    QueryComplete andQuery = Query.And(query,queryCustoms);
     if(contacts.FindOne(andQuery) != null)
     {
      UpdateBuilder push = Update.Push("Customs",custom.ToBsonDocument());
