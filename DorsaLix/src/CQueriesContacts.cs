@@ -74,7 +74,7 @@ namespace DorsaLix
    {
     var contacts = _databaseMongo.getCollection<CContact>();
     // Matches contacts whose Presences array holds an entry with Type 2.
-    QueryDocument query = new QueryDocument("Presences.Type",2);
+    QueryDocument query = new QueryDocument("Presences.Type",(Int32)EPresenceType.User);
     // The positional $ only updates the first Presences element that matched, so a contact with
     // several Type 2 entries keeps the others unchanged.
     UpdateDocument update = new UpdateDocument("$set",new BsonDocument("Presences.$.StatusBusy","OFFLINE"));
