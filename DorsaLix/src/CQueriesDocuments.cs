@@ -283,7 +283,7 @@ namespace DorsaLix
                             // are skipped silently.
                             if (Enum.TryParse(category, out anActionType))
                             {
-                                var queryFilter = setQueryActionType(anActionType);
+                                var queryFilter = getActionTypeQuery(anActionType);
                                 queryCategory = Query.Or(queryCategory, queryFilter);
                             }
                         }
@@ -295,7 +295,7 @@ namespace DorsaLix
                     EActionType anActionType;
                     if (Enum.TryParse(searchCategories[0], out anActionType))
                     {
-                        queryCategory = setQueryActionType(anActionType);
+                        queryCategory = getActionTypeQuery(anActionType);
                     }
                 }
 
@@ -317,7 +317,7 @@ namespace DorsaLix
         /// Builds the condition for one action type. It returns null for FILTER_ALL, so callers
         /// must only combine a non-null result.
         /// </summary>
-        private IMongoQuery setQueryActionType(EActionType search)
+        private IMongoQuery getActionTypeQuery(EActionType search)
         {
             IMongoQuery query=null;
 
