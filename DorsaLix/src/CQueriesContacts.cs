@@ -74,7 +74,7 @@ namespace DorsaLix
    {
     var contacts = _databaseMongo.getCollection<CContact>();
     // Matches contacts whose Presences array holds an entry with Type 2.
-    QueryDocument query = new QueryDocument("Presences.Type",2);
+    QueryDocument query = new QueryDocument("Presences.Type",(Int32)EPresenceType.User);
     // The positional $ only updates the first Presences element that matched, so a contact with
     // several Type 2 entries keeps the others unchanged.
     UpdateDocument update = new UpdateDocument("$set",new BsonDocument("Presences.$.StatusBusy","OFFLINE"));
@@ -125,8 +125,8 @@ namespace DorsaLix
     QueryComplete query = Query.EQ("_id",guidUser);
     // Finds out whether Customs already exists, which decides between pushing onto it and creating
     // it.
-    QueryConditionList queryCustomer = Query.NE("Customs",BsonNull.Value);
-    QueryComplete andQuery = Query.And(query,queryCustomer);
+    QueryConditionList queryCustoms = Query.NE("Customs",BsonNull.Value);
+    QueryComplete andQuery = Query.And(query,queryCustoms);
     if(contacts.FindOne(andQuery) != null)
     {
      UpdateBuilder push = Update.Push("Customs",custom.ToBsonDocument());
@@ -164,13 +164,13 @@ namespace DorsaLix
     // With no entry of this Type, a new one is pushed; a delete request skips this branch.
     if((contacts.FindOne(andQuery) == null) && !delete)
     {
-     CContact rrr = contacts.FindOne(query);
+     CContact contact = contacts.FindOne(query);
      // Push onto a field holding null fails on the server, so an empty list is saved first.
-     if((rrr != null) && (rrr.Presences == null))
+     if((contact != null) && (contact.Presences == null))
      {
-      rrr.Presences = new List<CPresenceInfo>(0);
-      SafeModeResult resultfix = contacts.Save(rrr);
-      CLogger.Info("New save done={0} - contact={1}",resultfix.Ok.ToString(),((rrr.UserInfos != null) && !String.IsNullOrEmpty(rrr.UserInfos.Username)) ? rrr.UserInfos.Username : "");
+      contact.Presences = new List<CPresenceInfo>(0);
+      SafeModeResult resultfix = contacts.Save(contact);
+      CLogger.Info("New save done={0} - contact={1}",resultfix.Ok.ToString(),((contact.UserInfos != null) && !String.IsNullOrEmpty(contact.UserInfos.Username)) ? contact.UserInfos.Username : "");
      }
      UpdateBuilder push = Update.Push("Presences",presenceInfo.ToBsonDocument());
      status = contacts.Update(query,push);
