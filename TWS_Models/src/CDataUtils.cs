@@ -94,8 +94,8 @@ namespace TWS_Models
                 // fresh fetch on the next read.
                 if (_authMethod == string.Empty)
                 {
-                    string journal_user_name = WindowsIdentity.GetCurrent().Name;
-                    _authMethod = CWebServicesManager.Instance.User.Client.TWS_GetAutoConnectInfos(journal_user_name).AuthMethods;
+                    string windowsUserName = WindowsIdentity.GetCurrent().Name;
+                    _authMethod = CWebServicesManager.Instance.User.Client.TWS_GetAutoConnectInfos(windowsUserName).AuthMethods;
                 }
                 return _authMethod;
                 
@@ -243,7 +243,7 @@ namespace TWS_Models
         /// LimeGreen. Flags that are passed in skip the profile lookup only when all three are
         /// given.
         /// </summary>
-        public static string GlobalPresence(CContactExt cmcpo, bool? isTWS, bool? isCalendar, bool? isTelephony)
+        public static string GlobalPresence(CContactExt contact, bool? isTWS, bool? isCalendar, bool? isTelephony)
         {
             try
             {
@@ -261,15 +261,15 @@ namespace TWS_Models
 
                 // Checks run in priority order: an established call first, then TWS offline, then
                 // the calendar.
-                if (isTelephony == true && cmcpo.ConnectionState == EConnectionState.CallStateEstablished)
+                if (isTelephony == true && contact.ConnectionState == EConnectionState.CallStateEstablished)
                     return Brushes.Crimson.ToString();
-                if (isTWS == true && cmcpo.PresenceTWS != null && cmcpo.PresenceTWS.StatusBusy == "OFFLINE")
+                if (isTWS == true && contact.PresenceTWS != null && contact.PresenceTWS.StatusBusy == "OFFLINE")
                     return Brushes.Crimson.ToString();
-                if (isCalendar == true && cmcpo.Calendar != null)
+                if (isCalendar == true && contact.Calendar != null)
                 {
-                    if (cmcpo.Calendar.StatusBusy == "OOF")
+                    if (contact.Calendar.StatusBusy == "OOF")
                         return Brushes.Crimson.ToString();
-                    else if (cmcpo.Calendar.StatusBusy == "BUSY" && isTWS == true && cmcpo.PresenceTWS.StatusBusy == "ABSENT")
+                    else if (contact.Calendar.StatusBusy == "BUSY" && isTWS == true && contact.PresenceTWS.StatusBusy == "ABSENT")
                         return Brushes.Crimson.ToString();
                 }
                 return Brushes.LimeGreen.ToString();   
@@ -357,13 +357,13 @@ namespace TWS_Models
         /// Only the first non-null user decides the result: true when that person differs from the
         /// contact. A null or empty array, or one holding only null entries, gives false.
         /// </summary>
-        public static bool SetCanTransfert(CGenericUser[] m_Users, CContactExt contact)
+        public static bool SetCanTransfert(CGenericUser[] users, CContactExt contact)
         {
             try
             {
-                if (m_Users != null && m_Users.Length > 0)
+                if (users != null && users.Length > 0)
                 {
-                    foreach (CGenericUser generic in m_Users)
+                    foreach (CGenericUser generic in users)
                     {
                         if (generic != null)
                         {
