@@ -227,7 +227,7 @@ namespace TWS_Models
         /// "FLCN", Anna, Berg, Sales, 555 gives "Anna Berg - Sales (555)"; with IsLastNameFirst it
         /// gives "Berg Anna - Sales (555)". On an exception the text built so far is returned.
         /// </summary>
-        private string getContactDisplayByGenericUser(CGenericUser cgqc)
+        private string getContactDisplayByGenericUser(CGenericUser user)
         {
             var result = string.Empty;
             
@@ -235,33 +235,33 @@ namespace TWS_Models
             {
                 if (IsLastNameFirst)
                 {
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result += ((CContact)cgqc).Lastname;
+                        result += ((CContact)user).Lastname;
                     }
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result += string.IsNullOrEmpty(result) ? ((CContact)cgqc).Firstname : " " + ((CContact)cgqc).Firstname;
+                        result += string.IsNullOrEmpty(result) ? ((CContact)user).Firstname : " " + ((CContact)user).Firstname;
                     }
                 }
                 else
                 {
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result += ((CContact)cgqc).Firstname;
+                        result += ((CContact)user).Firstname;
                     }
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result += string.IsNullOrEmpty(result) ? ((CContact)cgqc).Lastname : " " + ((CContact)cgqc).Lastname;
+                        result += string.IsNullOrEmpty(result) ? ((CContact)user).Lastname : " " + ((CContact)user).Lastname;
                     }
                 }
-                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)cgqc).Company))
+                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)user).Company))
                 {
-                    result += string.IsNullOrEmpty(result) ? ((CContact)cgqc).Company : " - " + ((CContact)cgqc).Company;
+                    result += string.IsNullOrEmpty(result) ? ((CContact)user).Company : " - " + ((CContact)user).Company;
                 }
-                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(cgqc.m_publicUserNumber))
+                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(user.m_publicUserNumber))
                 {
-                    result += string.IsNullOrEmpty(result) ? cgqc.m_publicUserNumber : " (" + cgqc.m_publicUserNumber + ")";
+                    result += string.IsNullOrEmpty(result) ? user.m_publicUserNumber : " (" + user.m_publicUserNumber + ")";
                 }
             }
             catch (Exception ex)

@@ -488,7 +488,7 @@ namespace TWS_Models
         /// IsLastNameFirst it is "Lee Ann - Sales (1234)". With only the number present it is
         /// "1234".
         /// </summary>
-        private string getContactDisplayByGenericUser(CGenericUser cgqc)
+        private string getContactDisplayByGenericUser(CGenericUser user)
         {
             string result = string.Empty;
 
@@ -496,37 +496,37 @@ namespace TWS_Models
             {
                 if (IsLastNameFirst)
                 {
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result = result + ((CContact)cgqc).Lastname;
+                        result = result + ((CContact)user).Lastname;
                     }
 
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)cgqc).Firstname : " " + ((CContact)cgqc).Firstname);
+                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Firstname : " " + ((CContact)user).Firstname);
                     }
                 }
                 else
                 {
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result = result + ((CContact)cgqc).Firstname;
+                        result = result + ((CContact)user).Firstname;
                     }
 
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)cgqc).Lastname : " " + ((CContact)cgqc).Lastname);
+                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Lastname : " " + ((CContact)user).Lastname);
                     }
                 }
 
-                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)cgqc).Company))
+                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)user).Company))
                 {
-                    result += ((String.IsNullOrEmpty(result)) ? ((CContact)cgqc).Company : " - " + ((CContact)cgqc).Company);
+                    result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Company : " - " + ((CContact)user).Company);
                 }
 
-                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(cgqc.m_publicUserNumber))
+                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(user.m_publicUserNumber))
                 {
-                    result += ((String.IsNullOrEmpty(result)) ? cgqc.m_publicUserNumber : " (" + cgqc.m_publicUserNumber + ")");
+                    result += ((String.IsNullOrEmpty(result)) ? user.m_publicUserNumber : " (" + user.m_publicUserNumber + ")");
                 }
             }
             catch (Exception ex)
@@ -578,18 +578,18 @@ namespace TWS_Models
             return result;
         }
 
-        private string setVipInfo(CGenericUser users)
+        private string setVipInfo(CGenericUser user)
         {
             try
             {
-                if(users != null)
+                if(user != null)
                 {
-                    if(((CContact)users).Customs != null && ((CContact)users).Customs.Count > 0)
+                    if(((CContact)user).Customs != null && ((CContact)user).Customs.Count > 0)
                     {
                         // The label is matched without regard to case, and the first entry with a
                         // non-empty value wins. A null label throws inside the lambda; the catch
                         // logs it and empty is returned.
-                        var vip = ((CContact)users).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
+                        var vip = ((CContact)user).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                         if(vip != null)
                         {
                             return vip.Value;
