@@ -104,7 +104,7 @@ namespace TWS_Models
             get
             {
                 // Recomputed on every read; the field only holds the last result.
-                _isVip = setVip(m_Users);
+                _isVip = hasVip(m_Users);
                 return _isVip;
             }
         }
@@ -113,7 +113,7 @@ namespace TWS_Models
         {
             get
             {
-                _vipInfo = setVipInfo(m_Users);
+                _vipInfo = getVipInfo(m_Users);
                 return _vipInfo;
             }
         }
@@ -312,7 +312,7 @@ namespace TWS_Models
         /// Returns the value of the first "[vip]" entry, scanning users in array order, or an empty
         /// string.
         /// </summary>
-        private string setVipInfo(CGenericUser[] users)
+        private string getVipInfo(CGenericUser[] users)
         {
             try
             {
@@ -342,7 +342,7 @@ namespace TWS_Models
         /// True when any user has a custom entry labelled "[vip]", in any case, with a non-empty
         /// value.
         /// </summary>
-        private bool setVip(CGenericUser[] users)
+        private bool hasVip(CGenericUser[] users)
         {
             try
             {

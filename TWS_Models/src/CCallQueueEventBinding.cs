@@ -160,7 +160,7 @@ namespace TWS_Models
             get
             {
                 // Recomputed from the custom fields on every read.
-                this._isVip = setVip(m_Users[0]);
+                this._isVip = hasVip(m_Users[0]);
                 return  this._isVip;
             }
         }
@@ -226,7 +226,7 @@ namespace TWS_Models
         {
             get
             {
-                _vipInfo = setVipInfo(m_Users[0]);
+                _vipInfo = getVipInfo(m_Users[0]);
                 return _vipInfo;
             }
         }
@@ -578,7 +578,7 @@ namespace TWS_Models
             return result;
         }
 
-        private string setVipInfo(CGenericUser user)
+        private string getVipInfo(CGenericUser user)
         {
             try
             {
@@ -606,7 +606,7 @@ namespace TWS_Models
             return string.Empty;
         }
 
-        private bool setVip(CGenericUser user)
+        private bool hasVip(CGenericUser user)
         {
             try
             {
@@ -614,7 +614,7 @@ namespace TWS_Models
                 {
                     if(((CContact)user).Customs != null && ((CContact)user).Customs.Count > 0)
                     {
-                        // Uses the same rule as setVipInfo, so IsVip is true exactly when VipInfo
+                        // Uses the same rule as getVipInfo, so IsVip is true exactly when VipInfo
                         // is non-empty, unless a cast or null label throws.
                         var vip = ((CContact)user).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                         if(vip != null)
