@@ -273,7 +273,7 @@ namespace TWS_Models
         }
 
         /// <summary>
-        /// Joins the non-empty CUSTOM-type values with " - " in list order; blnEnd marks that the
+        /// Joins the non-empty CUSTOM-type values with " - " in list order; hasValue marks that the
         /// first value has been written. Returns an empty string when there are none.
         /// </summary>
         private string getCustomByGenericUser(CGenericUser cGenericUser)
@@ -283,15 +283,15 @@ namespace TWS_Models
             {
                 if (((CContact) cGenericUser).Customs != null && ((CContact) cGenericUser).Customs.Count > 0)
                 {
-                    var blnEnd = false;
+                    var hasValue = false;
                     foreach (var contactInfo in ((CContact) cGenericUser).Customs)
                     {
                         if (contactInfo != null && !string.IsNullOrEmpty(contactInfo.Value) && contactInfo.Type == EContactInfoType.CUSTOM)
                         {
-                            if (!blnEnd)
+                            if (!hasValue)
                             {
                                 strAppendInfo += contactInfo.Value;
-                                blnEnd = true;
+                                hasValue = true;
                             }
                             else
                             {

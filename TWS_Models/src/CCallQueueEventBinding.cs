@@ -404,8 +404,8 @@ namespace TWS_Models
                             }
                         }
 
-                        string firstName = string.Empty;
-                        string lastName = string.Empty;
+                        string forwardUser = string.Empty;
+                        string redirectedUser = string.Empty;
 
                         // m_connectionDirection always reads ConnectionDirectionIncoming in this class,
                         // so the diverted-by suffix is added only while the state is CallStateQueued.
@@ -421,25 +421,25 @@ namespace TWS_Models
                                 {
                                     if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Firstname))
                                     {
-                                        firstName = ((CContact)genericForwardedUser).Firstname;
+                                        forwardUser = ((CContact)genericForwardedUser).Firstname;
                                         if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Lastname))
                                         {
-                                            firstName += (" " + ((CContact)genericForwardedUser).Lastname);
+                                            forwardUser += (" " + ((CContact)genericForwardedUser).Lastname);
                                         }
                                     }
                                     else if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Lastname))
                                     {
-                                        firstName = ((CContact)genericForwardedUser).Lastname;
+                                        forwardUser = ((CContact)genericForwardedUser).Lastname;
                                     }
                                     else
                                     {
-                                        firstName = genericForwardedUser.m_UserInfoDisplay;
+                                        forwardUser = genericForwardedUser.m_UserInfoDisplay;
                                     }
 
                                     // The resource text is lower-cased and wrapped in dashes. With
                                     // that text as D, "Ann Lee" and a forwarder "Bob Ray" give
                                     // "Ann Lee -D- Bob Ray".
-                                    result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + firstName;
+                                    result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + forwardUser;
                                 }
                             }
                             else
@@ -450,22 +450,22 @@ namespace TWS_Models
                                     {
                                         if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Firstname))
                                         {
-                                            lastName = ((CContact)genericLastRedirectedUser).Firstname;
+                                            redirectedUser = ((CContact)genericLastRedirectedUser).Firstname;
                                             if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Lastname))
                                             {
-                                                lastName += (" " + ((CContact)genericLastRedirectedUser).Lastname);
+                                                redirectedUser += (" " + ((CContact)genericLastRedirectedUser).Lastname);
                                             }
                                         }
                                         else if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Lastname))
                                         {
-                                            lastName = ((CContact)genericLastRedirectedUser).Lastname;
+                                            redirectedUser = ((CContact)genericLastRedirectedUser).Lastname;
                                         }
                                         else
                                         {
-                                            lastName = genericLastRedirectedUser.m_UserInfoDisplay;
+                                            redirectedUser = genericLastRedirectedUser.m_UserInfoDisplay;
                                         }
 
-                                        result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + lastName;
+                                        result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + redirectedUser;
                                     }
                                 }
                             }
@@ -549,17 +549,17 @@ namespace TWS_Models
             {
                 if (((CContact)cGenericUser).Customs != null && ((CContact)cGenericUser).Customs.Count > 0)
                 {
-                    bool first = false;
+                    bool hasValue = false;
                     foreach (var custom in ((CContact)cGenericUser).Customs)
                     {
                         if (custom != null)
                         {
                             if (!string.IsNullOrEmpty(custom.Value) && custom.Type == EContactInfoType.OTHER)
                             {
-                                if (!first)
+                                if (!hasValue)
                                 {
                                     result += custom.Value;
-                                    first = true;
+                                    hasValue = true;
                                 }
                                 else
                                 {
