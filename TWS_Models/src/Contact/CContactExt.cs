@@ -464,20 +464,20 @@ namespace TWS_Models.Contact
 		/// Call by enumerated to set phone directory than
 		/// add to list phones
 		/// </summary>
-		/// <param name="PhoneNumber"></param>
+		/// <param name="phoneNumber"></param>
 		/// <param name="key"></param>
-		public void AddPhone(string PhoneNumber, string key)
+		public void AddPhone(string phoneNumber, string key)
 		{
 			try
 			{
-				var tmp = new CPhoneExt();
+				var phone = new CPhoneExt();
 				// The new entry is always marked default. It goes into PhonesExt only, not Phones,
 				// and raises no notification; PhonesExt may be built first from Phones.
-				tmp.IsDefault = true;
-				tmp.Value = PhoneNumber;
-				tmp.Key = key;
-				tmp.Type = EContactInfoType.Phone;
-				this.PhonesExt.Add(tmp);
+				phone.IsDefault = true;
+				phone.Value = phoneNumber;
+				phone.Key = key;
+				phone.Type = EContactInfoType.Phone;
+				this.PhonesExt.Add(phone);
 			}
 			catch (Exception ex)
 			{
@@ -564,10 +564,10 @@ namespace TWS_Models.Contact
 									// the part before the first '_' is used: "2001_abc" gives
 									// "2001", which marks a phone whose Key contains "2001" or
 									// whose Value equals "2001".
-									var tab = defaultPhone.Split('_');
-									if(tab != null && tab.Length > 0 && !string.IsNullOrEmpty(tab[0]))
+									var parts = defaultPhone.Split('_');
+									if(parts != null && parts.Length > 0 && !string.IsNullOrEmpty(parts[0]))
 									{
-										defaultPhone = tab[0];
+										defaultPhone = parts[0];
 										phoneEx.IsDefault = phone.Key.Contains(defaultPhone) || phone.Value == defaultPhone;
 									}
 									else
@@ -617,10 +617,10 @@ namespace TWS_Models.Contact
 							{
 								if (!string.IsNullOrEmpty(personalDefaultPhone))
 								{
-									var tab = personalDefaultPhone.Split('_');
-									if (tab != null && tab.Length > 0 && !string.IsNullOrEmpty(tab[0]))
+									var parts = personalDefaultPhone.Split('_');
+									if (parts != null && parts.Length > 0 && !string.IsNullOrEmpty(parts[0]))
 									{
-										personalDefaultPhone = tab[0];
+										personalDefaultPhone = parts[0];
 										if (phone.Key.Contains(personalDefaultPhone))
 										{
 											defaultPhone = phone.Value;
