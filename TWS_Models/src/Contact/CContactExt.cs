@@ -326,10 +326,9 @@ namespace TWS_Models.Contact
 				{
 					// The local default and phone list are updated whatever the service returns.
 					// PhonesExt is rebuilt so the IsDefault flags follow the new key.
-					CResult result = WebManager.CWebServicesManager.Instance.User.Client.TWS_SetDefaultPhone(CDataUtils.Token, this.PersonGuid, key);
+					WebManager.CWebServicesManager.Instance.User.Client.TWS_SetDefaultPhone(CDataUtils.Token, this.PersonGuid, key);
 					this.PersonalInfos.DefaultPhone = key;
 					this.PhonesExt = this.getPhonesExtByPhonesAndDevices(this.Phones, this.Devices);
-					if (result != null) {var dummy = result.Ok;}
 				}
 			}
 		}
