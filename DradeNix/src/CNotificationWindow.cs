@@ -376,7 +376,7 @@ namespace DradeNix
                     Screen screen = getUseScreen(currentToaster.Notification);
                     // Running bottom edge: each remaining toaster is stacked just above the
                     // previous one, starting from the working area's bottom.
-                    double toRight = screen.WorkingArea.Bottom;
+                    double bottom = screen.WorkingArea.Bottom;
 
                     CNotificationToaster[] toasters = _openedToaster.Where(u => u.Notification.ScreenDisplay == currentToaster.Notification.ScreenDisplay && u.Notification.ScreenPosition == currentToaster.Notification.ScreenPosition && u.NotificationId != currentToaster.NotificationId).ToArray();
 
@@ -384,7 +384,7 @@ namespace DradeNix
                     {
                         // Slides each toaster down in 10-unit steps with a 2 ms sleep. This blocks
                         // the UI thread while the others settle.
-                        for (double i = toaster.Window.Top; i < toRight - toaster.Window.Height - 5; i += 10)
+                        for (double i = toaster.Window.Top; i < bottom - toaster.Window.Height - 5; i += 10)
                         {
                             toaster.Window.Top = i;
 
@@ -392,8 +392,8 @@ namespace DradeNix
                         }
 
                         // Sets the final position exactly, since the loop stops short of it.
-                        toaster.Window.Top = toRight - toaster.Window.Height - 5;
-                        toRight = toaster.Window.Top;
+                        toaster.Window.Top = bottom - toaster.Window.Height - 5;
+                        bottom = toaster.Window.Top;
                     }
                 }
             }
