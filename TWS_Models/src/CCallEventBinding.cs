@@ -104,7 +104,7 @@ namespace TWS_Models
             get
             {
                 // Recomputed on every read; the field only holds the last result.
-                _isVip = setVip(m_Users);
+                _isVip = hasVip(m_Users);
                 return _isVip;
             }
         }
@@ -113,7 +113,7 @@ namespace TWS_Models
         {
             get
             {
-                _vipInfo = setVipInfo(m_Users);
+                _vipInfo = getVipInfo(m_Users);
                 return _vipInfo;
             }
         }
@@ -227,7 +227,7 @@ namespace TWS_Models
         /// "FLCN", Anna, Berg, Sales, 555 gives "Anna Berg - Sales (555)"; with IsLastNameFirst it
         /// gives "Berg Anna - Sales (555)". On an exception the text built so far is returned.
         /// </summary>
-        private string getContactDisplayByGenericUser(CGenericUser cgqc)
+        private string getContactDisplayByGenericUser(CGenericUser user)
         {
             var result = string.Empty;
             
@@ -235,33 +235,33 @@ namespace TWS_Models
             {
                 if (IsLastNameFirst)
                 {
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result += ((CContact)cgqc).Lastname;
+                        result += ((CContact)user).Lastname;
                     }
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result += string.IsNullOrEmpty(result) ? ((CContact)cgqc).Firstname : " " + ((CContact)cgqc).Firstname;
+                        result += string.IsNullOrEmpty(result) ? ((CContact)user).Firstname : " " + ((CContact)user).Firstname;
                     }
                 }
                 else
                 {
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result += ((CContact)cgqc).Firstname;
+                        result += ((CContact)user).Firstname;
                     }
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result += string.IsNullOrEmpty(result) ? ((CContact)cgqc).Lastname : " " + ((CContact)cgqc).Lastname;
+                        result += string.IsNullOrEmpty(result) ? ((CContact)user).Lastname : " " + ((CContact)user).Lastname;
                     }
                 }
-                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)cgqc).Company))
+                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)user).Company))
                 {
-                    result += string.IsNullOrEmpty(result) ? ((CContact)cgqc).Company : " - " + ((CContact)cgqc).Company;
+                    result += string.IsNullOrEmpty(result) ? ((CContact)user).Company : " - " + ((CContact)user).Company;
                 }
-                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(cgqc.m_publicUserNumber))
+                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(user.m_publicUserNumber))
                 {
-                    result += string.IsNullOrEmpty(result) ? cgqc.m_publicUserNumber : " (" + cgqc.m_publicUserNumber + ")";
+                    result += string.IsNullOrEmpty(result) ? user.m_publicUserNumber : " (" + user.m_publicUserNumber + ")";
                 }
             }
             catch (Exception ex)
@@ -273,7 +273,7 @@ namespace TWS_Models
         }
 
         /// <summary>
-        /// Joins the non-empty CUSTOM-type values with " - " in list order; blnEnd marks that the
+        /// Joins the non-empty CUSTOM-type values with " - " in list order; hasValue marks that the
         /// first value has been written. Returns an empty string when there are none.
         /// </summary>
         private string getCustomByGenericUser(CGenericUser cGenericUser)
@@ -283,15 +283,15 @@ namespace TWS_Models
             {
                 if (((CContact) cGenericUser).Customs != null && ((CContact) cGenericUser).Customs.Count > 0)
                 {
-                    var blnEnd = false;
+                    var hasValue = false;
                     foreach (var contactInfo in ((CContact) cGenericUser).Customs)
                     {
                         if (contactInfo != null && !string.IsNullOrEmpty(contactInfo.Value) && contactInfo.Type == EContactInfoType.CUSTOM)
                         {
-                            if (!blnEnd)
+                            if (!hasValue)
                             {
                                 strAppendInfo += contactInfo.Value;
-                                blnEnd = true;
+                                hasValue = true;
                             }
                             else
                             {
@@ -312,7 +312,7 @@ namespace TWS_Models
         /// Returns the value of the first "[vip]" entry, scanning users in array order, or an empty
         /// string.
         /// </summary>
-        private string setVipInfo(CGenericUser[] users)
+        private string getVipInfo(CGenericUser[] users)
         {
             try
             {
@@ -342,7 +342,7 @@ namespace TWS_Models
         /// True when any user has a custom entry labelled "[vip]", in any case, with a non-empty
         /// value.
         /// </summary>
-        private bool setVip(CGenericUser[] users)
+        private bool hasVip(CGenericUser[] users)
         {
             try
             {

@@ -160,7 +160,7 @@ namespace TWS_Models
             get
             {
                 // Recomputed from the custom fields on every read.
-                this._isVip = setVip(m_Users[0]);
+                this._isVip = hasVip(m_Users[0]);
                 return  this._isVip;
             }
         }
@@ -226,7 +226,7 @@ namespace TWS_Models
         {
             get
             {
-                _vipInfo = setVipInfo(m_Users[0]);
+                _vipInfo = getVipInfo(m_Users[0]);
                 return _vipInfo;
             }
         }
@@ -404,8 +404,8 @@ namespace TWS_Models
                             }
                         }
 
-                        string firstName = string.Empty;
-                        string lastName = string.Empty;
+                        string forwardUser = string.Empty;
+                        string redirectedUser = string.Empty;
 
                         // m_connectionDirection always reads ConnectionDirectionIncoming in this class,
                         // so the diverted-by suffix is added only while the state is CallStateQueued.
@@ -421,25 +421,25 @@ namespace TWS_Models
                                 {
                                     if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Firstname))
                                     {
-                                        firstName = ((CContact)genericForwardedUser).Firstname;
+                                        forwardUser = ((CContact)genericForwardedUser).Firstname;
                                         if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Lastname))
                                         {
-                                            firstName += (" " + ((CContact)genericForwardedUser).Lastname);
+                                            forwardUser += (" " + ((CContact)genericForwardedUser).Lastname);
                                         }
                                     }
                                     else if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Lastname))
                                     {
-                                        firstName = ((CContact)genericForwardedUser).Lastname;
+                                        forwardUser = ((CContact)genericForwardedUser).Lastname;
                                     }
                                     else
                                     {
-                                        firstName = genericForwardedUser.m_UserInfoDisplay;
+                                        forwardUser = genericForwardedUser.m_UserInfoDisplay;
                                     }
 
                                     // The resource text is lower-cased and wrapped in dashes. With
                                     // that text as D, "Ann Lee" and a forwarder "Bob Ray" give
                                     // "Ann Lee -D- Bob Ray".
-                                    result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + firstName;
+                                    result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + forwardUser;
                                 }
                             }
                             else
@@ -450,22 +450,22 @@ namespace TWS_Models
                                     {
                                         if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Firstname))
                                         {
-                                            lastName = ((CContact)genericLastRedirectedUser).Firstname;
+                                            redirectedUser = ((CContact)genericLastRedirectedUser).Firstname;
                                             if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Lastname))
                                             {
-                                                lastName += (" " + ((CContact)genericLastRedirectedUser).Lastname);
+                                                redirectedUser += (" " + ((CContact)genericLastRedirectedUser).Lastname);
                                             }
                                         }
                                         else if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Lastname))
                                         {
-                                            lastName = ((CContact)genericLastRedirectedUser).Lastname;
+                                            redirectedUser = ((CContact)genericLastRedirectedUser).Lastname;
                                         }
                                         else
                                         {
-                                            lastName = genericLastRedirectedUser.m_UserInfoDisplay;
+                                            redirectedUser = genericLastRedirectedUser.m_UserInfoDisplay;
                                         }
 
-                                        result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + lastName;
+                                        result += " -" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "DivertedBy", LocalizeDictionary.Instance.Culture).ToLower() + "- " + redirectedUser;
                                     }
                                 }
                             }
@@ -488,7 +488,7 @@ namespace TWS_Models
         /// IsLastNameFirst it is "Lee Ann - Sales (1234)". With only the number present it is
         /// "1234".
         /// </summary>
-        private string getContactDisplayByGenericUser(CGenericUser cgqc)
+        private string getContactDisplayByGenericUser(CGenericUser user)
         {
             string result = string.Empty;
 
@@ -496,37 +496,37 @@ namespace TWS_Models
             {
                 if (IsLastNameFirst)
                 {
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result = result + ((CContact)cgqc).Lastname;
+                        result = result + ((CContact)user).Lastname;
                     }
 
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)cgqc).Firstname : " " + ((CContact)cgqc).Firstname);
+                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Firstname : " " + ((CContact)user).Firstname);
                     }
                 }
                 else
                 {
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)cgqc).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
                     {
-                        result = result + ((CContact)cgqc).Firstname;
+                        result = result + ((CContact)user).Firstname;
                     }
 
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)cgqc).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
                     {
-                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)cgqc).Lastname : " " + ((CContact)cgqc).Lastname);
+                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Lastname : " " + ((CContact)user).Lastname);
                     }
                 }
 
-                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)cgqc).Company))
+                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)user).Company))
                 {
-                    result += ((String.IsNullOrEmpty(result)) ? ((CContact)cgqc).Company : " - " + ((CContact)cgqc).Company);
+                    result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Company : " - " + ((CContact)user).Company);
                 }
 
-                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(cgqc.m_publicUserNumber))
+                if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(user.m_publicUserNumber))
                 {
-                    result += ((String.IsNullOrEmpty(result)) ? cgqc.m_publicUserNumber : " (" + cgqc.m_publicUserNumber + ")");
+                    result += ((String.IsNullOrEmpty(result)) ? user.m_publicUserNumber : " (" + user.m_publicUserNumber + ")");
                 }
             }
             catch (Exception ex)
@@ -549,17 +549,17 @@ namespace TWS_Models
             {
                 if (((CContact)cGenericUser).Customs != null && ((CContact)cGenericUser).Customs.Count > 0)
                 {
-                    bool first = false;
+                    bool hasValue = false;
                     foreach (var custom in ((CContact)cGenericUser).Customs)
                     {
                         if (custom != null)
                         {
                             if (!string.IsNullOrEmpty(custom.Value) && custom.Type == EContactInfoType.OTHER)
                             {
-                                if (!first)
+                                if (!hasValue)
                                 {
                                     result += custom.Value;
-                                    first = true;
+                                    hasValue = true;
                                 }
                                 else
                                 {
@@ -578,18 +578,18 @@ namespace TWS_Models
             return result;
         }
 
-        private string setVipInfo(CGenericUser users)
+        private string getVipInfo(CGenericUser user)
         {
             try
             {
-                if(users != null)
+                if(user != null)
                 {
-                    if(((CContact)users).Customs != null && ((CContact)users).Customs.Count > 0)
+                    if(((CContact)user).Customs != null && ((CContact)user).Customs.Count > 0)
                     {
                         // The label is matched without regard to case, and the first entry with a
                         // non-empty value wins. A null label throws inside the lambda; the catch
                         // logs it and empty is returned.
-                        var vip = ((CContact)users).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
+                        var vip = ((CContact)user).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                         if(vip != null)
                         {
                             return vip.Value;
@@ -606,7 +606,7 @@ namespace TWS_Models
             return string.Empty;
         }
 
-        private bool setVip(CGenericUser user)
+        private bool hasVip(CGenericUser user)
         {
             try
             {
@@ -614,7 +614,7 @@ namespace TWS_Models
                 {
                     if(((CContact)user).Customs != null && ((CContact)user).Customs.Count > 0)
                     {
-                        // Uses the same rule as setVipInfo, so IsVip is true exactly when VipInfo
+                        // Uses the same rule as getVipInfo, so IsVip is true exactly when VipInfo
                         // is non-empty, unless a cast or null label throws.
                         var vip = ((CContact)user).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                         if(vip != null)
