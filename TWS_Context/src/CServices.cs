@@ -105,40 +105,40 @@ namespace TWS_Context
 
                     // determine server parameters
                     // ----------------------------------
-                    var guidDomain = guidDomainOrCompany;
+                    var server = guidDomainOrCompany;
 
                     // find Domain -> Company
                     // ==================================
 
-                    if (CHelps.IsGuid(guidDomain))
+                    if (CHelps.IsGuid(server))
                     {
                         var guidCompany = CContext.Database.Queryable<CCloudDomain>().Where(d => d.Guid == guidDomainOrCompany).Select(d => d.CompanyGuid).FirstOrDefault();
                         if (guidCompany != null)
                         {
                             // find Server From Company
-                            guidDomain = CContext.Database.Queryable<CCloudCompany>().Where(c => c.Guid == guidCompany).Select(c => c.TwsServer).FirstOrDefault();
+                            server = CContext.Database.Queryable<CCloudCompany>().Where(c => c.Guid == guidCompany).Select(c => c.TwsServer).FirstOrDefault();
                         }
                         else
                         {
                             // SAME AS FOLLOWING find Server From Company
                             // CONDITION: id given is a company id
-                            guidDomain = CContext.Database.Queryable<CCloudCompany>().Where(c => c.Guid == guidDomainOrCompany).Select(c => c.TwsServer).FirstOrDefault();
-                            if (guidDomain == null)
+                            server = CContext.Database.Queryable<CCloudCompany>().Where(c => c.Guid == guidDomainOrCompany).Select(c => c.TwsServer).FirstOrDefault();
+                            if (server == null)
                             {
                                 // find Server with Container Directories
-                                guidDomain = CContext.Database.Queryable<CCloudContainer>().Where(c => c.Guid == guidDomainOrCompany).Select(c => c.TwsServer).FirstOrDefault();
+                                server = CContext.Database.Queryable<CCloudContainer>().Where(c => c.Guid == guidDomainOrCompany).Select(c => c.TwsServer).FirstOrDefault();
                             }
                         }
 
                     }
 
-                    if (string.IsNullOrWhiteSpace(guidDomain))
+                    if (string.IsNullOrWhiteSpace(server))
                     {
                         CLogger.Info("Unable to find TWS server for " + guidDomainOrCompany + ". Returning localhost");
-                        guidDomain = "localhost";
+                        server = "localhost";
                     }
 
-                    var address = buildEndpoint(endpoint, guidDomain);
+                    var address = buildEndpoint(endpoint, server);
 
                     var obj = (T)Activator.CreateInstance(serviceType, binding, address);
                     _servicesCache[serviceType].Add(guidDomainOrCompany, obj);
