@@ -143,7 +143,7 @@ namespace TWS_Context
                     var obj = (T)Activator.CreateInstance(serviceType, binding, address);
                     _servicesCache[serviceType].Add(guidDomainOrCompany, obj);
 
-                    return (T)obj;
+                    return obj;
                 }
                 catch (Exception e)
                 {
