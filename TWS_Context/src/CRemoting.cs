@@ -18,16 +18,16 @@ namespace TWS_Context
         public static void Init(object app)
         {
 
-            var inf = app.GetType().Name;
+            var appTypeName = app.GetType().Name;
 
-            if (_initializedRemoting.Contains(inf))
+            if (_initializedRemoting.Contains(appTypeName))
             {
                 return;
             }
 
-            RemotingConfiguration.Configure(AppDomain.CurrentDomain.BaseDirectory + inf + "_Remote.Config", false);
+            RemotingConfiguration.Configure(AppDomain.CurrentDomain.BaseDirectory + appTypeName + "_Remote.Config", false);
 
-            _initializedRemoting.Add(inf);
+            _initializedRemoting.Add(appTypeName);
         }
 
     }
