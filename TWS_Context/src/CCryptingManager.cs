@@ -117,13 +117,13 @@ namespace TWS_Context
         {
             try
             {
-                ICryptoTransform encryptor = new AesManaged().CreateDecryptor(this._secretKeyAes, this._secretIvAes);
+                ICryptoTransform decryptor = new AesManaged().CreateDecryptor(this._secretKeyAes, this._secretIvAes);
                 if (string.IsNullOrEmpty(text)) return text;
-                Byte[] bPlain = Convert.FromBase64String(text);
-                Byte[] bText = new Byte[bPlain.Length];
+                Byte[] bCrypted = Convert.FromBase64String(text);
+                Byte[] bText = new Byte[bCrypted.Length];
 
-                using (MemoryStream msDecrypt = new MemoryStream(bPlain))
-                using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, encryptor, CryptoStreamMode.Read))
+                using (MemoryStream msDecrypt = new MemoryStream(bCrypted))
+                using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                 {
                     csDecrypt.Read(bText, 0, bText.Length);
                     msDecrypt.Close();
@@ -150,13 +150,13 @@ namespace TWS_Context
         {
             try
             {
-                ICryptoTransform encryptor = new DESCryptoServiceProvider().CreateDecryptor(this._secretKeyDes, this._secretIvDes);
+                ICryptoTransform decryptor = new DESCryptoServiceProvider().CreateDecryptor(this._secretKeyDes, this._secretIvDes);
                 if (string.IsNullOrEmpty(text)) return text;
-                Byte[] bPlain = Convert.FromBase64String(text);
-                Byte[] bText = new Byte[bPlain.Length];
+                Byte[] bCrypted = Convert.FromBase64String(text);
+                Byte[] bText = new Byte[bCrypted.Length];
 
-                using (MemoryStream msDecrypt = new MemoryStream(bPlain))
-                using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, encryptor, CryptoStreamMode.Read))
+                using (MemoryStream msDecrypt = new MemoryStream(bCrypted))
+                using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                 {
                     csDecrypt.Read(bText, 0, bText.Length);
                     msDecrypt.Close();
