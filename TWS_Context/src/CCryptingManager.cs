@@ -53,7 +53,7 @@ namespace TWS_Context
                 }
 
                 // Vecteur d'initialisation (Initialization vector) pour l’algorithme de chiffrement.
-                for (int i = 7; i >= 0; i += -1)
+                for (int i = 7; i >= 0; i--)
                 {
                     this._secretIvDes[7 - i] = passwordHash[i];
                     this._secretIvAes[7 - i] = passwordHash[i];
