@@ -758,13 +758,12 @@ namespace TWS_Controllers
         /// </summary>
         private CPhoneQueueColor defaultTimeColorQueueSupervision1()
         {
-            var tmp = new CPhoneQueueColor
+            return new CPhoneQueueColor
             {
                 ParameterName = "TimeColorQueueSupervision1",
                 Time = 15,
                 Color = "Gold"
             };
-            return tmp;
         }
         /// <summary>
         /// The default for threshold 2 is used when nothing is stored. Its time is 30, and
@@ -772,13 +771,12 @@ namespace TWS_Controllers
         /// </summary>
         private CPhoneQueueColor defaultTimeColorQueueSupervision2()
         {
-            var tmp = new CPhoneQueueColor
+            return new CPhoneQueueColor
             {
                 ParameterName = "TimeColorQueueSupervision2",
                 Time = 30,
                 Color = "Red"
             };
-            return tmp;
         }
 
         /// <summary>
