@@ -989,24 +989,24 @@ namespace TWS_Controllers
                     };
                     ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
-                CPhoneQueueColor tmpCPQC;
+                CPhoneQueueColor queueColor;
                 if (string.IsNullOrEmpty(param.Value))
                 {
-                    tmpCPQC = defaultTimeColorQueueSupervision1();
+                    queueColor = defaultTimeColorQueueSupervision1();
                 }
                 else
                 {
-                    tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                    queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                 }
                 if (string.IsNullOrEmpty(time1))
                 {
-                    tmpCPQC.Time = 0;
+                    queueColor.Time = 0;
                 }
                 else
                 {
-                    tmpCPQC.Time = int.Parse(time1);
+                    queueColor.Time = int.Parse(time1);
                 }
-                param.Value = CUtils.JsonSerialize(tmpCPQC);
+                param.Value = CUtils.JsonSerialize(queueColor);
                 saveMiniParameter(param);
 
                 // The property is assigned only after the save call, so a parse failure above
@@ -1037,24 +1037,24 @@ namespace TWS_Controllers
                     };
                     ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
-                CPhoneQueueColor tmpCPQC;
+                CPhoneQueueColor queueColor;
                 if (string.IsNullOrEmpty(param.Value))
                 {
-                    tmpCPQC = defaultTimeColorQueueSupervision2();
+                    queueColor = defaultTimeColorQueueSupervision2();
                 }
                 else
                 {
-                    tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                    queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                 }
                 if (string.IsNullOrEmpty(time2))
                 {
-                    tmpCPQC.Time = 0;
+                    queueColor.Time = 0;
                 }
                 else
                 {
-                    tmpCPQC.Time = int.Parse(time2);
+                    queueColor.Time = int.Parse(time2);
                 }
-                param.Value = CUtils.JsonSerialize(tmpCPQC);
+                param.Value = CUtils.JsonSerialize(queueColor);
                 saveMiniParameter(param);
 
                 TimeQueue2 = time2;
@@ -1084,17 +1084,17 @@ namespace TWS_Controllers
                     };
                     ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
-                CPhoneQueueColor tmpCPQC;
+                CPhoneQueueColor queueColor;
                 if (string.IsNullOrEmpty(param.Value))
                 {
-                    tmpCPQC = defaultTimeColorQueueSupervision1();
+                    queueColor = defaultTimeColorQueueSupervision1();
                 }
                 else
                 {
-                    tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                    queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                 }
-                tmpCPQC.Color = color1;
-                param.Value = CUtils.JsonSerialize(tmpCPQC);
+                queueColor.Color = color1;
+                param.Value = CUtils.JsonSerialize(queueColor);
                 saveMiniParameter(param);
 
                 ColorQueue1 = color1;
@@ -1123,17 +1123,17 @@ namespace TWS_Controllers
                     };
                     ParamsTWSPHP = ParamsTWSPHP.Concat(new[] { param }).ToArray();
                 }
-                CPhoneQueueColor tmpCPQC;
+                CPhoneQueueColor queueColor;
                 if (string.IsNullOrEmpty(param.Value))
                 {
-                    tmpCPQC = defaultTimeColorQueueSupervision2();
+                    queueColor = defaultTimeColorQueueSupervision2();
                 }
                 else
                 {
-                    tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                    queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                 }
-                tmpCPQC.Color = color2;
-                param.Value = CUtils.JsonSerialize(tmpCPQC);
+                queueColor.Color = color2;
+                param.Value = CUtils.JsonSerialize(queueColor);
                 saveMiniParameter(param);
 
                 ColorQueue2 = color2;
@@ -1169,23 +1169,23 @@ namespace TWS_Controllers
                             else
                             {
                                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision1");
-                                CPhoneQueueColor tmpCPQC;
+                                CPhoneQueueColor queueColor;
                                 if (param == null || string.IsNullOrEmpty(param.Value))
                                 {
-                                    tmpCPQC = defaultTimeColorQueueSupervision1();
+                                    queueColor = defaultTimeColorQueueSupervision1();
                                 }
                                 else
                                 {
-                                    tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                                    queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                                 }
 
-                                if (tmpCPQC == null)
+                                if (queueColor == null)
                                 {
                                     parameterValue = "Gold";
                                 }
                                 else
                                 {
-                                    parameterValue = tmpCPQC.Color;
+                                    parameterValue = queueColor.Color;
                                 }
                                 ColorQueue1 = parameterValue;
                             }
@@ -1200,10 +1200,10 @@ namespace TWS_Controllers
                             else
                             {
                                 var param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision2");
-                                CPhoneQueueColor tmpCPQC = null;
+                                CPhoneQueueColor queueColor = null;
                                 if (param == null || string.IsNullOrEmpty(param.Value))
                                 {
-                                    tmpCPQC = defaultTimeColorQueueSupervision2();
+                                    queueColor = defaultTimeColorQueueSupervision2();
                                 }
                                 else
                                 {
@@ -1212,20 +1212,20 @@ namespace TWS_Controllers
                                         // A deserialization failure is swallowed here, so the
                                         // "Red" default applies instead of the outer catch
                                         // returning an empty string.
-                                        tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                                        queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                                     }
                                     catch
                                     {
                                     }
                                 }
 
-                                if (tmpCPQC == null)
+                                if (queueColor == null)
                                 {
                                     parameterValue = "Red";
                                 }
                                 else
                                 {
-                                    parameterValue = tmpCPQC.Color;
+                                    parameterValue = queueColor.Color;
                                 }
                                 ColorQueue2 = parameterValue;
                             }
@@ -1241,31 +1241,31 @@ namespace TWS_Controllers
                             {
                                 CMiniParameter param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision1");
 
-                                CPhoneQueueColor tmpCPQC = null;
+                                CPhoneQueueColor queueColor = null;
                                 if (param == null || string.IsNullOrEmpty(param.Value))
                                 {
-                                    tmpCPQC = defaultTimeColorQueueSupervision1();
+                                    queueColor = defaultTimeColorQueueSupervision1();
                                 }
-                                else if (tmpCPQC == null)
+                                else if (queueColor == null)
                                 {
                                     try
                                     {
                                         // A failure is swallowed, so the "15" default is returned
                                         // for an unreadable stored value.
-                                        tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                                        queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                                     }
                                     catch
                                     {
                                     }
                                 }
 
-                                if (tmpCPQC == null)
+                                if (queueColor == null)
                                 {
                                     parameterValue = "15";
                                 }
                                 else
                                 {
-                                    parameterValue = tmpCPQC.Time.ToString();
+                                    parameterValue = queueColor.Time.ToString();
                                 }
                                 // This assignment is what makes the TimeQueue1 getter work.
                                 // Without it the getter would return null and query the profile on
@@ -1284,29 +1284,29 @@ namespace TWS_Controllers
                             {
                                 CMiniParameter param = ParamsTWSPHP.FirstOrDefault(u => u.Name == "TimeColorQueueSupervision2");
 
-                                CPhoneQueueColor tmpCPQC = null;
+                                CPhoneQueueColor queueColor = null;
                                 if (param == null || string.IsNullOrEmpty(param.Value))
                                 {
-                                    tmpCPQC = defaultTimeColorQueueSupervision2();
+                                    queueColor = defaultTimeColorQueueSupervision2();
                                 }
-                                else if (tmpCPQC == null)
+                                else if (queueColor == null)
                                 {
                                     try
                                     {
-                                        tmpCPQC = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
+                                        queueColor = CUtils.ParameterDeserialize<CPhoneQueueColor>(param.Value);
                                     }
                                     catch
                                     {
                                     }
                                 }
 
-                                if (tmpCPQC == null)
+                                if (queueColor == null)
                                 {
                                     parameterValue = "30";
                                 }
                                 else
                                 {
-                                    parameterValue = tmpCPQC.Time.ToString();
+                                    parameterValue = queueColor.Time.ToString();
                                 }
                                 TimeQueue2 = parameterValue;
                             }
