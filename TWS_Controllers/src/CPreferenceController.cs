@@ -688,7 +688,7 @@ namespace TWS_Controllers
             }
         }
 
-        private int i = 0;
+        private int _getParameterCallCount = 0;
 
         #region Command_ResetMonitor
 
@@ -1531,7 +1531,7 @@ namespace TWS_Controllers
         {
             try
             {
-                CLogger.Info("nombre d'appels de ce getparameter = " + i++);
+                CLogger.Info("nombre d'appels de ce getparameter = " + _getParameterCallCount++);
                 var param = GetParameter(parameterName);
                 if (param != null)
                 {
