@@ -224,12 +224,12 @@ namespace TWS_Controllers
 
                 //si je sui dans le thread achalndé
                 CGenericQueuedCCo[] cgqccos = (CGenericQueuedCCo[])sender;
-                foreach (CGenericQueuedCCo cgqcc0 in cgqccos)
+                foreach (CGenericQueuedCCo cgqcco in cgqccos)
                 {
-                    if (cgqcc0 != null)
+                    if (cgqcco != null)
                     {
                         //ajout
-                        if (cgqcc0.m_ccoState == ECCoState.offered)
+                        if (cgqcco.m_ccoState == ECCoState.offered)
                         {
                             // Each change is marshalled synchronously onto the view's thread
                             // because the observable collections are bound to the UI and must be
@@ -239,7 +239,7 @@ namespace TWS_Controllers
                                   {
                                       // Only a ringing state adds or refreshes an entry; every
                                       // other state is treated as the call leaving the queue.
-                                      addOrUpdateDicoQueueEvent(cgqcc0, cgqcc0.m_ccoType == ECCoType.ECT_INCOMING_CALL);
+                                      addOrUpdateDicoQueueEvent(cgqcco, cgqcco.m_ccoType == ECCoType.ECT_INCOMING_CALL);
                                   }));
                         }
                         //supprimer
@@ -248,7 +248,7 @@ namespace TWS_Controllers
                             dispatcherObject.Dispatcher.Invoke(
                                                             new Action(() =>
                                                             {
-                                removeInDicoQueueEvent(cgqcc0);
+                                removeInDicoQueueEvent(cgqcco);
                             }));
                         }
                     }
@@ -299,18 +299,18 @@ namespace TWS_Controllers
         /// <summary>
         /// removes the data in the dictionary
         /// </summary>
-        private void removeInDicoQueueEvent(CGenericQueuedCCo cgqcc0)
+        private void removeInDicoQueueEvent(CGenericQueuedCCo cgqcco)
         {
             try
             {
-                ObservableCollection<ICallBinding> observableCollection = GetQueueCollection(cgqcc0.m_QueueConnections.m_deviceNumber);
+                ObservableCollection<ICallBinding> observableCollection = GetQueueCollection(cgqcco.m_QueueConnections.m_deviceNumber);
                 if (observableCollection != null && observableCollection.Count > 0)
                 {
                     // Starts at Count, one past the last index, so the first pass is skipped by
                     // the Count > i guard; walking downward keeps indexes valid while removing.
                     for (int i = observableCollection.Count; i >= 0; i--)
                     {
-                        if (observableCollection.Count > i && observableCollection[i] != null && observableCollection[i].m_callLogId == cgqcc0.m_QueueConnections.m_callLogId)
+                        if (observableCollection.Count > i && observableCollection[i] != null && observableCollection[i].m_callLogId == cgqcco.m_QueueConnections.m_callLogId)
                         {
                             observableCollection.Remove(observableCollection[i]);
                         }
@@ -318,7 +318,7 @@ namespace TWS_Controllers
                 }
 
                 //on supprime le timer
-                CContextPO.Controllers.TimersController.DeleteTimer(cgqcc0.m_QueueConnections.m_callLogId);
+                CContextPO.Controllers.TimersController.DeleteTimer(cgqcco.m_QueueConnections.m_callLogId);
 
                 //si il n'y a plus d'appele en cours on coupe le son
                 StopCallQueueAlert();
@@ -354,17 +354,17 @@ namespace TWS_Controllers
         /// <summary>
         /// Updates or adds the data in the the dictionary
         /// </summary>
-        private void addOrUpdateDicoQueueEvent(CGenericQueuedCCo cgqcc0, bool isDoubleCall)
+        private void addOrUpdateDicoQueueEvent(CGenericQueuedCCo cgqcco, bool isDoubleCall)
         {
             try
             {
                 // Calls for a device number that was not registered at construction are dropped,
                 // because no collection exists for them.
-                if (_dicoQueueEvent != null && _dicoQueueEvent.Count > 0 && cgqcc0 != null && GetQueueCollection(cgqcc0.m_QueueConnections.m_deviceNumber) != null)
+                if (_dicoQueueEvent != null && _dicoQueueEvent.Count > 0 && cgqcco != null && GetQueueCollection(cgqcco.m_QueueConnections.m_deviceNumber) != null)
                 {
                     // Builds a fresh binding from the queue connection, so an existing row is
                     // replaced by a new object rather than edited.
-                    CCallQueueEventBinding cCallEventBinding = CUtils.CopyObject<CCallQueueEventBinding, CGenericQueueConnection>(cgqcc0.m_QueueConnections);
+                    CCallQueueEventBinding cCallEventBinding = CUtils.CopyObject<CCallQueueEventBinding, CGenericQueueConnection>(cgqcco.m_QueueConnections);
                     cCallEventBinding.DisplayContactInCall = CContextPO.Controllers.PreferenceController.DisplayContactInCall;
                     cCallEventBinding.IsLastNameFirst = CContextPO.Controllers.PreferenceController.IsLastNameFirst == true ? true : false;
 
