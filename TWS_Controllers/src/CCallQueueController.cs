@@ -354,7 +354,7 @@ namespace TWS_Controllers
         /// <summary>
         /// Updates or adds the data in the the dictionary
         /// </summary>
-        private void addOrUpdateDicoQueueEvent(CGenericQueuedCCo cgqcco, bool isDoubleCall)
+        private void addOrUpdateDicoQueueEvent(CGenericQueuedCCo cgqcco, bool isIncomingCall)
         {
             try
             {
