@@ -639,18 +639,18 @@ namespace TWS_Controllers
         {
             try
             {
-                foreach (CGenericCCo cgccoOUTG in cgccoc)
+                foreach (CGenericCCo cgcco in cgccoc)
                 {
-                    foreach (CGenericConnection cgcCallOUTG in cgccoOUTG.m_Connections)
+                    foreach (CGenericConnection cgc in cgcco.m_Connections)
                     {
-                        if (cgccoOUTG.m_ccoState == ECCoState.active)
+                        if (cgcco.m_ccoState == ECCoState.active)
                         {
-                            ICallBinding cAlreadyExisting = getConnectionInCollection(cgcCallOUTG.m_callLogId, ActiveCallEvent);
-                            ICallBinding cAlreadyExisting2 = getConnectionInCollection(cgcCallOUTG.m_callLogId, IncomingCallEvent);
-                            if ((cAlreadyExisting != null && cAlreadyExisting.m_currentState == EConnectionState.CallStateAlerting) ||
-                                (cAlreadyExisting2 != null && cAlreadyExisting2.m_currentState == EConnectionState.CallStateAlerting))
+                            ICallBinding activeEntry = getConnectionInCollection(cgc.m_callLogId, ActiveCallEvent);
+                            ICallBinding incomingEntry = getConnectionInCollection(cgc.m_callLogId, IncomingCallEvent);
+                            if ((activeEntry != null && activeEntry.m_currentState == EConnectionState.CallStateAlerting) ||
+                                (incomingEntry != null && incomingEntry.m_currentState == EConnectionState.CallStateAlerting))
                             {
-                                CContextPO.Controllers.TimersController.ResetTimer(cgcCallOUTG.m_callLogId);
+                                CContextPO.Controllers.TimersController.ResetTimer(cgc.m_callLogId);
                             }
                         }
                     }
