@@ -45,11 +45,11 @@ namespace TWS_Controllers
             try
             {
                 //store profile's phone Queue into list
-                var observableCollection = new List<CPhoneQueue>(CDataUtils.UserProfile.PhoneQueues);
+                var phoneQueues = new List<CPhoneQueue>(CDataUtils.UserProfile.PhoneQueues);
                 _cPhoneQueues = new List<CPhoneQueueExt>();
 
                 //in order to know if phone Queue is printing or not
-                foreach (CPhoneQueue item in observableCollection)
+                foreach (CPhoneQueue item in phoneQueues)
                 {
                     CPhoneQueueExt PhoneQueueExt = CUtils.CopyObject<CPhoneQueueExt, CPhoneQueue>(item);
                     checkIsDisplay(PhoneQueueExt);
