@@ -116,8 +116,8 @@ namespace TWS_Controllers
             {
                 // Saves the Guids of the hidden queues joined by semicolons, the same format
                 // checkIsDisplay reads back.
-                List<string> lstTranslation = CPhoneQueues.Where(u => !u.IsDisplay).Select(u => u.Guid).ToArray().ToList();
-                string s = string.Join(";", lstTranslation);
+                List<string> hiddenQueueGuids = CPhoneQueues.Where(u => !u.IsDisplay).Select(u => u.Guid).ToArray().ToList();
+                string s = string.Join(";", hiddenQueueGuids);
 
                 CMiniParameter parameter = new CMiniParameter();
                 parameter.Name = "DisplayCallQueues";
