@@ -168,27 +168,27 @@ namespace TWS_Controllers.TWS_TabsController
         {
             try
             {
-                CTabControl _tabRemove = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.search);
-                if (_tabRemove != null)
+                CTabControl _tabSearch = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.search);
+                if (_tabSearch != null)
                 {
-                    _tabRemove.Contacts = CContextPO.Controllers.Search.SearchResult;
+                    _tabSearch.Contacts = CContextPO.Controllers.Search.SearchResult;
 
                     // false hides the tab and gives selection back if the tab held it. null shows
                     // the tab without selecting it. true shows and selects it.
                     if (result == false)
                     {
-                        _tabRemove.IsVisible = false;
-                        if (_tabRemove.IsSelected)
+                        _tabSearch.IsVisible = false;
+                        if (_tabSearch.IsSelected)
                         {
                             selectLastTabOrDefault();
                         }
                     }
                     else
                     {
-                        _tabRemove.IsVisible = true;
+                        _tabSearch.IsVisible = true;
                         if (result == true)
                         {
-                            onSelectTab(_tabRemove);
+                            onSelectTab(_tabSearch);
                         }
                     }
                     OnPropertyChanged(paramTabName);
@@ -206,22 +206,22 @@ namespace TWS_Controllers.TWS_TabsController
         {
             try
             {
-                CTabControl _tabRemove = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.relationCalls);
-                if (_tabRemove != null)
+                CTabControl _tabRelations = TabsView.FirstOrDefault(u => u.Type == TWS_Models.CEnum.ETabType.relationCalls);
+                if (_tabRelations != null)
                 {
-                    _tabRemove.Contacts = CContextPO.Controllers.RelationCallsController.ContactsRelationsCalls;
+                    _tabRelations.Contacts = CContextPO.Controllers.RelationCallsController.ContactsRelationsCalls;
 
                     // IsDisplay only shows the tab. IsActivate also moves the selection to it.
                     if (dispRC.IsDisplay )
                     {
-                        _tabRemove.IsVisible = true;
+                        _tabRelations.IsVisible = true;
                         if(dispRC.IsActivate )
-                            onSelectTab(_tabRemove);
+                            onSelectTab(_tabRelations);
                     }
                     else
                     {
-                        _tabRemove.IsVisible = false;
-                        if (_tabRemove.IsSelected)
+                        _tabRelations.IsVisible = false;
+                        if (_tabRelations.IsSelected)
                         {
                             selectLastTabOrDefault();
                         }
