@@ -568,14 +568,14 @@ namespace TWS_Controllers.TWS_TabsController
                     var tp = tabPref.Split('_');
                     if (tp != null && tp.Length > 0)
                     {
-                        var l = tp[0];
-                        if (!string.IsNullOrEmpty(l))
+                        var listPart = tp[0];
+                        if (!string.IsNullOrEmpty(listPart))
                         {
                             ctc.CanDeleted = true;
                             ctc.Contacts = CContextPO.Controllers.ContactsController.ContactListView;
-                            ctc.IsSelected = l.Contains("true");
+                            ctc.IsSelected = listPart.Contains("true");
                             ctc.IsVisible = true;
-                            ctc.ListGuid = l.Replace("true", "");
+                            ctc.ListGuid = listPart.Replace("true", "");
                             // If the list guid is no longer in MyLists, this throws. The entry
                             // comes back null and is skipped on load.
                             ctc.Name = CContextPO.Controllers.ContactsController.MyLists.FirstOrDefault(u => u.Guid == ctc.ListGuid).Name;
