@@ -107,10 +107,10 @@ namespace TWS_Controllers
                 }
                 else
                 {
-                    CGenericConnectionSupervision cgcs1;
+                    CGenericConnectionSupervision cgcsRemoved;
                     // Leaving TERMINAL_MODE or GSM_CALL ends the session, so the device is dropped
                     // rather than updated.
-                    _dicoSupervision.TryRemove(cgcs.m_deviceNumber, out cgcs1);
+                    _dicoSupervision.TryRemove(cgcs.m_deviceNumber, out cgcsRemoved);
                     CLogger.Info(" _dicoSupervision.Remove(" + cgcs.m_deviceNumber + ")");
                     GC.Collect();
                     CLogger.Info("Call GC");
