@@ -45,11 +45,11 @@ namespace TWS_Controllers
             try
             {
                 //store profile's phone Queue into list
-                var observableCollection = new List<CPhoneQueue>(CDataUtils.UserProfile.PhoneQueues);
+                var phoneQueues = new List<CPhoneQueue>(CDataUtils.UserProfile.PhoneQueues);
                 _cPhoneQueues = new List<CPhoneQueueExt>();
 
                 //in order to know if phone Queue is printing or not
-                foreach (CPhoneQueue item in observableCollection)
+                foreach (CPhoneQueue item in phoneQueues)
                 {
                     CPhoneQueueExt PhoneQueueExt = CUtils.CopyObject<CPhoneQueueExt, CPhoneQueue>(item);
                     checkIsDisplay(PhoneQueueExt);
@@ -116,8 +116,8 @@ namespace TWS_Controllers
             {
                 // Saves the Guids of the hidden queues joined by semicolons, the same format
                 // checkIsDisplay reads back.
-                List<string> lstTranslation = CPhoneQueues.Where(u => !u.IsDisplay).Select(u => u.Guid).ToArray().ToList();
-                string s = string.Join(";", lstTranslation);
+                List<string> hiddenQueueGuids = CPhoneQueues.Where(u => !u.IsDisplay).Select(u => u.Guid).ToArray().ToList();
+                string s = string.Join(";", hiddenQueueGuids);
 
                 CMiniParameter parameter = new CMiniParameter();
                 parameter.Name = "DisplayCallQueues";
