@@ -564,7 +564,7 @@ namespace Telvirex.TWS.GenericClass
 			m_Status = TWS_Constants.EServerStatus.ESS_STARTING;
 			try
 			{
-				foreach (IGenericProvider igenericProvider in (ICollection)genericProvider.Values)
+				foreach (IGenericProvider igenericProvider in genericProvider.Values)
 				{
 					// An empty guid starts every provider; otherwise only the one whose id
 					// matches.
@@ -977,7 +977,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_GROUP, ref genericApplication);
 						bStart = true;
 					}
@@ -1035,7 +1035,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_GROUP, ref genericApplication);
 						bStart = true;
 					}
@@ -1130,7 +1130,7 @@ namespace Telvirex.TWS.GenericClass
 				if (iDevice == null)
 				{
 					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->Devices.createDevice()-> {0}", user.UserInfos?.Username);
-					CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					iDevice = Devices.createDevice(user, device, m_domain, ref genericApplication);
 					bStart = true;
 				}
@@ -1506,7 +1506,7 @@ namespace Telvirex.TWS.GenericClass
 					device = (IGenericDevice)Devices[szDevice];
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_GROUP, ref genericApplication);
 						bStart = true;
 					}
@@ -2060,7 +2060,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, deviceType, ref genericApplication);
 						bStart = true;
 					}
@@ -2131,7 +2131,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_PHONEINCALLBACK, ref genericApplication);
 						bStart = true;
 					}
@@ -2203,7 +2203,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_QUEUE, ref genericApplication);
 							bStart = true;
 						}
@@ -2238,7 +2238,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_PHONEINCALLBACK, ref genericApplication);
 							bStart = true;
 						}
@@ -2262,7 +2262,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_HELPDESK, ref genericApplication);
 							bStart = true;
 						}
@@ -2334,7 +2334,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_PHONEINCALLBACK, ref genericApplication);
 							bStart = true;
 						}
@@ -2706,7 +2706,7 @@ namespace Telvirex.TWS.GenericClass
 			{
 				// An unknown device is created on demand as EST_NONE; here the number is stored
 				// after the call, not before.
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if (device == null)
@@ -2883,7 +2883,7 @@ namespace Telvirex.TWS.GenericClass
 				IGenericDevice device = GetDevice(szDevice);
 				if(device==null)
 				{
-					CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 				}
 				// Creates the device on demand; the result of createDevice is not null-checked
@@ -2905,7 +2905,7 @@ namespace Telvirex.TWS.GenericClass
 				IGenericDevice device = GetDevice(szDevice);
 				if (device == null)
 				{
-					CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 				}
 				long j = 0;
@@ -2941,7 +2941,7 @@ namespace Telvirex.TWS.GenericClass
 			IGenericDevice device = this.GetDevice(szDevice);
 			if(device == null)
 			{
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if(device == null)
@@ -2955,7 +2955,7 @@ namespace Telvirex.TWS.GenericClass
 			IGenericDevice device = this.GetDevice(szDevice);
 			if (device == null)
 			{
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if (device == null)
@@ -2969,7 +2969,7 @@ namespace Telvirex.TWS.GenericClass
 			IGenericDevice device = this.GetDevice(szDevice);
 			if(device == null)
 			{
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if(device == null)
