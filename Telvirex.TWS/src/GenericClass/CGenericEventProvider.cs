@@ -486,7 +486,7 @@ namespace Telvirex.TWS.GenericClass
         {
             // Starts true and stays true only while every DirectoryInfos field checked below is
             // empty. Any non-empty field keeps DirectoryInfos.
-            Boolean DirectoryInfos1 = true;
+            Boolean directoryInfosEmpty = true;
             CGenericUser user = contact;
             if (user != null)
             {
@@ -574,12 +574,12 @@ namespace Telvirex.TWS.GenericClass
                 {
                     // DirectoryInfos is removed only when all three strings are empty, Priority is
                     // 0 and every list is null or empty.
-                    DirectoryInfos1 = DirectoryInfos1 && String.IsNullOrEmpty(user.DirectoryInfos.DirectoryGuid);
-                    DirectoryInfos1 = DirectoryInfos1 && String.IsNullOrEmpty(user.DirectoryInfos.ExternalKey);
-                    DirectoryInfos1 = DirectoryInfos1 && String.IsNullOrEmpty(user.DirectoryInfos.OwnerGuid);
+                    directoryInfosEmpty = directoryInfosEmpty && String.IsNullOrEmpty(user.DirectoryInfos.DirectoryGuid);
+                    directoryInfosEmpty = directoryInfosEmpty && String.IsNullOrEmpty(user.DirectoryInfos.ExternalKey);
+                    directoryInfosEmpty = directoryInfosEmpty && String.IsNullOrEmpty(user.DirectoryInfos.OwnerGuid);
 
 
-                    DirectoryInfos1 = DirectoryInfos1 && (user.DirectoryInfos.Priority == 0);
+                    directoryInfosEmpty = directoryInfosEmpty && (user.DirectoryInfos.Priority == 0);
 
                     if (user.DirectoryInfos.InternalKeys != null)
                     {
@@ -588,7 +588,7 @@ namespace Telvirex.TWS.GenericClass
                             user.DirectoryInfos.InternalKeys = null;
                         }
                     }
-                    DirectoryInfos1 = DirectoryInfos1 && (user.DirectoryInfos.InternalKeys == null);
+                    directoryInfosEmpty = directoryInfosEmpty && (user.DirectoryInfos.InternalKeys == null);
 
                     if (user.DirectoryInfos.Reverses != null)
                     {
@@ -597,7 +597,7 @@ namespace Telvirex.TWS.GenericClass
                             user.DirectoryInfos.Reverses = null;
                         }
                     }
-                    DirectoryInfos1 = DirectoryInfos1 && (user.DirectoryInfos.Reverses == null);
+                    directoryInfosEmpty = directoryInfosEmpty && (user.DirectoryInfos.Reverses == null);
 
                     if (user.DirectoryInfos.Searches != null)
                     {
@@ -606,9 +606,9 @@ namespace Telvirex.TWS.GenericClass
                             user.DirectoryInfos.Searches = null;
                         }
                     }
-                    DirectoryInfos1 = DirectoryInfos1 && (user.DirectoryInfos.Searches == null);
+                    directoryInfosEmpty = directoryInfosEmpty && (user.DirectoryInfos.Searches == null);
 
-                    if (DirectoryInfos1)
+                    if (directoryInfosEmpty)
                     {
                         user.DirectoryInfos = null;
                     }
@@ -633,12 +633,12 @@ namespace Telvirex.TWS.GenericClass
                 if (user.MergedInfos != null)
                 {
 
-                    Boolean MergedInfos1 = true;
+                    Boolean mergedInfosEmpty = true;
 
                     // MergedInfos is removed only when it is not deleted, Priority is 0 and every
                     // list is null or empty. IsDeleted true keeps it.
-                    MergedInfos1 = MergedInfos1 && !user.MergedInfos.IsDeleted;
-                    MergedInfos1 = MergedInfos1 && (user.MergedInfos.Priority == 0);
+                    mergedInfosEmpty = mergedInfosEmpty && !user.MergedInfos.IsDeleted;
+                    mergedInfosEmpty = mergedInfosEmpty && (user.MergedInfos.Priority == 0);
 
                     if (user.MergedInfos.ContactsGuids != null)
                     {
@@ -647,7 +647,7 @@ namespace Telvirex.TWS.GenericClass
                             user.MergedInfos.ContactsGuids = null;
                         }
                     }
-                    MergedInfos1 = MergedInfos1 && (user.MergedInfos.ContactsGuids == null);
+                    mergedInfosEmpty = mergedInfosEmpty && (user.MergedInfos.ContactsGuids == null);
 
                     if (user.MergedInfos.DirectoriesGuids != null)
                     {
@@ -656,7 +656,7 @@ namespace Telvirex.TWS.GenericClass
                             user.MergedInfos.DirectoriesGuids = null;
                         }
                     }
-                    MergedInfos1 = MergedInfos1 && (user.MergedInfos.DirectoriesGuids == null);
+                    mergedInfosEmpty = mergedInfosEmpty && (user.MergedInfos.DirectoriesGuids == null);
 
                     if (user.MergedInfos.DirectoriesNames != null)
                     {
@@ -665,7 +665,7 @@ namespace Telvirex.TWS.GenericClass
                             user.MergedInfos.DirectoriesNames = null;
                         }
                     }
-                    MergedInfos1 = MergedInfos1 && (user.MergedInfos.DirectoriesNames == null);
+                    mergedInfosEmpty = mergedInfosEmpty && (user.MergedInfos.DirectoriesNames == null);
 
                     if (user.MergedInfos.InternalKeys != null)
                     {
@@ -674,9 +674,9 @@ namespace Telvirex.TWS.GenericClass
                             user.MergedInfos.InternalKeys = null;
                         }
                     }
-                    MergedInfos1 = MergedInfos1 && (user.MergedInfos.InternalKeys == null);
+                    mergedInfosEmpty = mergedInfosEmpty && (user.MergedInfos.InternalKeys == null);
 
-                    if (MergedInfos1)
+                    if (mergedInfosEmpty)
                     {
                         user.MergedInfos = null;
                     }
@@ -684,11 +684,11 @@ namespace Telvirex.TWS.GenericClass
 
                 if (user.PersonalInfos != null)
                 {
-                    Boolean PersonalInfos1 = true;
+                    Boolean personalInfosEmpty = true;
                     // PersonalInfos is removed only when DefaultPhone, DisplayName and
                     // ContactsListsGuids are all empty.
-                    PersonalInfos1 = PersonalInfos1 && String.IsNullOrEmpty(user.PersonalInfos.DefaultPhone);
-                    PersonalInfos1 = PersonalInfos1 && String.IsNullOrEmpty(user.PersonalInfos.DisplayName);
+                    personalInfosEmpty = personalInfosEmpty && String.IsNullOrEmpty(user.PersonalInfos.DefaultPhone);
+                    personalInfosEmpty = personalInfosEmpty && String.IsNullOrEmpty(user.PersonalInfos.DisplayName);
 
                     if (user.PersonalInfos.ContactsListsGuids != null)
                     {
@@ -697,9 +697,9 @@ namespace Telvirex.TWS.GenericClass
                             user.PersonalInfos.ContactsListsGuids = null;
                         }
                     }
-                    PersonalInfos1 = PersonalInfos1 && (user.PersonalInfos.ContactsListsGuids == null);
+                    personalInfosEmpty = personalInfosEmpty && (user.PersonalInfos.ContactsListsGuids == null);
 
-                    if (PersonalInfos1)
+                    if (personalInfosEmpty)
                     {
                         user.PersonalInfos = null;
                     }
