@@ -1003,24 +1003,24 @@ namespace Telvirex.TWS.GenericClass
         /// Builds the connect message with the token inserted as-is, without XML escaping. The
         /// message is UTF-8 bytes, with the delimiter appended only in client mode.
         /// </summary>
-        public Byte[] GetOnConnectedResponse(String identitySToken)
+        public Byte[] GetOnConnectedResponse(String identityServiceToken)
         {
 
-            MemoryStream m = new MemoryStream();
+            MemoryStream stream = new MemoryStream();
             byte[] result;
 
             string str = "<TWS_WaitForGenericEvent><tokenGuid>[tokenGuid]</tokenGuid></TWS_WaitForGenericEvent>";
-            str = str.Replace("[tokenGuid]", identitySToken);
+            str = str.Replace("[tokenGuid]", identityServiceToken);
             if (m_isClient)
             {
                 str = str + TWS_Constants.CDelimiter.DELIMITER;
             }
-            int l = System.Text.Encoding.UTF8.GetBytes(str).Length;
-            m.Write(System.Text.Encoding.UTF8.GetBytes(str), 0, l);
+            int length = System.Text.Encoding.UTF8.GetBytes(str).Length;
+            stream.Write(System.Text.Encoding.UTF8.GetBytes(str), 0, length);
 
             // Copies just the written bytes, because GetBuffer can return a larger backing array.
-            result = new byte[m.Position];
-            Array.Copy(m.GetBuffer(), result, m.Position);
+            result = new byte[stream.Position];
+            Array.Copy(stream.GetBuffer(), result, stream.Position);
 
             return result;
         }
