@@ -343,7 +343,6 @@ namespace Telvirex.TWS.GenericClass
         {
             try
             {
-                System.Text.StringBuilder sxml = new System.Text.StringBuilder();
                 if ((e != null) && (e.Exception != null))
                 {
                     CLogger.Info("{0}", e.Exception.Message);
