@@ -556,14 +556,14 @@ namespace Telvirex.TWS.GenericClass
                             if (device.PbxLinkGuid != null)
                                 device.PbxLinkGuid = null;
 
-                            if (device.Protocole != 0)
-                                device.Protocole = 0;
+                            if (device.Protocole != EProtocol.NONE)
+                                device.Protocole = EProtocol.NONE;
 
                             if (device.SipConfiguration != null)
                                 device.SipConfiguration = null;
 
-                            if (device.Type != 0)
-                                device.Type = 0;
+                            if (device.Type != EServiceDeviceType.EST_NONE)
+                                device.Type = EServiceDeviceType.EST_NONE;
                         }
                     }
 
