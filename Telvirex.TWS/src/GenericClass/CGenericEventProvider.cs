@@ -380,7 +380,7 @@ namespace Telvirex.TWS.GenericClass
                 {
                     // Period -1 stops the polling timer while disconnected. OnConnected restarts
                     // it.
-                    m_pollingTimer.Change(-1, -1);
+                    m_pollingTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 }
                 if ((e != null) && (e.Connection != null))
                 {
