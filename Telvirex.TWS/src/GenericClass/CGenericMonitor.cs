@@ -603,20 +603,20 @@ namespace Telvirex.TWS.GenericClass
 		/// Same start sequence as Start, for a single provider. Zero max devices counts as success
 		/// without starting anything.
 		/// </summary>
-		public virtual bool StartOneProvider(IGenericProvider gn)
+		public virtual bool StartOneProvider(IGenericProvider provider)
 		{
 			if (genericProvider == null)
 				return false;
 
-			TWS_Logger.ClTrace.WriteLine("CGenericMonitor->StartOneProvider({0})", gn.m_Id);
-			if (gn.m_maxDevices == 0)
+			TWS_Logger.ClTrace.WriteLine("CGenericMonitor->StartOneProvider({0})", provider.m_Id);
+			if (provider.m_maxDevices == 0)
 				return true;
-			gn.m_tosValue = m_tosValue;
-			Thread thStartProvider = new Thread(new ThreadStart(gn.Start)) { IsBackground = true };
+			provider.m_tosValue = m_tosValue;
+			Thread thStartProvider = new Thread(new ThreadStart(provider.Start)) { IsBackground = true };
 			thStartProvider.Start();
 			thStartProvider.Join(5000);
 
-			if (gn.m_pbxType == TWS_Constants.EPbxType.AIRSPAN)
+			if (provider.m_pbxType == TWS_Constants.EPbxType.AIRSPAN)
 			{
 				TWS_Logger.ClTrace.WriteLine("CGenericMonitor->Start()->Waitfor->m_evtProviderStarted");
 				m_evtProviderStarted.WaitOne(10000, false);
@@ -683,9 +683,9 @@ namespace Telvirex.TWS.GenericClass
 
 				// Provider shutdown (their child objects will alos be shutdown )
 				m_Status = TWS_Constants.EServerStatus.ESS_STOPPING;
-				foreach (Object gn in genericProvider.Values)
+				foreach (Object provider in genericProvider.Values)
 				{
-					((Telvirex.TWS.Server.CGenericProvider)gn).Shutdown();
+					((Telvirex.TWS.Server.CGenericProvider)provider).Shutdown();
 				}
 				m_Status = TWS_Constants.EServerStatus.ESS_STOPPED;
 			}
@@ -1934,8 +1934,8 @@ namespace Telvirex.TWS.GenericClass
 		/// </summary>
 		public void SendMailOnProviderConnected(string id)
 		{
-			IGenericProvider gn = (IGenericProvider)genericProvider[id];
-			if (gn == null)
+			IGenericProvider provider = (IGenericProvider)genericProvider[id];
+			if (provider == null)
 			{
 				return;
 			}
@@ -1943,8 +1943,8 @@ namespace Telvirex.TWS.GenericClass
 		}
 		public void SendMailOnProviderDisconnected(string id)
 		{
-			IGenericProvider gn = (IGenericProvider)genericProvider[id];
-			if (gn == null)
+			IGenericProvider provider = (IGenericProvider)genericProvider[id];
+			if (provider == null)
 			{
 				return;
 			}

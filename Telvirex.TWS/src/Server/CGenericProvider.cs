@@ -878,11 +878,11 @@ namespace Telvirex.TWS.Server
         }
 
 
-        public static void AcceptUaCSTAClientThread(object _gn)
+        public static void AcceptUaCSTAClientThread(object genericProvider)
         {
             myTcpClient tcpClient;
             System.Net.Sockets.Socket nextServicesSocket;
-            CGenericProvider gn = _gn as CGenericProvider;
+            CGenericProvider provider = genericProvider as CGenericProvider;
             ClTrace.WriteLine("CGenericProvider->AcceptUaCSTAClientThread()");
             // The accept loop keeps running until AcceptSocket throws, which happens when Stop
             // calls tcpUaCSTAListener.Stop(). Each accepted peer then gets its own receive thread.
@@ -891,21 +891,21 @@ namespace Telvirex.TWS.Server
                 ClTrace.WriteLine("CGenericProvider->AcceptUaCSTAClientThread()");
                 try
                 {
-                    nextServicesSocket = gn.tcpUaCSTAListener.AcceptSocket();
+                    nextServicesSocket = provider.tcpUaCSTAListener.AcceptSocket();
                     tcpClient = new myTcpClient(nextServicesSocket);
 
-                    gn.localEndPoint = tcpClient.Client.LocalEndPoint as IPEndPoint;
+                    provider.localEndPoint = tcpClient.Client.LocalEndPoint as IPEndPoint;
 
                     // The sockets are keyed by the remote endpoint text. If the same address and
                     // port connect a second time, the first socket stays in the table, but the new
                     // socket still gets a receive thread.
-                    if (!gn.m_uaCSTAEndPoint.Contains(nextServicesSocket.RemoteEndPoint.ToString()))
+                    if (!provider.m_uaCSTAEndPoint.Contains(nextServicesSocket.RemoteEndPoint.ToString()))
                     {
-                        gn.m_uaCSTAEndPoint.Add(nextServicesSocket.RemoteEndPoint.ToString(), nextServicesSocket);
+                        provider.m_uaCSTAEndPoint.Add(nextServicesSocket.RemoteEndPoint.ToString(), nextServicesSocket);
                     }
 
                     ClTrace.WriteLine("CGenericProvider->AcceptUaCSTAClientThread({0}-{1})", nextServicesSocket.LocalEndPoint.ToString(), nextServicesSocket.RemoteEndPoint.ToString());
-                    tcpClient.myThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(gn.ReceivePduFormEndPoint));
+                    tcpClient.myThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(provider.ReceivePduFormEndPoint));
                     tcpClient.myThread.IsBackground = true;
                     tcpClient.myThread.Start(tcpClient);
                 }
