@@ -2370,10 +2370,10 @@ namespace Telvirex.TWS.GenericClass
 			{
 				for (int i = Devices.Count - 1; i >= 0; i--)
 				{
-					CGenericDevice iDevice = (CGenericDevice)Devices.GetByIndex(i);
-					if (iDevice != null && iDevice.m_UserGuid != null)
+					CGenericDevice cDevice = (CGenericDevice)Devices.GetByIndex(i);
+					if (cDevice != null && cDevice.m_UserGuid != null)
 					{
-						iDevice.m_intercomGroups = TWS_Context.CContext.Controllers.Authorizations.GetAuthorizedSomethingsGuidsByUser(iDevice.m_UserGuid, TWS_Constants.EGuidType.EGT_VALUE_SOUNDBOARD);
+						cDevice.m_intercomGroups = TWS_Context.CContext.Controllers.Authorizations.GetAuthorizedSomethingsGuidsByUser(cDevice.m_UserGuid, TWS_Constants.EGuidType.EGT_VALUE_SOUNDBOARD);
 					}
 				}
 			}
@@ -2908,10 +2908,10 @@ namespace Telvirex.TWS.GenericClass
 					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 				}
-				long j = 0;
+				long id = 0;
 				// Feature 2 is the query used to refresh the forward info; null is returned when
 				// the query fails.
-				if(device!=null&&device.QueryDevice(2,ref j)==TWS_Constants.EError.ER_None)
+				if(device!=null&&device.QueryDevice(2,ref id)==TWS_Constants.EError.ER_None)
 					cfwi = device.m_ForwardInfo;
 				return cfwi;
 			}
