@@ -593,11 +593,11 @@ namespace Telvirex.TWS.Server
                     // Each socket accepted for UA CSTA is closed on its own, and errors are
                     // ignored so that one bad socket does not stop the others from closing. The
                     // table is then emptied so a later Connect starts with no entries.
-                    foreach (System.Net.Sockets.Socket l in m_uaCSTAEndPoint.Values)
+                    foreach (System.Net.Sockets.Socket socket in m_uaCSTAEndPoint.Values)
                     {
                         try
                         {
-                            l.Close();
+                            socket.Close();
                         }
                         catch (Exception)
                         {
@@ -1022,7 +1022,7 @@ namespace Telvirex.TWS.Server
             return 0;
         }
 
-        public  virtual long TranslateAndSendPDU(object objPUD)
+        public  virtual long TranslateAndSendPDU(object objPdu)
         {
             return 0;
              
