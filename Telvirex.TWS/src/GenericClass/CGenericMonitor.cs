@@ -564,7 +564,7 @@ namespace Telvirex.TWS.GenericClass
 			m_Status = TWS_Constants.EServerStatus.ESS_STARTING;
 			try
 			{
-				foreach (IGenericProvider igenericProvider in (ICollection)genericProvider.Values)
+				foreach (IGenericProvider igenericProvider in genericProvider.Values)
 				{
 					// An empty guid starts every provider; otherwise only the one whose id
 					// matches.
@@ -603,20 +603,20 @@ namespace Telvirex.TWS.GenericClass
 		/// Same start sequence as Start, for a single provider. Zero max devices counts as success
 		/// without starting anything.
 		/// </summary>
-		public virtual bool StartOneProvider(IGenericProvider gn)
+		public virtual bool StartOneProvider(IGenericProvider provider)
 		{
 			if (genericProvider == null)
 				return false;
 
-			TWS_Logger.ClTrace.WriteLine("CGenericMonitor->StartOneProvider({0})", gn.m_Id);
-			if (gn.m_maxDevices == 0)
+			TWS_Logger.ClTrace.WriteLine("CGenericMonitor->StartOneProvider({0})", provider.m_Id);
+			if (provider.m_maxDevices == 0)
 				return true;
-			gn.m_tosValue = m_tosValue;
-			Thread thStartProvider = new Thread(new ThreadStart(gn.Start)) { IsBackground = true };
+			provider.m_tosValue = m_tosValue;
+			Thread thStartProvider = new Thread(new ThreadStart(provider.Start)) { IsBackground = true };
 			thStartProvider.Start();
 			thStartProvider.Join(5000);
 
-			if (gn.m_pbxType == TWS_Constants.EPbxType.AIRSPAN)
+			if (provider.m_pbxType == TWS_Constants.EPbxType.AIRSPAN)
 			{
 				TWS_Logger.ClTrace.WriteLine("CGenericMonitor->Start()->Waitfor->m_evtProviderStarted");
 				m_evtProviderStarted.WaitOne(10000, false);
@@ -683,9 +683,9 @@ namespace Telvirex.TWS.GenericClass
 
 				// Provider shutdown (their child objects will alos be shutdown )
 				m_Status = TWS_Constants.EServerStatus.ESS_STOPPING;
-				foreach (Object gn in genericProvider.Values)
+				foreach (Object provider in genericProvider.Values)
 				{
-					((Telvirex.TWS.Server.CGenericProvider)gn).Shutdown();
+					((Telvirex.TWS.Server.CGenericProvider)provider).Shutdown();
 				}
 				m_Status = TWS_Constants.EServerStatus.ESS_STOPPED;
 			}
@@ -977,7 +977,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_GROUP, ref genericApplication);
 						bStart = true;
 					}
@@ -1035,7 +1035,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_GROUP, ref genericApplication);
 						bStart = true;
 					}
@@ -1130,7 +1130,7 @@ namespace Telvirex.TWS.GenericClass
 				if (iDevice == null)
 				{
 					TWS_Logger.ClTrace.WriteLine("WebStartCTIMonitorUserOneDevice()->Devices.createDevice()-> {0}", user.UserInfos?.Username);
-					CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					iDevice = Devices.createDevice(user, device, m_domain, ref genericApplication);
 					bStart = true;
 				}
@@ -1506,7 +1506,7 @@ namespace Telvirex.TWS.GenericClass
 					device = (IGenericDevice)Devices[szDevice];
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_GROUP, ref genericApplication);
 						bStart = true;
 					}
@@ -1934,8 +1934,8 @@ namespace Telvirex.TWS.GenericClass
 		/// </summary>
 		public void SendMailOnProviderConnected(string id)
 		{
-			IGenericProvider gn = (IGenericProvider)genericProvider[id];
-			if (gn == null)
+			IGenericProvider provider = (IGenericProvider)genericProvider[id];
+			if (provider == null)
 			{
 				return;
 			}
@@ -1943,8 +1943,8 @@ namespace Telvirex.TWS.GenericClass
 		}
 		public void SendMailOnProviderDisconnected(string id)
 		{
-			IGenericProvider gn = (IGenericProvider)genericProvider[id];
-			if (gn == null)
+			IGenericProvider provider = (IGenericProvider)genericProvider[id];
+			if (provider == null)
 			{
 				return;
 			}
@@ -2060,7 +2060,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, deviceType, ref genericApplication);
 						bStart = true;
 					}
@@ -2131,7 +2131,7 @@ namespace Telvirex.TWS.GenericClass
 
 					if (device == null)
 					{
-						CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+						CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 						device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_PHONEINCALLBACK, ref genericApplication);
 						bStart = true;
 					}
@@ -2203,7 +2203,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_QUEUE, ref genericApplication);
 							bStart = true;
 						}
@@ -2238,7 +2238,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_PHONEINCALLBACK, ref genericApplication);
 							bStart = true;
 						}
@@ -2262,7 +2262,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_HELPDESK, ref genericApplication);
 							bStart = true;
 						}
@@ -2334,7 +2334,7 @@ namespace Telvirex.TWS.GenericClass
 						IGenericDevice device = (IGenericDevice)Devices[szDevice];
 						if (device == null)
 						{
-							CGenericApplication genericApplication = new CGenericApplication((IGenericMonitor)this, m_genericEventProvider);
+							CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 							device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_PHONEINCALLBACK, ref genericApplication);
 							bStart = true;
 						}
@@ -2370,10 +2370,10 @@ namespace Telvirex.TWS.GenericClass
 			{
 				for (int i = Devices.Count - 1; i >= 0; i--)
 				{
-					CGenericDevice iDevice = (CGenericDevice)Devices.GetByIndex(i);
-					if (iDevice != null && iDevice.m_UserGuid != null)
+					CGenericDevice cDevice = (CGenericDevice)Devices.GetByIndex(i);
+					if (cDevice != null && cDevice.m_UserGuid != null)
 					{
-						iDevice.m_intercomGroups = TWS_Context.CContext.Controllers.Authorizations.GetAuthorizedSomethingsGuidsByUser(iDevice.m_UserGuid, TWS_Constants.EGuidType.EGT_VALUE_SOUNDBOARD);
+						cDevice.m_intercomGroups = TWS_Context.CContext.Controllers.Authorizations.GetAuthorizedSomethingsGuidsByUser(cDevice.m_UserGuid, TWS_Constants.EGuidType.EGT_VALUE_SOUNDBOARD);
 					}
 				}
 			}
@@ -2706,7 +2706,7 @@ namespace Telvirex.TWS.GenericClass
 			{
 				// An unknown device is created on demand as EST_NONE; here the number is stored
 				// after the call, not before.
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if (device == null)
@@ -2883,7 +2883,7 @@ namespace Telvirex.TWS.GenericClass
 				IGenericDevice device = GetDevice(szDevice);
 				if(device==null)
 				{
-					CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 				}
 				// Creates the device on demand; the result of createDevice is not null-checked
@@ -2905,13 +2905,13 @@ namespace Telvirex.TWS.GenericClass
 				IGenericDevice device = GetDevice(szDevice);
 				if (device == null)
 				{
-					CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+					CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 					device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 				}
-				long j = 0;
+				long id = 0;
 				// Feature 2 is the query used to refresh the forward info; null is returned when
 				// the query fails.
-				if(device!=null&&device.QueryDevice(2,ref j)==TWS_Constants.EError.ER_None)
+				if(device!=null&&device.QueryDevice(2,ref id)==TWS_Constants.EError.ER_None)
 					cfwi = device.m_ForwardInfo;
 				return cfwi;
 			}
@@ -2941,7 +2941,7 @@ namespace Telvirex.TWS.GenericClass
 			IGenericDevice device = this.GetDevice(szDevice);
 			if(device == null)
 			{
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if(device == null)
@@ -2955,7 +2955,7 @@ namespace Telvirex.TWS.GenericClass
 			IGenericDevice device = this.GetDevice(szDevice);
 			if (device == null)
 			{
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if (device == null)
@@ -2969,7 +2969,7 @@ namespace Telvirex.TWS.GenericClass
 			IGenericDevice device = this.GetDevice(szDevice);
 			if(device == null)
 			{
-				CGenericApplication genericApplication = new CGenericApplication(this as IGenericMonitor, m_genericEventProvider);
+				CGenericApplication genericApplication = new CGenericApplication(this, m_genericEventProvider);
 				device = Devices.createDevice(szDevice, m_domain, TWS_Constants.EServiceDeviceType.EST_NONE, ref genericApplication);
 			}
 			if(device == null)
