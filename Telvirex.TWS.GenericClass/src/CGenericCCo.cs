@@ -429,40 +429,38 @@ namespace Telvirex.TWS.GenericClass
     /// <returns></returns>
 		public static CGenericEvent NormalizeCallEvent(string domainGuid, CGenericEvent obj)
 		{
-			CGenericEvent objToGI = obj;
-
-			if (objToGI != null && objToGI.genericCallEvent != null && objToGI.genericCallEvent.Length > 0)
+			if (obj != null && obj.genericCallEvent != null && obj.genericCallEvent.Length > 0)
 			{
-				for (int i = 0; i < objToGI.genericCallEvent.Length; i++)
+				for (int i = 0; i < obj.genericCallEvent.Length; i++)
 				{
-          if (objToGI.genericCallEvent[i] != null && objToGI.genericCallEvent[i].m_Connections != null && objToGI.genericCallEvent[i].m_Connections.Length > 0)
+          if (obj.genericCallEvent[i] != null && obj.genericCallEvent[i].m_Connections != null && obj.genericCallEvent[i].m_Connections.Length > 0)
           {
-            for (int j = 0; j < objToGI.genericCallEvent[i].m_Connections.Length; j++)
+            for (int j = 0; j < obj.genericCallEvent[i].m_Connections.Length; j++)
             {
-              if (objToGI.genericCallEvent[i].m_Connections[j] != null)
+              if (obj.genericCallEvent[i].m_Connections[j] != null)
               {
-                if (objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber))
+                if (obj.genericCallEvent[i].m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber))
                 {
-                  objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber);
+                  obj.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber);
                 }
 
-                if (objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber))
+                if (obj.genericCallEvent[i].m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber))
                 {
-                  objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber);
+                  obj.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber);
                 }
 
-                if (objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
+                if (obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
                 {
-                  objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
+                  obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
                 }
 
-                if (objToGI.genericCallEvent[i].m_Connections[j].m_Users != null && objToGI.genericCallEvent[i].m_Connections[j].m_Users.Length > 0)
+                if (obj.genericCallEvent[i].m_Connections[j].m_Users != null && obj.genericCallEvent[i].m_Connections[j].m_Users.Length > 0)
                 {
-                  for (int k = 0; k < objToGI.genericCallEvent[i].m_Connections[j].m_Users.Length; k++)
+                  for (int k = 0; k < obj.genericCallEvent[i].m_Connections[j].m_Users.Length; k++)
                   {
-                    if (objToGI.genericCallEvent[i].m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber))
+                    if (obj.genericCallEvent[i].m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber))
                     {
-                      objToGI.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber);
+                      obj.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber);
                     }
                   }
                 }
@@ -472,7 +470,7 @@ namespace Telvirex.TWS.GenericClass
 				}
 			}
 
-			return objToGI;
+			return obj;
 		}
 
     /// <summary>
@@ -483,36 +481,34 @@ namespace Telvirex.TWS.GenericClass
     /// <returns></returns>
 		public static CGenericCCo NormalizeCCo(string domainGuid, CGenericCCo obj)
 		{
-			CGenericCCo objToGI = obj;
-
-			if (objToGI != null && objToGI.m_Connections != null && objToGI.m_Connections.Length > 0)
+			if (obj != null && obj.m_Connections != null && obj.m_Connections.Length > 0)
 			{
-				for (int j = 0; j < objToGI.m_Connections.Length; j++)
+				for (int j = 0; j < obj.m_Connections.Length; j++)
 				{
-					if (objToGI.m_Connections[j] != null)
+					if (obj.m_Connections[j] != null)
 					{
-            if (objToGI.m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].genericCalledUser.m_publicUserNumber))
+            if (obj.m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(obj.m_Connections[j].genericCalledUser.m_publicUserNumber))
             {
-              objToGI.m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].genericCalledUser.m_publicUserNumber);
+              obj.m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].genericCalledUser.m_publicUserNumber);
             }
 
-            if (objToGI.m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].genericForwardedUser.m_publicUserNumber))
+            if (obj.m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(obj.m_Connections[j].genericForwardedUser.m_publicUserNumber))
             {
-              objToGI.m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].genericForwardedUser.m_publicUserNumber);
+              obj.m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].genericForwardedUser.m_publicUserNumber);
             }
 
-            if (objToGI.m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
+            if (obj.m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(obj.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
             {
-              objToGI.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
+              obj.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
             }
 
-            if (objToGI.m_Connections[j].m_Users != null && objToGI.m_Connections[j].m_Users.Length > 0)
+            if (obj.m_Connections[j].m_Users != null && obj.m_Connections[j].m_Users.Length > 0)
 						{
-							for (int k = 0; k < objToGI.m_Connections[j].m_Users.Length; k++)
+							for (int k = 0; k < obj.m_Connections[j].m_Users.Length; k++)
               {
-                if (objToGI.m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].m_Users[k].m_publicUserNumber))
+                if (obj.m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(obj.m_Connections[j].m_Users[k].m_publicUserNumber))
 								{
-									objToGI.m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].m_Users[k].m_publicUserNumber);
+									obj.m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].m_Users[k].m_publicUserNumber);
 								}
 							}
 						}
@@ -520,7 +516,7 @@ namespace Telvirex.TWS.GenericClass
 				}
 			}
 
-			return objToGI;
+			return obj;
 		}
 	}
 }
