@@ -425,42 +425,42 @@ namespace Telvirex.TWS.GenericClass
     /// Normalize all phone number
     /// </summary>
     /// <param name="domainGuid"></param>
-    /// <param name="obj"></param>
+    /// <param name="genericEvent"></param>
     /// <returns></returns>
-		public static CGenericEvent NormalizeCallEvent(string domainGuid, CGenericEvent obj)
+		public static CGenericEvent NormalizeCallEvent(string domainGuid, CGenericEvent genericEvent)
 		{
-			if (obj != null && obj.genericCallEvent != null && obj.genericCallEvent.Length > 0)
+			if (genericEvent != null && genericEvent.genericCallEvent != null && genericEvent.genericCallEvent.Length > 0)
 			{
-				for (int i = 0; i < obj.genericCallEvent.Length; i++)
+				for (int i = 0; i < genericEvent.genericCallEvent.Length; i++)
 				{
-          if (obj.genericCallEvent[i] != null && obj.genericCallEvent[i].m_Connections != null && obj.genericCallEvent[i].m_Connections.Length > 0)
+          if (genericEvent.genericCallEvent[i] != null && genericEvent.genericCallEvent[i].m_Connections != null && genericEvent.genericCallEvent[i].m_Connections.Length > 0)
           {
-            for (int j = 0; j < obj.genericCallEvent[i].m_Connections.Length; j++)
+            for (int j = 0; j < genericEvent.genericCallEvent[i].m_Connections.Length; j++)
             {
-              if (obj.genericCallEvent[i].m_Connections[j] != null)
+              if (genericEvent.genericCallEvent[i].m_Connections[j] != null)
               {
-                if (obj.genericCallEvent[i].m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber))
+                if (genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber))
                 {
-                  obj.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber);
+                  genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber);
                 }
 
-                if (obj.genericCallEvent[i].m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber))
+                if (genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber))
                 {
-                  obj.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber);
+                  genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber);
                 }
 
-                if (obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
+                if (genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
                 {
-                  obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
+                  genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
                 }
 
-                if (obj.genericCallEvent[i].m_Connections[j].m_Users != null && obj.genericCallEvent[i].m_Connections[j].m_Users.Length > 0)
+                if (genericEvent.genericCallEvent[i].m_Connections[j].m_Users != null && genericEvent.genericCallEvent[i].m_Connections[j].m_Users.Length > 0)
                 {
-                  for (int k = 0; k < obj.genericCallEvent[i].m_Connections[j].m_Users.Length; k++)
+                  for (int k = 0; k < genericEvent.genericCallEvent[i].m_Connections[j].m_Users.Length; k++)
                   {
-                    if (obj.genericCallEvent[i].m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(obj.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber))
+                    if (genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber))
                     {
-                      obj.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber);
+                      genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber);
                     }
                   }
                 }
@@ -470,45 +470,45 @@ namespace Telvirex.TWS.GenericClass
 				}
 			}
 
-			return obj;
+			return genericEvent;
 		}
 
     /// <summary>
     /// Normalize all phone number
     /// </summary>
     /// <param name="domainGuid"></param>
-    /// <param name="obj"></param>
+    /// <param name="cco"></param>
     /// <returns></returns>
-		public static CGenericCCo NormalizeCCo(string domainGuid, CGenericCCo obj)
+		public static CGenericCCo NormalizeCCo(string domainGuid, CGenericCCo cco)
 		{
-			if (obj != null && obj.m_Connections != null && obj.m_Connections.Length > 0)
+			if (cco != null && cco.m_Connections != null && cco.m_Connections.Length > 0)
 			{
-				for (int j = 0; j < obj.m_Connections.Length; j++)
+				for (int j = 0; j < cco.m_Connections.Length; j++)
 				{
-					if (obj.m_Connections[j] != null)
+					if (cco.m_Connections[j] != null)
 					{
-            if (obj.m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(obj.m_Connections[j].genericCalledUser.m_publicUserNumber))
+            if (cco.m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(cco.m_Connections[j].genericCalledUser.m_publicUserNumber))
             {
-              obj.m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].genericCalledUser.m_publicUserNumber);
+              cco.m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].genericCalledUser.m_publicUserNumber);
             }
 
-            if (obj.m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(obj.m_Connections[j].genericForwardedUser.m_publicUserNumber))
+            if (cco.m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(cco.m_Connections[j].genericForwardedUser.m_publicUserNumber))
             {
-              obj.m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].genericForwardedUser.m_publicUserNumber);
+              cco.m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].genericForwardedUser.m_publicUserNumber);
             }
 
-            if (obj.m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(obj.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
+            if (cco.m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(cco.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
             {
-              obj.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
+              cco.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
             }
 
-            if (obj.m_Connections[j].m_Users != null && obj.m_Connections[j].m_Users.Length > 0)
+            if (cco.m_Connections[j].m_Users != null && cco.m_Connections[j].m_Users.Length > 0)
 						{
-							for (int k = 0; k < obj.m_Connections[j].m_Users.Length; k++)
+							for (int k = 0; k < cco.m_Connections[j].m_Users.Length; k++)
               {
-                if (obj.m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(obj.m_Connections[j].m_Users[k].m_publicUserNumber))
+                if (cco.m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(cco.m_Connections[j].m_Users[k].m_publicUserNumber))
 								{
-									obj.m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, obj.m_Connections[j].m_Users[k].m_publicUserNumber);
+									cco.m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].m_Users[k].m_publicUserNumber);
 								}
 							}
 						}
@@ -516,7 +516,7 @@ namespace Telvirex.TWS.GenericClass
 				}
 			}
 
-			return obj;
+			return cco;
 		}
 	}
 }
