@@ -198,19 +198,19 @@ namespace Telvirex.TWS.GenericClass
     /// Alerting in the second state always wins; a Connected or Null first state gives way to any
     /// other state.
     /// </summary>
-    private static EConnectionState GetTopPriorityActiveConnectionStateForSupervisionEvent(EConnectionState conn1, EConnectionState conn2)
+    private static EConnectionState GetTopPriorityActiveConnectionStateForSupervisionEvent(EConnectionState firstState, EConnectionState secondState)
     {
-      EConnectionState state = conn1;
+      EConnectionState state = firstState;
 
-      if (conn1 != conn2)
+      if (firstState != secondState)
       {
-        if (conn2 == EConnectionState.CallStateAlerting)
+        if (secondState == EConnectionState.CallStateAlerting)
         {
-          state = conn2;
+          state = secondState;
         }
-        else if (conn1 == EConnectionState.CallStateEstablished || conn1 == EConnectionState.ConnectionCleared)
+        else if (firstState == EConnectionState.CallStateEstablished || firstState == EConnectionState.ConnectionCleared)
         {
-          state = conn2;
+          state = secondState;
         }
       }
 
