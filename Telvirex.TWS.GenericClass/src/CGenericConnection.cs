@@ -1733,19 +1733,19 @@ namespace Telvirex.TWS.GenericClass
         /// no connection string is configured, or when the configured table name fails
         /// IsSafeSqlIdentifier. Every error is logged and swallowed.
         /// </summary>
-        public static void saveToExternalDB(CGenericConnection genericConnection, CCallHistory ci)
+        public static void saveToExternalDB(CGenericConnection genericConnection, CCallHistory callHistory)
         {
             string sqlcmd = String.Empty;
             string sqlparam = String.Empty;
             OdbcCommand odbcCommand = null;
             OdbcConnection odbcConexion = null;
             OdbcParameter odbcParameter = null;
-            lock (ci)
+            lock (callHistory)
             {
                 try
                 {
                     
-                    ClTrace.WriteLine("CallsHistoryInsertToExternalDB : {0} - {1} - {2}", ci.Guid, ci.UserGuid, ci.Success);
+                    ClTrace.WriteLine("CallsHistoryInsertToExternalDB : {0} - {1} - {2}", callHistory.Guid, callHistory.UserGuid, callHistory.Success);
                     int nb;
 
                     string odbcConString = CContext.Controllers.Parameters.GetValue<string>("CallLog-ExternalODBC", "", genericConnection.m_domainGuid, null);
@@ -1783,12 +1783,12 @@ namespace Telvirex.TWS.GenericClass
                     sqlcmd = "Insert into " + strCallsHistoryTable + " (";
                     // sqlparam only builds readable text for the error log. It is never executed.
                     sqlparam = "InsertParam (";
-                    if (ci.CallId != string.Empty)
+                    if (callHistory.CallId != string.Empty)
                     {
                         sqlcmd += " CallId,";
-                        sqlparam += " " + ci.CallId + ",";
+                        sqlparam += " " + callHistory.CallId + ",";
                         odbcParameter = new OdbcParameter("CallId", OdbcType.Char);
-                        odbcParameter.Value = ci.CallId;
+                        odbcParameter.Value = callHistory.CallId;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
@@ -1821,231 +1821,231 @@ namespace Telvirex.TWS.GenericClass
                     }
                     // int.MaxValue and DateTime.MaxValue mark a value as unset. Such columns are
                     // left out of the insert.
-                    if (ci.Success != int.MaxValue)
+                    if (callHistory.Success != int.MaxValue)
                     {
                         sqlcmd += " Success,";
-                        sqlparam += " " + ci.Success + ",";
+                        sqlparam += " " + callHistory.Success + ",";
                         odbcParameter = new OdbcParameter("Success", OdbcType.Int);
-                        odbcParameter.Value = ci.Success;
+                        odbcParameter.Value = callHistory.Success;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.IncomingCall != int.MaxValue)
+                    if (callHistory.IncomingCall != int.MaxValue)
                     {
                         sqlcmd += " InOut,";
-                        sqlparam += " " + ci.IncomingCall + ",";
+                        sqlparam += " " + callHistory.IncomingCall + ",";
                         odbcParameter = new OdbcParameter("InOut", OdbcType.Int);
-                        odbcParameter.Value = ci.IncomingCall;
+                        odbcParameter.Value = callHistory.IncomingCall;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.InternalCall != int.MaxValue)
+                    if (callHistory.InternalCall != int.MaxValue)
                     {
                         sqlcmd += " InternalCall,";
-                        sqlparam += " " + ci.InternalCall + ",";
+                        sqlparam += " " + callHistory.InternalCall + ",";
                         odbcParameter = new OdbcParameter("InternalCall", OdbcType.Int);
-                        odbcParameter.Value = ci.InternalCall;
+                        odbcParameter.Value = callHistory.InternalCall;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.TimeStart != DateTime.MaxValue)
+                    if (callHistory.TimeStart != DateTime.MaxValue)
                     {
                         sqlcmd += " TimeStart,";
                         // Times go out with whole-second precision, so 10:00:05.750 is written as
                         // 10:00:05.
-                        sqlparam += " " + genericConnection.Truncate(ci.TimeStart, TimeSpan.FromSeconds(1)) + ",";
+                        sqlparam += " " + genericConnection.Truncate(callHistory.TimeStart, TimeSpan.FromSeconds(1)) + ",";
                         odbcParameter = new OdbcParameter("TimeStart", OdbcType.DateTime);
-                        odbcParameter.Value = genericConnection.Truncate(ci.TimeStart, TimeSpan.FromSeconds(1));
+                        odbcParameter.Value = genericConnection.Truncate(callHistory.TimeStart, TimeSpan.FromSeconds(1));
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.TimeStart1 != DateTime.MaxValue)
+                    if (callHistory.TimeStart1 != DateTime.MaxValue)
                     {
                         sqlcmd += " TimeStart1,";
-                        sqlparam += " " + genericConnection.Truncate(ci.TimeStart1, TimeSpan.FromSeconds(1)) + ",";
+                        sqlparam += " " + genericConnection.Truncate(callHistory.TimeStart1, TimeSpan.FromSeconds(1)) + ",";
                         odbcParameter = new OdbcParameter("TimeStart1", OdbcType.DateTime);
-                        odbcParameter.Value = genericConnection.Truncate(ci.TimeStart1, TimeSpan.FromSeconds(1));
+                        odbcParameter.Value = genericConnection.Truncate(callHistory.TimeStart1, TimeSpan.FromSeconds(1));
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.TimeEnd != DateTime.MaxValue)
+                    if (callHistory.TimeEnd != DateTime.MaxValue)
                     {
                         sqlcmd += " TimeEnd,";
-                        sqlparam += " " + genericConnection.Truncate(ci.TimeEnd, TimeSpan.FromSeconds(1)) + ",";
+                        sqlparam += " " + genericConnection.Truncate(callHistory.TimeEnd, TimeSpan.FromSeconds(1)) + ",";
                         odbcParameter = new OdbcParameter("TimeEnd", OdbcType.DateTime);
-                        odbcParameter.Value = genericConnection.Truncate(ci.TimeEnd, TimeSpan.FromSeconds(1));
+                        odbcParameter.Value = genericConnection.Truncate(callHistory.TimeEnd, TimeSpan.FromSeconds(1));
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
 
-                    if (ci.TimeTotal != int.MaxValue)
+                    if (callHistory.TimeTotal != int.MaxValue)
                     {
                         sqlcmd += " TimeTotal,";
-                        sqlparam += " " + ci.TimeTotal + ",";
+                        sqlparam += " " + callHistory.TimeTotal + ",";
                         odbcParameter = new OdbcParameter("TimeTotal", OdbcType.Int);
-                        odbcParameter.Value = ci.TimeTotal;
+                        odbcParameter.Value = callHistory.TimeTotal;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.TimeRinging != int.MaxValue)
+                    if (callHistory.TimeRinging != int.MaxValue)
                     {
                         sqlcmd += " TimeRinging,";
-                        sqlparam += " " + ci.TimeRinging + ",";
+                        sqlparam += " " + callHistory.TimeRinging + ",";
                         odbcParameter = new OdbcParameter("TimeRinging", OdbcType.Int);
-                        odbcParameter.Value = ci.TimeRinging;
+                        odbcParameter.Value = callHistory.TimeRinging;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.TimeSpeaking != int.MaxValue)
+                    if (callHistory.TimeSpeaking != int.MaxValue)
                     {
                         sqlcmd += " TimeSpeaking,";
-                        sqlparam += " " + ci.TimeSpeaking + ",";
+                        sqlparam += " " + callHistory.TimeSpeaking + ",";
                         odbcParameter = new OdbcParameter("TimeSpeaking", OdbcType.Int);
-                        odbcParameter.Value = ci.TimeSpeaking;
+                        odbcParameter.Value = callHistory.TimeSpeaking;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.CallYear != int.MaxValue)
+                    if (callHistory.CallYear != int.MaxValue)
                     {
                         sqlcmd += " CallYear,";
-                        sqlparam += " " + ci.CallYear + ",";
+                        sqlparam += " " + callHistory.CallYear + ",";
                         odbcParameter = new OdbcParameter("CallYear", OdbcType.Int);
-                        odbcParameter.Value = ci.CallYear;
+                        odbcParameter.Value = callHistory.CallYear;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.CallMonth != int.MaxValue)
+                    if (callHistory.CallMonth != int.MaxValue)
                     {
                         sqlcmd += " CallMonth,";
-                        sqlparam += " " + ci.CallMonth + ",";
+                        sqlparam += " " + callHistory.CallMonth + ",";
                         odbcParameter = new OdbcParameter("CallMonth", OdbcType.Int);
-                        odbcParameter.Value = ci.CallMonth;
+                        odbcParameter.Value = callHistory.CallMonth;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.CallDay != int.MaxValue)
+                    if (callHistory.CallDay != int.MaxValue)
                     {
                         sqlcmd += " CallDay,";
-                        sqlparam += " " + ci.CallDay + ",";
+                        sqlparam += " " + callHistory.CallDay + ",";
                         odbcParameter = new OdbcParameter("CallDay", OdbcType.Int);
-                        odbcParameter.Value = ci.CallDay;
+                        odbcParameter.Value = callHistory.CallDay;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.CallDayOfMonth != int.MaxValue)
+                    if (callHistory.CallDayOfMonth != int.MaxValue)
                     {
                         sqlcmd += " CallDayOfMonth,";
-                        sqlparam += " " + ci.CallDayOfMonth + ",";
+                        sqlparam += " " + callHistory.CallDayOfMonth + ",";
                         odbcParameter = new OdbcParameter("CallDayOfMonth", OdbcType.Int);
-                        odbcParameter.Value = ci.CallDayOfMonth;
+                        odbcParameter.Value = callHistory.CallDayOfMonth;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (ci.CallHour != int.MaxValue)
+                    if (callHistory.CallHour != int.MaxValue)
                     {
                         sqlcmd += " CallHour,";
-                        sqlparam += " " + ci.CallHour + ",";
+                        sqlparam += " " + callHistory.CallHour + ",";
                         odbcParameter = new OdbcParameter("CallHour", OdbcType.Int);
-                        odbcParameter.Value = ci.CallHour;
+                        odbcParameter.Value = callHistory.CallHour;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.UserGuid))
+                    if (!string.IsNullOrWhiteSpace(callHistory.UserGuid))
                     {
                         sqlcmd += " UserGuid,";
-                        sqlparam += " " + ci.UserGuid + ",";
+                        sqlparam += " " + callHistory.UserGuid + ",";
                         odbcParameter = new OdbcParameter("UserGuid", OdbcType.Char);
-                        odbcParameter.Value = ci.UserGuid;
+                        odbcParameter.Value = callHistory.UserGuid;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.ContactGuid))
+                    if (!string.IsNullOrWhiteSpace(callHistory.ContactGuid))
                     {
                         sqlcmd += " ContactGuid,";
-                        sqlparam += " " + ci.ContactGuid + ",";
+                        sqlparam += " " + callHistory.ContactGuid + ",";
                         odbcParameter = new OdbcParameter("ContactGuid", OdbcType.Char);
-                        odbcParameter.Value = ci.ContactGuid;
+                        odbcParameter.Value = callHistory.ContactGuid;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.ContactLastName))
+                    if (!string.IsNullOrWhiteSpace(callHistory.ContactLastName))
                     {
                         sqlcmd += " ContactLastName,";
-                        sqlparam += " " + ci.ContactLastName + ",";
+                        sqlparam += " " + callHistory.ContactLastName + ",";
                         odbcParameter = new OdbcParameter("ContactLastName", OdbcType.Char);
-                        odbcParameter.Value = ci.ContactLastName;
+                        odbcParameter.Value = callHistory.ContactLastName;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.ContactFirstName))
+                    if (!string.IsNullOrWhiteSpace(callHistory.ContactFirstName))
                     {
                         sqlcmd += " ContactFirstName,";
-                        sqlparam += " " + ci.ContactFirstName + ",";
+                        sqlparam += " " + callHistory.ContactFirstName + ",";
                         odbcParameter = new OdbcParameter("ContactFirstName", OdbcType.Char);
-                        odbcParameter.Value = ci.ContactFirstName;
+                        odbcParameter.Value = callHistory.ContactFirstName;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.ContactCompanyName))
+                    if (!string.IsNullOrWhiteSpace(callHistory.ContactCompanyName))
                     {
                         sqlcmd += " ContactCompanyName,";
-                        sqlparam += " " + ci.ContactCompanyName + ",";
+                        sqlparam += " " + callHistory.ContactCompanyName + ",";
                         odbcParameter = new OdbcParameter("ContactCompanyName", OdbcType.Char);
-                        odbcParameter.Value = ci.ContactCompanyName;
+                        odbcParameter.Value = callHistory.ContactCompanyName;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.ContactPhoneNumber))
+                    if (!string.IsNullOrWhiteSpace(callHistory.ContactPhoneNumber))
                     {
                         sqlcmd += " ContactPhoneNumber,";
-                        sqlparam += " " + ci.ContactPhoneNumber + ",";
+                        sqlparam += " " + callHistory.ContactPhoneNumber + ",";
                         odbcParameter = new OdbcParameter("ContactPhoneNumber", OdbcType.Char);
-                        odbcParameter.Value = ci.ContactPhoneNumber;
+                        odbcParameter.Value = callHistory.ContactPhoneNumber;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.AlertingDevice))
+                    if (!string.IsNullOrWhiteSpace(callHistory.AlertingDevice))
                     {
                         sqlcmd += " AlertingDevice,";
-                        sqlparam += " " + ci.AlertingDevice + ",";
+                        sqlparam += " " + callHistory.AlertingDevice + ",";
                         odbcParameter = new OdbcParameter("AlertingDevice", OdbcType.Char);
-                        odbcParameter.Value = ci.AlertingDevice;
+                        odbcParameter.Value = callHistory.AlertingDevice;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.CalledDevice))
+                    if (!string.IsNullOrWhiteSpace(callHistory.CalledDevice))
                     {
                         sqlcmd += " CalledDevice,";
-                        sqlparam += " " + ci.CalledDevice + ",";
+                        sqlparam += " " + callHistory.CalledDevice + ",";
                         odbcParameter = new OdbcParameter("CalledDevice", OdbcType.Char);
-                        odbcParameter.Value = ci.CalledDevice;
+                        odbcParameter.Value = callHistory.CalledDevice;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.CallingDevice))
+                    if (!string.IsNullOrWhiteSpace(callHistory.CallingDevice))
                     {
                         sqlcmd += " CallingDevice,";
-                        sqlparam += " " + ci.CallingDevice + ",";
+                        sqlparam += " " + callHistory.CallingDevice + ",";
                         odbcParameter = new OdbcParameter("CallingDevice", OdbcType.Char);
-                        odbcParameter.Value = ci.CallingDevice;
+                        odbcParameter.Value = callHistory.CallingDevice;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.AnsweringDevice))
+                    if (!string.IsNullOrWhiteSpace(callHistory.AnsweringDevice))
                     {
                         sqlcmd += " AnsweringDevice,";
-                        sqlparam += " " + ci.AnsweringDevice + ",";
+                        sqlparam += " " + callHistory.AnsweringDevice + ",";
                         odbcParameter = new OdbcParameter("AnsweringDevice", OdbcType.Char);
-                        odbcParameter.Value = ci.AnsweringDevice;
+                        odbcParameter.Value = callHistory.AnsweringDevice;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
-                    if (!string.IsNullOrWhiteSpace(ci.LastRedirectionDevice))
+                    if (!string.IsNullOrWhiteSpace(callHistory.LastRedirectionDevice))
                     {
                         sqlcmd += " LastRedirectionDevice,";
-                        sqlparam += " " + ci.LastRedirectionDevice + ",";
+                        sqlparam += " " + callHistory.LastRedirectionDevice + ",";
                         odbcParameter = new OdbcParameter("LastRedirectionDevice", OdbcType.Char);
-                        odbcParameter.Value = ci.LastRedirectionDevice;
+                        odbcParameter.Value = callHistory.LastRedirectionDevice;
                         odbcCommand.Parameters.Add(odbcParameter);
                         nb++;
                     }
@@ -2055,7 +2055,7 @@ namespace Telvirex.TWS.GenericClass
                         // letter of the key capitalised. A key is used only if it passes the
                         // identifier check, because it becomes a column name in the SQL text. Its
                         // value still travels as a bound parameter.
-                        CContact[] cc = CContext.Controllers.Contacts.GetByPerson(ci.UserGuid, ci.ContactGuid);
+                        CContact[] cc = CContext.Controllers.Contacts.GetByPerson(callHistory.UserGuid, callHistory.ContactGuid);
                         CContact c = cc != null && cc.Length > 0 ? cc[0] : null;
                         if (c != null && c.Customs != null && c.Customs.Count > 0)
                         {
@@ -2078,7 +2078,7 @@ namespace Telvirex.TWS.GenericClass
                     {
                         // UserInfos adds the owning user's own first and last name, looked up as a
                         // contact with the user's Guid.
-                        CContact contact = CContext.Database.Queryable<CContact>().FirstOrDefault(c => c.Guid == ci.UserGuid);
+                        CContact contact = CContext.Database.Queryable<CContact>().FirstOrDefault(c => c.Guid == callHistory.UserGuid);
                         if (contact != null)
                         {
                             if (!string.IsNullOrWhiteSpace(contact.Firstname))
