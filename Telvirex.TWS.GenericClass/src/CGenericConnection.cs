@@ -1658,29 +1658,29 @@ namespace Telvirex.TWS.GenericClass
                     // si on a pas de reponses 
                     if (!genericConnexion.m_doc.IsOpen && call.Success == 0 && call.IncomingCall == 0)
                     {
-                        CNotification not = CContext.Database.Queryable<CNotification>().Where(n => n.OwnerGuid == genericConnexion.m_doc.OwnerGuid && n.ActionType == EActionType.CALL).FirstOrDefault();
-                        if (not == null)
+                        CNotification notification = CContext.Database.Queryable<CNotification>().Where(n => n.OwnerGuid == genericConnexion.m_doc.OwnerGuid && n.ActionType == EActionType.CALL).FirstOrDefault();
+                        if (notification == null)
                         {
-                            not = new CNotification();
-                            not.Acls = new List<string>();
-                            not.Acls.Add(genericConnexion.m_doc.OwnerGuid);
-                            not.ActionType = EActionType.CALL;
-                            not.CreatedAt = DateTime.Now;
-                            not.NotifGuid = "PBXCALL" + "-" + genericConnexion.m_doc.OwnerGuid;
-                            not.OwnerGuid = genericConnexion.m_doc.OwnerGuid;
-                            not.Parameter = "1";
-                            not.Summary = not.Parameter;
+                            notification = new CNotification();
+                            notification.Acls = new List<string>();
+                            notification.Acls.Add(genericConnexion.m_doc.OwnerGuid);
+                            notification.ActionType = EActionType.CALL;
+                            notification.CreatedAt = DateTime.Now;
+                            notification.NotifGuid = "PBXCALL" + "-" + genericConnexion.m_doc.OwnerGuid;
+                            notification.OwnerGuid = genericConnexion.m_doc.OwnerGuid;
+                            notification.Parameter = "1";
+                            notification.Summary = notification.Parameter;
                         }
                         else
                         {
                             // Convert.ToInt32 throws if Parameter is not numeric. That exception
                             // is not caught here.
-                            int x = Convert.ToInt32(not.Parameter);
-                            not.Parameter = (x + 1).ToString();
-                            not.Summary = not.Parameter;
-                            not.CreatedAt = DateTime.Now;
+                            int missedCallCount = Convert.ToInt32(notification.Parameter);
+                            notification.Parameter = (missedCallCount + 1).ToString();
+                            notification.Summary = notification.Parameter;
+                            notification.CreatedAt = DateTime.Now;
                         }
-                        CContext.Controllers.Notifications.SendNotification(not, true);
+                        CContext.Controllers.Notifications.SendNotification(notification, true);
                      }
                     //On envoie un ou plusieurs mails (selon paramétrage) si on a pas de réponses
                     if (sendMail)
