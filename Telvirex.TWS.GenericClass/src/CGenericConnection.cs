@@ -2201,7 +2201,7 @@ namespace Telvirex.TWS.GenericClass
                     // returned nothing keeps asking the media service.
                     if (_domainVirtualDevicesNumberDic[domainGuid] == null || _domainVirtualDevicesNumberDic[domainGuid].Count == 0)
                     {
-                        Task gd = new Task((obj) => 
+                        Task fetchTask = new Task((obj) => 
                         {
                             try
                             {
@@ -2220,10 +2220,10 @@ namespace Telvirex.TWS.GenericClass
                             }
 
                         }, domainGuid);
-                        gd.Start();
+                        fetchTask.Start();
                         // Waits at most 3 seconds. If the fetch is slower, this call answers
                         // false, and the task may still fill the cache afterwards for later calls.
-                        gd.Wait(3000);
+                        fetchTask.Wait(3000);
                     }
                 }
                 lock (_domainVirtualDevicesNumberDic)
