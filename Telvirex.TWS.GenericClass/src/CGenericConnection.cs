@@ -2055,11 +2055,11 @@ namespace Telvirex.TWS.GenericClass
                         // letter of the key capitalised. A key is used only if it passes the
                         // identifier check, because it becomes a column name in the SQL text. Its
                         // value still travels as a bound parameter.
-                        CContact[] cc = CContext.Controllers.Contacts.GetByPerson(callHistory.UserGuid, callHistory.ContactGuid);
-                        CContact c = cc != null && cc.Length > 0 ? cc[0] : null;
-                        if (c != null && c.Customs != null && c.Customs.Count > 0)
+                        CContact[] contacts = CContext.Controllers.Contacts.GetByPerson(callHistory.UserGuid, callHistory.ContactGuid);
+                        CContact contact = contacts != null && contacts.Length > 0 ? contacts[0] : null;
+                        if (contact != null && contact.Customs != null && contact.Customs.Count > 0)
                         {
-                            foreach (CContactInfo cf in c.Customs)
+                            foreach (CContactInfo cf in contact.Customs)
                             {
                                 if (!string.IsNullOrWhiteSpace(cf.Value) && !string.IsNullOrWhiteSpace(cf.Key) && IsSafeSqlIdentifier(cf.Key))
                                 {
