@@ -1351,7 +1351,7 @@ namespace Telvirex.TWS.GenericClass
                             {
                                 genericConnexion.p_genericLastRedirectedSpeaker.m_needUpdate = false;
                                 ClTrace.WriteLine("UpdateQueueLastRedirectedSpeaker SendLastRedirectedSpeaker: {0}-{1}", genericConnexion.m_deviceNumber, genericConnexion.p_genericLastRedirectedSpeaker.m_publicUserNumber);
-                                CContact gs = genericConnexion.p_genericLastRedirectedSpeaker != null ? genericConnexion.p_genericLastRedirectedSpeaker : null;
+                                CContact gs = genericConnexion.p_genericLastRedirectedSpeaker;
                                 CContext.Controllers.Contacts.Resolve(ref gs, genericConnexion.p_genericLastRedirectedSpeaker.m_publicUserNumber, genericConnexion.m_userGuid, genericConnexion.m_domainGuid);
                                 if (gs != null && gs.PersonGuid == null)
                                 {
