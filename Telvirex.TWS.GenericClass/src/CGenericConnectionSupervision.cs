@@ -137,7 +137,7 @@ namespace Telvirex.TWS.GenericClass
 
       if (trace)
       {
-        CLogger.Info(callSupFilterId + " - result = " + ret.ToString() + " - in Cache = " + Cache.GetCount(), new object[0]);
+        CLogger.Info(callSupFilterId + " - result = " + ret.ToString() + " - in Cache = " + Cache.GetCount());
       }
 
       return ret;
