@@ -48,8 +48,7 @@ namespace Telvirex.TWS.GenericClass
         lock (_locker)
         {
           CLogger.Info("Try Export CallLog");
-          string[] lib = this.getAllExport();
-          foreach (string item in lib)
+          foreach (string item in this.getAllExport())
           {
             // Each plugin file is loaded once and its loader is kept for later exports, so files
             // dropped in later are still picked up.
@@ -87,8 +86,7 @@ namespace Telvirex.TWS.GenericClass
         }
 
         // Only files matching this name pattern are treated as plugins.
-        string[] file = Directory.GetFiles(toFind, "tws_exportcalllog*.dll");
-        foreach (string item in file)
+        foreach (string item in Directory.GetFiles(toFind, "tws_exportcalllog*.dll"))
         {
           if (!String.IsNullOrWhiteSpace(item))
           {
