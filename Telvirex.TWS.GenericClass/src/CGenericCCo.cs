@@ -198,19 +198,19 @@ namespace Telvirex.TWS.GenericClass
     /// Alerting in the second state always wins; a Connected or Null first state gives way to any
     /// other state.
     /// </summary>
-    private static EConnectionState GetTopPriorityActiveConnectionStateForSupervisionEvent(EConnectionState conn1, EConnectionState conn2)
+    private static EConnectionState GetTopPriorityActiveConnectionStateForSupervisionEvent(EConnectionState firstState, EConnectionState secondState)
     {
-      EConnectionState state = conn1;
+      EConnectionState state = firstState;
 
-      if (conn1 != conn2)
+      if (firstState != secondState)
       {
-        if (conn2 == EConnectionState.CallStateAlerting)
+        if (secondState == EConnectionState.CallStateAlerting)
         {
-          state = conn2;
+          state = secondState;
         }
-        else if (conn1 == EConnectionState.CallStateEstablished || conn1 == EConnectionState.ConnectionCleared)
+        else if (firstState == EConnectionState.CallStateEstablished || firstState == EConnectionState.ConnectionCleared)
         {
-          state = conn2;
+          state = secondState;
         }
       }
 
@@ -425,44 +425,42 @@ namespace Telvirex.TWS.GenericClass
     /// Normalize all phone number
     /// </summary>
     /// <param name="domainGuid"></param>
-    /// <param name="obj"></param>
+    /// <param name="genericEvent"></param>
     /// <returns></returns>
-		public static CGenericEvent NormalizeCallEvent(string domainGuid, CGenericEvent obj)
+		public static CGenericEvent NormalizeCallEvent(string domainGuid, CGenericEvent genericEvent)
 		{
-			CGenericEvent objToGI = obj;
-
-			if (objToGI != null && objToGI.genericCallEvent != null && objToGI.genericCallEvent.Length > 0)
+			if (genericEvent != null && genericEvent.genericCallEvent != null && genericEvent.genericCallEvent.Length > 0)
 			{
-				for (int i = 0; i < objToGI.genericCallEvent.Length; i++)
+				for (int i = 0; i < genericEvent.genericCallEvent.Length; i++)
 				{
-          if (objToGI.genericCallEvent[i] != null && objToGI.genericCallEvent[i].m_Connections != null && objToGI.genericCallEvent[i].m_Connections.Length > 0)
+          if (genericEvent.genericCallEvent[i] != null && genericEvent.genericCallEvent[i].m_Connections != null && genericEvent.genericCallEvent[i].m_Connections.Length > 0)
           {
-            for (int j = 0; j < objToGI.genericCallEvent[i].m_Connections.Length; j++)
+            for (int j = 0; j < genericEvent.genericCallEvent[i].m_Connections.Length; j++)
             {
-              if (objToGI.genericCallEvent[i].m_Connections[j] != null)
+              if (genericEvent.genericCallEvent[i].m_Connections[j] != null)
               {
-                if (objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber))
+                if (genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber))
                 {
-                  objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber);
+                  genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].genericCalledUser.m_publicUserNumber);
                 }
 
-                if (objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber))
+                if (genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber))
                 {
-                  objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber);
+                  genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].genericForwardedUser.m_publicUserNumber);
                 }
 
-                if (objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
+                if (genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
                 {
-                  objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
+                  genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
                 }
 
-                if (objToGI.genericCallEvent[i].m_Connections[j].m_Users != null && objToGI.genericCallEvent[i].m_Connections[j].m_Users.Length > 0)
+                if (genericEvent.genericCallEvent[i].m_Connections[j].m_Users != null && genericEvent.genericCallEvent[i].m_Connections[j].m_Users.Length > 0)
                 {
-                  for (int k = 0; k < objToGI.genericCallEvent[i].m_Connections[j].m_Users.Length; k++)
+                  for (int k = 0; k < genericEvent.genericCallEvent[i].m_Connections[j].m_Users.Length; k++)
                   {
-                    if (objToGI.genericCallEvent[i].m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(objToGI.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber))
+                    if (genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber))
                     {
-                      objToGI.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber);
+                      genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, genericEvent.genericCallEvent[i].m_Connections[j].m_Users[k].m_publicUserNumber);
                     }
                   }
                 }
@@ -472,47 +470,45 @@ namespace Telvirex.TWS.GenericClass
 				}
 			}
 
-			return objToGI;
+			return genericEvent;
 		}
 
     /// <summary>
     /// Normalize all phone number
     /// </summary>
     /// <param name="domainGuid"></param>
-    /// <param name="obj"></param>
+    /// <param name="cco"></param>
     /// <returns></returns>
-		public static CGenericCCo NormalizeCCo(string domainGuid, CGenericCCo obj)
+		public static CGenericCCo NormalizeCCo(string domainGuid, CGenericCCo cco)
 		{
-			CGenericCCo objToGI = obj;
-
-			if (objToGI != null && objToGI.m_Connections != null && objToGI.m_Connections.Length > 0)
+			if (cco != null && cco.m_Connections != null && cco.m_Connections.Length > 0)
 			{
-				for (int j = 0; j < objToGI.m_Connections.Length; j++)
+				for (int j = 0; j < cco.m_Connections.Length; j++)
 				{
-					if (objToGI.m_Connections[j] != null)
+					if (cco.m_Connections[j] != null)
 					{
-            if (objToGI.m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].genericCalledUser.m_publicUserNumber))
+            if (cco.m_Connections[j].genericCalledUser != null && !string.IsNullOrEmpty(cco.m_Connections[j].genericCalledUser.m_publicUserNumber))
             {
-              objToGI.m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].genericCalledUser.m_publicUserNumber);
+              cco.m_Connections[j].genericCalledUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].genericCalledUser.m_publicUserNumber);
             }
 
-            if (objToGI.m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].genericForwardedUser.m_publicUserNumber))
+            if (cco.m_Connections[j].genericForwardedUser != null && !string.IsNullOrEmpty(cco.m_Connections[j].genericForwardedUser.m_publicUserNumber))
             {
-              objToGI.m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].genericForwardedUser.m_publicUserNumber);
+              cco.m_Connections[j].genericForwardedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].genericForwardedUser.m_publicUserNumber);
             }
 
-            if (objToGI.m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
+            if (cco.m_Connections[j].genericLastRedirectedUser != null && !string.IsNullOrEmpty(cco.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber))
             {
-              objToGI.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
+              cco.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].genericLastRedirectedUser.m_publicUserNumber);
             }
 
-            if (objToGI.m_Connections[j].m_Users != null && objToGI.m_Connections[j].m_Users.Length > 0)
+            if (cco.m_Connections[j].m_Users != null && cco.m_Connections[j].m_Users.Length > 0)
 						{
-							for (int k = 0; k < objToGI.m_Connections[j].m_Users.Length; k++)
+							for (int k = 0; k < cco.m_Connections[j].m_Users.Length; k++)
               {
-                if (objToGI.m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(objToGI.m_Connections[j].m_Users[k].m_publicUserNumber))
+                if (cco.m_Connections[j].m_Users[k] != null && !string.IsNullOrEmpty(cco.m_Connections[j].m_Users[k].m_publicUserNumber))
 								{
-									objToGI.m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, objToGI.m_Connections[j].m_Users[k].m_publicUserNumber);
+									cco.m_Connections[j].m_Users[k].m_publicUserNumber = CContext.Controllers.DialingPlan.NormalizeNumberFromPbxToCaller(domainGuid, cco.m_Connections[j].m_Users[k].m_publicUserNumber);
 								}
 							}
 						}
@@ -520,7 +516,7 @@ namespace Telvirex.TWS.GenericClass
 				}
 			}
 
-			return objToGI;
+			return cco;
 		}
 	}
 }
