@@ -79,7 +79,7 @@ namespace SOLRIREN
                 }
                 if (conSup == null)
                 {
-                    CContextPO.Controllers.CTIController.MakeCallByDefaultDevice(DefaultPhoneNumber.Text.ToString(), CContextPO.Controllers.PreferenceController.IsOverrideRule);
+                    CContextPO.Controllers.CTIController.MakeCallByDefaultDevice(DefaultPhoneNumber.Text, CContextPO.Controllers.PreferenceController.IsOverrideRule);
                 }
                 else
                 {
@@ -124,14 +124,14 @@ namespace SOLRIREN
                         {
                             // Records the caller by person id only when both person and domain ids
                             // are set; otherwise it falls back to the caller's public number.
-                            string caller = (((CContact)cE.m_Users[0]).PersonGuid);
-                            if (String.IsNullOrEmpty(caller) || String.IsNullOrEmpty(((CContact)cE.m_Users[0]).DomainGuid))
+                            string caller = cE.m_Users[0].PersonGuid;
+                            if (String.IsNullOrEmpty(caller) || String.IsNullOrEmpty(cE.m_Users[0].DomainGuid))
                                 caller = cE.m_Users[0].m_publicUserNumber;
 
                             // Uses the same rule for the called contact, falling back to its
                             // default phone.
-                            string called = (((CContact)(CContactExt)this.DataContext).PersonGuid);
-                            if (String.IsNullOrEmpty(called) || String.IsNullOrEmpty(((CContact)(CContactExt)this.DataContext).DomainGuid))
+                            string called = ((CContactExt)this.DataContext).PersonGuid;
+                            if (String.IsNullOrEmpty(called) || String.IsNullOrEmpty(((CContactExt)this.DataContext).DomainGuid))
                                 called = ((CContactExt)this.DataContext).DefaultPhone;
 
                             // The relation is saved only after the transfer request has been made,
@@ -183,11 +183,11 @@ namespace SOLRIREN
                             // domain id is not checked.
                             if (dropCall.m_Users[0] != null)
                             {
-                                caller = (((CContact)dropCall.m_Users[0]).PersonGuid);
+                                caller = dropCall.m_Users[0].PersonGuid;
                                 if (string.IsNullOrEmpty(caller))
                                     caller = dropCall.m_Users[0].m_publicUserNumber;
 
-                                string called = (((CContact)(CContactExt)this.DataContext).PersonGuid);
+                                string called = ((CContactExt)this.DataContext).PersonGuid;
                                 if (string.IsNullOrEmpty(called))
                                     called = ((CContactExt)this.DataContext).DefaultPhone;
 
@@ -223,11 +223,11 @@ namespace SOLRIREN
                             // otherwise the public number.
                             if (dropCallQueue.m_Users[0] != null)
                             {
-                                caller = (((CContact)dropCallQueue.m_Users[0]).PersonGuid);
+                                caller = dropCallQueue.m_Users[0].PersonGuid;
                                 if (string.IsNullOrEmpty(caller))
                                     caller = dropCallQueue.m_Users[0].m_publicUserNumber;
 
-                                string called = (((CContact)(CContactExt)this.DataContext).PersonGuid);
+                                string called = ((CContactExt)this.DataContext).PersonGuid;
                                 if (string.IsNullOrEmpty(called))
                                     called = ((CContactExt)this.DataContext).DefaultPhone;
 

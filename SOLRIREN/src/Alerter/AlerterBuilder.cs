@@ -289,7 +289,7 @@ namespace SOLRIREN.Alerter {
         /// </summary>
         private static void alerterButton_Click(object sender, RoutedEventArgs e) {
             try {
-                string value = (string)((FrameworkElement)(sender as HyperlinkButton)).Tag;
+                string value = (string)(sender as HyperlinkButton).Tag;
                 CLogger.Info("alerterButton_Click - open exe : " + value);
                 if (!string.IsNullOrWhiteSpace(value)) {
                     string[] args = CUtils.CommandLineToArgs(value);

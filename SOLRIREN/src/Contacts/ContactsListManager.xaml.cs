@@ -365,7 +365,7 @@ namespace SOLRIREN.Contacts
             {
                 // The contact is removed from the list stored as MySelectedListInManagerView, not
                 // from a list taken from the button. That field is null after the panel closes.
-                CContextPO.Controllers.ContactsController.DeleteContactFromContactList(((CContactsList)CContextPO.Controllers.ContactsController.MySelectedListInManagerView).Guid, (CContactExt)((Button)sender).DataContext);
+                CContextPO.Controllers.ContactsController.DeleteContactFromContactList(CContextPO.Controllers.ContactsController.MySelectedListInManagerView.Guid, (CContactExt)((Button)sender).DataContext);
             }
         }
 

@@ -92,7 +92,7 @@ namespace SOLRIREN.Contacts
             {                
                 if ((sender as ComboBox).SelectedItem != null)
                 {
-                    CContactsListBindable contactListBindable = (CContactsListBindable)((sender as ComboBox).SelectedItem as CContactsListBindable);
+                    CContactsListBindable contactListBindable = (sender as ComboBox).SelectedItem as CContactsListBindable;
                     this.addContactInList(contactListBindable);
                 }
             }
@@ -410,7 +410,7 @@ namespace SOLRIREN.Contacts
 
                 if ((sender as TextBlock).DataContext != null)
                 {
-                    CContactsListBindable contactListBindable = (CContactsListBindable)((sender as TextBlock).DataContext as CContactsListBindable);
+                    CContactsListBindable contactListBindable = (sender as TextBlock).DataContext as CContactsListBindable;
                     this.addContactInList(contactListBindable);
                 }
             }
