@@ -151,7 +151,7 @@ namespace SOLRIREN.Contacts
                 // The flag is read before the removal and the update below, because both can
                 // change it; the row is taken off only if the add row was available before this
                 // click.
-                bool canAddContactInLists = (CContextPO.Controllers.ContactsController.CanAddEditingContactInAList.ToString()).ToLower() == "true";
+                bool canAddContactInLists = CContextPO.Controllers.ContactsController.CanAddEditingContactInAList;
 
                 if (CContextPO.Controllers.ContactsController.EditingContact.PersonalInfos.ContactsListsGuids.Contains(
                     ((CContactsListBindable)(sender as Button).DataContext).Guid))
