@@ -52,8 +52,7 @@ namespace SOLRIREN
                     // built.
                     CContextPO.Controllers.ContactsController.SelectedContact = selectedContactExt;
 
-                    Contacts.PopUpContactInfo page = new Contacts.PopUpContactInfo();
-                    MainUserControl.Instance.ModalWindow.Content = page;
+                    MainUserControl.Instance.ModalWindow.Content = new Contacts.PopUpContactInfo();
                     MainUserControl.Instance.ModalWindow.Show();
                 }
             }

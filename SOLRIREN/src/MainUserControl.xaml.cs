@@ -128,8 +128,7 @@ namespace SOLRIREN
                 if (!ModalWindow.isOpen)
                 {
                     ModalWindow.Parent = LayoutRoot;
-                    ChangeStatus cs = new ChangeStatus();
-                    ModalWindow.Content = cs;
+                    ModalWindow.Content = new ChangeStatus();
                     ModalWindow.Show();
                 }
             }
@@ -202,8 +201,7 @@ namespace SOLRIREN
                 {
                     ModalWindow.Parent = resultPanel.LayoutRootContact;
 
-                    SOLRIREN.Contacts.ContactsListManager popup = new SOLRIREN.Contacts.ContactsListManager();
-                    ModalWindow.Content = popup;
+                    ModalWindow.Content = new SOLRIREN.Contacts.ContactsListManager();
                     ModalWindow.Show();
                 }
             }
@@ -217,8 +215,7 @@ namespace SOLRIREN
                 if (!ModalWindow.isOpen)
                 {
                     ModalWindow.Parent = resultPanel.LayoutRootContact;
-                    SOLRIREN.Preference.WindowPreference pp = new SOLRIREN.Preference.WindowPreference();
-                    ModalWindow.Content = pp;
+                    ModalWindow.Content = new SOLRIREN.Preference.WindowPreference();
                     ModalWindow.Show();
                 }
             }

@@ -14,9 +14,7 @@ namespace SOLRIREN.Converters
                 return null;
             }
             // A non-string value throws here, outside the try block in Translate.
-            value = Translate((string)value);
-
-            return value;
+            return Translate((string)value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

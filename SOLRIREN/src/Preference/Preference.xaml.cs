@@ -330,8 +330,7 @@ namespace SOLRIREN.Preference
         {
             try
             {
-                var contentRadioButton = ((ContentControl)sender).Name;
-                CContextPO.Controllers.PreferenceController.HeldEffect = contentRadioButton;
+                CContextPO.Controllers.PreferenceController.HeldEffect = ((ContentControl)sender).Name;
             }
             catch (Exception e2)
             {
