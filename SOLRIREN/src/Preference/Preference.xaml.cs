@@ -137,11 +137,11 @@ namespace SOLRIREN.Preference
             cpSupervision.setSelectedColor(color);
         }
 
-        private void cpSupervision_SelectedColorChanged(System.Windows.Media.Color obj)
+        private void cpSupervision_SelectedColorChanged(System.Windows.Media.Color color)
         {
             // Color.ToString() yields the "#AARRGGBB" form, for example "#FFFF0000" for opaque
             // red.
-            CContextPO.Controllers.PreferenceController.SetDeliveredSupervisionColor(obj.ToString());
+            CContextPO.Controllers.PreferenceController.SetDeliveredSupervisionColor(color.ToString());
         }
 
         private void cpColorQueue1_Loaded(object sender, RoutedEventArgs e)
@@ -151,10 +151,10 @@ namespace SOLRIREN.Preference
             cpColorQueue1.setSelectedColor(color);
         }
 
-        private void cpColorQueue1_SelectedColorChanged(System.Windows.Media.Color obj)
+        private void cpColorQueue1_SelectedColorChanged(System.Windows.Media.Color color)
         {
-            CLogger.Info("cpColorQueue1_SelectedColorChanged - Color : " + obj.ToString());
-            CContextPO.Controllers.PreferenceController.SetTimeQueueColor1(obj.ToString());
+            CLogger.Info("cpColorQueue1_SelectedColorChanged - Color : " + color.ToString());
+            CContextPO.Controllers.PreferenceController.SetTimeQueueColor1(color.ToString());
         }
 
         private void cpColorQueue2_Loaded(object sender, RoutedEventArgs e)
@@ -163,9 +163,9 @@ namespace SOLRIREN.Preference
             cpColorQueue2.setSelectedColor(color);
         }
 
-        private void cpColorQueue2_SelectedColorChanged(System.Windows.Media.Color obj)
+        private void cpColorQueue2_SelectedColorChanged(System.Windows.Media.Color color)
         {
-            CContextPO.Controllers.PreferenceController.SetTimeQueueColor2(obj.ToString());
+            CContextPO.Controllers.PreferenceController.SetTimeQueueColor2(color.ToString());
         }
 
         /// <summary>
@@ -302,20 +302,20 @@ namespace SOLRIREN.Preference
             _isPresencesFiltersChanged = true;
             if (sender != null)
             {
-                var elementName = (CheckBox)sender;
-                if (elementName != null)
+                var checkBox = (CheckBox)sender;
+                if (checkBox != null)
                 {
-                    if (elementName.Name == "rbTWS")
+                    if (checkBox.Name == "rbTWS")
                     {
-                        CContextPO.Controllers.PreferenceController.IsTWSPresence = elementName.IsChecked;
+                        CContextPO.Controllers.PreferenceController.IsTWSPresence = checkBox.IsChecked;
                     }
-                    if (elementName.Name == "rbTelephony")
+                    if (checkBox.Name == "rbTelephony")
                     {
-                        CContextPO.Controllers.PreferenceController.IsTelephonyPresence = elementName.IsChecked;
+                        CContextPO.Controllers.PreferenceController.IsTelephonyPresence = checkBox.IsChecked;
                     }
-                    if (elementName.Name == "rbCalendar")
+                    if (checkBox.Name == "rbCalendar")
                     {
-                        CContextPO.Controllers.PreferenceController.IsCalendarPresence = elementName.IsChecked;
+                        CContextPO.Controllers.PreferenceController.IsCalendarPresence = checkBox.IsChecked;
                     }
                 }
             }
@@ -356,11 +356,11 @@ namespace SOLRIREN.Preference
            
         }
 
-          private void cpVip_SelectedColorChanged(System.Windows.Media.Color obj)
+          private void cpVip_SelectedColorChanged(System.Windows.Media.Color color)
         {
             try
             {
-                CContextPO.Controllers.PreferenceController.VipColor = new System.Windows.Media.SolidColorBrush(obj);
+                CContextPO.Controllers.PreferenceController.VipColor = new System.Windows.Media.SolidColorBrush(color);
             }
             catch (Exception e)
             {

@@ -38,11 +38,11 @@ namespace SOLRIREN.Preference.Theme
         /// Color.ToString() gives the "#AARRGGBB" form, so the stored value keeps alpha and can be
         /// read back by ConvertStringToColor on the next load.
         /// </summary>
-        private void cpColorQueue1_SelectedColorChanged(Color obj)
+        private void cpColorQueue1_SelectedColorChanged(Color color)
         {
             try {
-                CLogger.Info("cpColorQueue1_SelectedColorChanged - Color : " + obj.ToString());
-                CContextPO.Controllers.PreferenceController.SetTimeQueueColor1(obj.ToString());
+                CLogger.Info("cpColorQueue1_SelectedColorChanged - Color : " + color.ToString());
+                CContextPO.Controllers.PreferenceController.SetTimeQueueColor1(color.ToString());
             } catch (Exception ex) {
                 CLogger.Error(ex);
             }
@@ -58,10 +58,10 @@ namespace SOLRIREN.Preference.Theme
             }
         }       
 
-        private void cpColorQueue2_SelectedColorChanged(Color obj)
+        private void cpColorQueue2_SelectedColorChanged(Color color)
         {
             try {
-                CContextPO.Controllers.PreferenceController.SetTimeQueueColor2(obj.ToString());
+                CContextPO.Controllers.PreferenceController.SetTimeQueueColor2(color.ToString());
             } catch (Exception ex) {
                 CLogger.Error(ex);
             }
@@ -129,10 +129,10 @@ namespace SOLRIREN.Preference.Theme
         /// A new SolidColorBrush is assigned on each change instead of mutating the old one, so
         /// holders of the previous brush keep the previous colour.
         /// </summary>
-        private void cpVip_SelectedColorChanged(Color obj)
+        private void cpVip_SelectedColorChanged(Color color)
         {
             try {
-                CContextPO.Controllers.PreferenceController.VipColor = new SolidColorBrush(obj);
+                CContextPO.Controllers.PreferenceController.VipColor = new SolidColorBrush(color);
             } catch (Exception ex) {
                 CLogger.Error(ex);
             }
@@ -152,10 +152,10 @@ namespace SOLRIREN.Preference.Theme
             }
         }
 
-        private void cpSupervision_SelectedColorChanged(Color obj)
+        private void cpSupervision_SelectedColorChanged(Color color)
         {
             try {
-                CContextPO.Controllers.PreferenceController.SetDeliveredSupervisionColor(obj.ToString());
+                CContextPO.Controllers.PreferenceController.SetDeliveredSupervisionColor(color.ToString());
             } catch (Exception ex) {
                 CLogger.Error(ex);
             }
