@@ -118,14 +118,14 @@ namespace SOLRIREN
                     {
                         // Takes the first established call, the one GetEstablishedCallId passed to
                         // the transfer, as the one whose parties are recorded.
-                        ICallBinding cE = CContextPO.Controllers.CallEventController.ActiveCallEvent.FirstOrDefault<ICallBinding>(u => u.m_currentState == EConnectionState.CallStateEstablished);
-                        if (cE != null)
+                        ICallBinding establishedCall = CContextPO.Controllers.CallEventController.ActiveCallEvent.FirstOrDefault<ICallBinding>(u => u.m_currentState == EConnectionState.CallStateEstablished);
+                        if (establishedCall != null)
                         {
                             // Records the caller by person id only when both person and domain ids
                             // are set; otherwise it falls back to the caller's public number.
-                            string caller = cE.m_Users[0].PersonGuid;
-                            if (String.IsNullOrEmpty(caller) || String.IsNullOrEmpty(cE.m_Users[0].DomainGuid))
-                                caller = cE.m_Users[0].m_publicUserNumber;
+                            string caller = establishedCall.m_Users[0].PersonGuid;
+                            if (String.IsNullOrEmpty(caller) || String.IsNullOrEmpty(establishedCall.m_Users[0].DomainGuid))
+                                caller = establishedCall.m_Users[0].m_publicUserNumber;
 
                             // Uses the same rule for the called contact, falling back to its
                             // default phone.

@@ -115,7 +115,7 @@ namespace SOLRIREN
             catch (Exception ex) { CLogger.Error("SearchBar - searchBox_KeyUp : " + ex.Message); }
         }
 
-        private void timeSpanSearch(String p)
+        private void timeSpanSearch(String searchText)
         {
             try
             {
@@ -123,7 +123,7 @@ namespace SOLRIREN
                 {
                     tempoSearch.Stop();
                 }
-                tempoSearch.Tag = p;
+                tempoSearch.Tag = searchText;
                 tempoSearch.Start();
             }
             catch { }

@@ -61,13 +61,13 @@ namespace SOLRIREN
                 // Item i goes in row i, so rows must exist before children are placed.
                 i = 0;
                 // On crée ensuite les items et on les met dans la Row
-                foreach (CPhoneQueueExt cntQueue in queueCollection)
+                foreach (CPhoneQueueExt queue in queueCollection)
                 {
-                    CallQueue c = new CallQueue(cntQueue);
+                    CallQueue callQueue = new CallQueue(queue);
 
-                    Grid.SetRow(c, i);
+                    Grid.SetRow(callQueue, i);
 
-                    this.GridQueue.Children.Add(c);
+                    this.GridQueue.Children.Add(callQueue);
                     i++;
                 }
             }

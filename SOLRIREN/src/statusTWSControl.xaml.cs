@@ -60,9 +60,9 @@ namespace SOLRIREN
             }
         }
 
-        public void ShowForwardInfo(string str)
+        public void ShowForwardInfo(string forwardNumber)
         {
-            if (String.IsNullOrEmpty(str))
+            if (String.IsNullOrEmpty(forwardNumber))
             {
                 forwardInfo.Text = "";
                 IsForwarded = false;
@@ -71,7 +71,7 @@ namespace SOLRIREN
             {
                 // Example: a target of 1234 shows as " (<localized ForwardTo, lower case> :
                 // 1234)".
-                forwardInfo.Text = " (" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "ForwardTo", LocalizeDictionary.Instance.Culture).ToLower() + " : " + str + ")";
+                forwardInfo.Text = " (" + LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "ForwardTo", LocalizeDictionary.Instance.Culture).ToLower() + " : " + forwardNumber + ")";
                 IsForwarded = true;
             }
         }

@@ -93,10 +93,10 @@ namespace SOLRIREN.Alerter {
         private static void buildAlerterXml(string content, CContact person, ICallBinding connection) {
             CLogger.Info("PersonGuid=" + (person == null ? "" : person.PersonGuid) + " / ConnectionState=" + (connection == null ? "" : connection.m_currentState.ToString()));
 
-            var xmlDoc = XDocument.Parse(content).Root;
+            var root = XDocument.Parse(content).Root;
 
-            foreach (var element in xmlDoc.Descendants()) {
-                string value = element.Name.ToString().ToLower();
+            foreach (var element in root.Descendants()) {
+                string elementType = element.Name.ToString().ToLower();
 
                 FrameworkElement control = null;
 
@@ -105,7 +105,7 @@ namespace SOLRIREN.Alerter {
                 var emptyIfNotFilled = element.Attributes().Where(a => a.Name == "emptyIfNoMatch").Select(a => a.Value).FirstOrDefault() == "1";
 
                 // Gestion du control selon son type
-                switch (value) {
+                switch (elementType) {
                 case "text":
                     string text = replaceTags(element.Value, person, connection, emptyIfNotFilled);
                     control = new TextBlock();
@@ -289,10 +289,10 @@ namespace SOLRIREN.Alerter {
         /// </summary>
         private static void alerterButton_Click(object sender, RoutedEventArgs e) {
             try {
-                string value = (string)(sender as HyperlinkButton).Tag;
-                CLogger.Info("alerterButton_Click - open exe : " + value);
-                if (!string.IsNullOrWhiteSpace(value)) {
-                    string[] args = CUtils.CommandLineToArgs(value);
+                string exe = (string)(sender as HyperlinkButton).Tag;
+                CLogger.Info("alerterButton_Click - open exe : " + exe);
+                if (!string.IsNullOrWhiteSpace(exe)) {
+                    string[] args = CUtils.CommandLineToArgs(exe);
 
                     string newArgs = null;
                     if (args.Length > 1) {

@@ -389,14 +389,14 @@ namespace SOLRIREN.Contacts
             if (!ModalWindow.isOpen)
                 {
                 ModalWindow.Parent = MainUserControl.Instance.resultPanel.LayoutRootContact;
-                var ceccp = new CreateAndEditContact();
-                ceccp.Width = this.Width; ;
-                ceccp.MinHeight = this.Height;
+                var contactEditor = new CreateAndEditContact();
+                contactEditor.Width = this.Width; ;
+                contactEditor.MinHeight = this.Height;
                 // Cclb_selected stays null until a list has been selected. Creating a contact with
                 // no selection throws here, and the click handler logs the error.
                 CContextPO.Controllers.ContactsController.CreateContact(Cclb_selected.Guid);
 
-                ModalWindow.Content = ceccp;
+                ModalWindow.Content = contactEditor;
                 ModalWindow.Show();
             }
 

@@ -33,9 +33,9 @@ namespace SOLRIREN.Converters
                 if (label.StartsWith("[") && label.EndsWith("]"))
                 {
                     string key = label.Substring(1, (label.Length - 2));
-                    var insertDictionary = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", key, LocalizeDictionary.Instance.Culture);
+                    var translation = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", key, LocalizeDictionary.Instance.Culture);
                     // Both "{0}" and "{TWS}" placeholders become "TWS".
-                    var adaptedString = insertDictionary.Replace("{0}", "TWS");
+                    var adaptedString = translation.Replace("{0}", "TWS");
                     if (!string.IsNullOrWhiteSpace(adaptedString))
                     {
                         adaptedString = adaptedString.Replace("{TWS}", "TWS");

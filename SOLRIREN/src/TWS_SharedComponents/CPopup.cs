@@ -113,18 +113,18 @@ namespace TWS_SharedComponents
 
                     grid.Children.Add(this.Content);
                     
-                    var storyboard1 = new Storyboard();
+                    var scaleStoryboard = new Storyboard();
                     var scaleXFade = new DoubleAnimation {To=1, Duration=TimeSpan.FromSeconds(0.15)};
-                    storyboard1.Children.Add(scaleXFade);
+                    scaleStoryboard.Children.Add(scaleXFade);
                     Storyboard.SetTarget(scaleXFade, this.Content);
                     Storyboard.SetTargetProperty(scaleXFade, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleX)"));
 
                     var scaleYFade = new DoubleAnimation {To=1, Duration=TimeSpan.FromSeconds(0.15)};
-                    storyboard1.Children.Add(scaleYFade);
+                    scaleStoryboard.Children.Add(scaleYFade);
                     Storyboard.SetTarget(scaleYFade, this.Content);
                     Storyboard.SetTargetProperty(scaleYFade, new PropertyPath("(UIElement.RenderTransform).(ScaleTransform.ScaleY)"));
 
-                    storyboard1.Begin();
+                    scaleStoryboard.Begin();
                 };
                 
                 storyboard.Begin();
@@ -183,17 +183,17 @@ namespace TWS_SharedComponents
                 // removed from the Grid only after the fade ends.
                 storyboard.Completed+=(sender,e) =>{
                     var opacityFade = new DoubleAnimation {From=0.5, To=0, Duration=TimeSpan.FromSeconds(0.2)};
-                    var storyboard1 = new Storyboard();
-                    storyboard1.Children.Add(opacityFade);
+                    var fadeStoryboard = new Storyboard();
+                    fadeStoryboard.Children.Add(opacityFade);
                     Storyboard.SetTarget(opacityFade, this.maskRectangle);
                     Storyboard.SetTargetProperty(opacityFade, new PropertyPath("(Opacity)"));
-                    storyboard1.Completed+= (s1,e1) =>{
+                    fadeStoryboard.Completed+= (s1,e1) =>{
                         grid.Children.Remove(this.maskRectangle);
                         grid.Children.Remove(this.Content);
                     };
                     
 
-                    storyboard1.Begin();
+                    fadeStoryboard.Begin();
                 };
                 storyboard.Begin();
                 

@@ -195,15 +195,15 @@ namespace SOLRIREN.Preference.General
 				IsPresencesFiltersChanged = true;
 				if (sender != null)
 				{
-					CheckBox p = (CheckBox)sender;
-					if (p != null)
+					CheckBox checkBox = (CheckBox)sender;
+					if (checkBox != null)
 					{
-						if (p.Name == "rbTWS")
-							CContextPO.Controllers.PreferenceController.IsTWSPresence = p.IsChecked;
-						if (p.Name == "rbTelephony")
-							CContextPO.Controllers.PreferenceController.IsTelephonyPresence = p.IsChecked;
-						if (p.Name == "rbCalendar")
-							CContextPO.Controllers.PreferenceController.IsCalendarPresence = p.IsChecked;
+						if (checkBox.Name == "rbTWS")
+							CContextPO.Controllers.PreferenceController.IsTWSPresence = checkBox.IsChecked;
+						if (checkBox.Name == "rbTelephony")
+							CContextPO.Controllers.PreferenceController.IsTelephonyPresence = checkBox.IsChecked;
+						if (checkBox.Name == "rbCalendar")
+							CContextPO.Controllers.PreferenceController.IsCalendarPresence = checkBox.IsChecked;
 					}
 				}
 			}
