@@ -29,14 +29,14 @@ namespace SOLRIREN
                 InitializeComponent();
                 getVersion();
 
-                this.MouseLeftButtonDown += new MouseButtonEventHandler(MainWindow_MouseLeftButtonDown);
+                this.MouseLeftButtonDown += new MouseButtonEventHandler(LoginPanel_MouseLeftButtonDown);
             }
             catch (Exception ex)
             {
                 CLogger.Error(ex);
             }
         }
-        void MainWindow_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        void LoginPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 
         {
             try

@@ -42,14 +42,14 @@ namespace SOLRIREN
                 // A 600 ms debounce: each key press restarts the timer, so only text left
                 // unchanged for 600 ms is searched.
                 tempoSearch.Interval = new TimeSpan(0, 0, 0, 0, 600);
-                tempoSearch.Tick += new EventHandler(t_Tick);
+                tempoSearch.Tick += new EventHandler(tempoSearch_Tick);
 
                 Instance = this;
             }
             catch { }
         }
 
-        void t_Tick(object sender, EventArgs e)
+        void tempoSearch_Tick(object sender, EventArgs e)
         {
             try
             {

@@ -14,7 +14,7 @@ namespace SOLRIREN.Popup
 	{
 		public event EventHandler<TWS_Models.Utils.ConfirmationEventArgs> OnConfirmEvent;
 		public FrameworkElement ParentElement;
-		TWS_SharedComponents.CPopUp p;
+		TWS_SharedComponents.CPopUp _popUp;
 		private object _userState;
 
 		/// <summary>
@@ -23,7 +23,7 @@ namespace SOLRIREN.Popup
 		public Confirmation(string title, string message, Boolean isOkButton = true, Boolean isCancelButton = true, object userState = null)
 		{
 			InitializeComponent();
-			p = new TWS_SharedComponents.CPopUp();
+			_popUp = new TWS_SharedComponents.CPopUp();
 			MyTitle.Text = title;
 			MyMessage.Text = message;
 			if (!isOkButton)
@@ -34,15 +34,15 @@ namespace SOLRIREN.Popup
 		}
 		public void Show()
 		{
-			if (p == null)
-				p = new TWS_SharedComponents.CPopUp();
+			if (_popUp == null)
+				_popUp = new TWS_SharedComponents.CPopUp();
 			// Does nothing if the popup is already open, so repeated Show calls never stack
 			// dialogs.
-			if (!p.isOpen)
+			if (!_popUp.isOpen)
 			{
-				p.Content = this;
-				p.Parent = ParentElement;
-				p.Show();
+				_popUp.Content = this;
+				_popUp.Parent = ParentElement;
+				_popUp.Show();
 			}
 		}
 		private void Ok_Click(object sender, RoutedEventArgs e)
@@ -57,7 +57,7 @@ namespace SOLRIREN.Popup
 				OnConfirmEvent(null, eventArgs);
 			}
 			// The popup closes after the handler runs, whether or not anyone subscribed.
-			p.Close();
+			_popUp.Close();
 		}
 
 		private void Cancels_Click(object sender, RoutedEventArgs e)
@@ -68,7 +68,7 @@ namespace SOLRIREN.Popup
 				eventArgs.IsOk = false;
 				OnConfirmEvent(null, eventArgs);
 			}
-			p.Close();
+			_popUp.Close();
 		}
 
 	}

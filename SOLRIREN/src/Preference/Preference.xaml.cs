@@ -32,7 +32,7 @@ namespace SOLRIREN.Preference
         {
             setOverrideRule();
             setPresenceFilter();
-            setDispalyContactInQueue();
+            setDisplayContactInQueue();
             setScale();
         }
 
@@ -89,7 +89,7 @@ namespace SOLRIREN.Preference
 
         }
 
-        private void setDispalyContactInQueue()
+        private void setDisplayContactInQueue()
         {
         }
 

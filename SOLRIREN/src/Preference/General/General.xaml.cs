@@ -249,7 +249,7 @@ namespace SOLRIREN.Preference.General
 				string message = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", "RestartDeviceSupervision", LocalizeDictionary.Instance.Culture);
 				confirmation = new Popup.Confirmation(title, message);
 				confirmation.ParentElement = MainUserControl.Instance.LayoutRoot;
-				confirmation.OnConfirmEvent += new EventHandler<TWS_Models.Utils.ConfirmationEventArgs>(c_OnConfirmEvent);
+				confirmation.OnConfirmEvent += new EventHandler<TWS_Models.Utils.ConfirmationEventArgs>(confirmation_OnConfirmEvent);
 				confirmation.Show();
 			}
 			catch (Exception ex)
@@ -257,12 +257,12 @@ namespace SOLRIREN.Preference.General
 				CLogger.Error(ex);
 			}
 		}
-		private void c_OnConfirmEvent(object sender, ConfirmationEventArgs e)
+		private void confirmation_OnConfirmEvent(object sender, ConfirmationEventArgs e)
 		{
 			try
 			{
 				// Unsubscribes before acting so a reused dialog cannot run the reset twice.
-				confirmation.OnConfirmEvent -= c_OnConfirmEvent;
+				confirmation.OnConfirmEvent -= confirmation_OnConfirmEvent;
 				if (e.IsOk)
 					CContextPO.Controllers.PreferenceController.Command_ResetMonitor.Execute(null);
 			}
