@@ -26,7 +26,7 @@ namespace SOLRIREN.Contacts
 
         public TWS_SharedComponents.CPopUp ModalWindow = new TWS_SharedComponents.CPopUp();
 
-        public CContactsListBindable Cclb_selected;
+        public CContactsListBindable SelectedContactsList;
 
         #region Constructor
 
@@ -123,22 +123,22 @@ namespace SOLRIREN.Contacts
             {
                 if ((CContactsListBindable)((ListBox)sender).SelectedItem != null)
                 {
-                    Cclb_selected = (CContactsListBindable)((ListBox)sender).SelectedItem;
-                    CContextPO.Controllers.ContactsController.MySelectedListInManagerView = Cclb_selected;
+                    SelectedContactsList = (CContactsListBindable)((ListBox)sender).SelectedItem;
+                    CContextPO.Controllers.ContactsController.MySelectedListInManagerView = SelectedContactsList;
 
                     hideAllEditButton((ListBox)sender);
 
                     // The rename button is shown only when the list's OwnerGuid matches the
                     // current user. The buttons below depend on IsOwner instead, which is a
                     // separate flag.
-                    if (Cclb_selected.OwnerGuid == CDataUtils.UserProfile.User.Guid)
+                    if (SelectedContactsList.OwnerGuid == CDataUtils.UserProfile.User.Guid)
                     {
-                        showEditButtonSelected(Cclb_selected);
+                        showEditButtonSelected(SelectedContactsList);
                     }
 
                     // The list box belongs to the public area when it sits at index 2 of
                     // stackLists. Adding contacts is allowed only in that area.
-                    activateButton((stackLists.Children[2] == (ListBox)sender), Cclb_selected.IsOwner);
+                    activateButton((stackLists.Children[2] == (ListBox)sender), SelectedContactsList.IsOwner);
                 }
                 else
                 {
@@ -307,7 +307,7 @@ namespace SOLRIREN.Contacts
         {
             try
             {
-                CContextPO.Controllers.ContactsController.AddPublicContactsList(Cclb_selected);
+                CContextPO.Controllers.ContactsController.AddPublicContactsList(SelectedContactsList);
             }
             catch (Exception ex)
             {
@@ -322,7 +322,7 @@ namespace SOLRIREN.Contacts
         {
             try
             {
-                CContextPO.Controllers.ContactsController.DeleteContactsList(Cclb_selected.Guid);
+                CContextPO.Controllers.ContactsController.DeleteContactsList(SelectedContactsList.Guid);
             }
             catch (Exception ex)
             {
@@ -392,9 +392,9 @@ namespace SOLRIREN.Contacts
                 var contactEditor = new CreateAndEditContact();
                 contactEditor.Width = this.Width; ;
                 contactEditor.MinHeight = this.Height;
-                // Cclb_selected stays null until a list has been selected. Creating a contact with
+                // SelectedContactsList stays null until a list has been selected. Creating a contact with
                 // no selection throws here, and the click handler logs the error.
-                CContextPO.Controllers.ContactsController.CreateContact(Cclb_selected.Guid);
+                CContextPO.Controllers.ContactsController.CreateContact(SelectedContactsList.Guid);
 
                 ModalWindow.Content = contactEditor;
                 ModalWindow.Show();

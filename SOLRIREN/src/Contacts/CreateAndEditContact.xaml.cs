@@ -333,7 +333,7 @@ namespace SOLRIREN.Contacts
         {
             if (PopUpContactInfo.Instance != null)
             {
-                PopUpContactInfo.Instance.Cwpu.Close(isCancel);
+                PopUpContactInfo.Instance.EditContactPopUp.Close(isCancel);
             }
 
             if (ContactsListManager.Instance != null)

@@ -22,7 +22,7 @@ namespace SOLRIREN.Contacts
         /// <summary>
         /// Popup hosting CreateAndEditContact when the contact is edited.
         /// </summary>
-        public CPopUp Cwpu = new CPopUp();
+        public CPopUp EditContactPopUp = new CPopUp();
 
         public PopUpContactInfo()
         {
@@ -43,11 +43,11 @@ namespace SOLRIREN.Contacts
         {
             try
             {
-                if (!Cwpu.isOpen)
+                if (!EditContactPopUp.isOpen)
                 {
-                    Cwpu.Parent = MainUserControl.Instance.resultPanel.LayoutRootContact;
-                    Cwpu.Content = new CreateAndEditContact();
-                    Cwpu.Show();
+                    EditContactPopUp.Parent = MainUserControl.Instance.resultPanel.LayoutRootContact;
+                    EditContactPopUp.Content = new CreateAndEditContact();
+                    EditContactPopUp.Show();
                 }
             }
             catch (Exception ex)
