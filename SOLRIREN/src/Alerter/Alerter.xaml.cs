@@ -642,29 +642,29 @@ namespace SOLRIREN.Alerter
 
         private static double getAlerterAdditionalHeight(Alerter alerter)
         {
-            var t = alerter.__alerterBorder.BorderThickness.Top;
-            var b = alerter.__alerterBorder.BorderThickness.Bottom;
-            var h = alerter.__alerterHeader.Height;
-            var f = alerter.__alerterFooter.Height;
-            double ti = 0;
+            var borderTop = alerter.__alerterBorder.BorderThickness.Top;
+            var borderBottom = alerter.__alerterBorder.BorderThickness.Bottom;
+            var headerHeight = alerter.__alerterHeader.Height;
+            var footerHeight = alerter.__alerterFooter.Height;
+            double titleHeight = 0;
 
             if (alerter.__alerterTitle.Visibility == Visibility.Visible)
-                ti = alerter.__alerterTitle.Height;
+                titleHeight = alerter.__alerterTitle.Height;
 
-            var pt = alerter.AlerterPanelRoot.Margin.Top;
-            var pb = alerter.AlerterPanelRoot.Margin.Bottom;
+            var marginTop = alerter.AlerterPanelRoot.Margin.Top;
+            var marginBottom = alerter.AlerterPanelRoot.Margin.Bottom;
 
-            return t + b + h + f + ti + pt + pb;
+            return borderTop + borderBottom + headerHeight + footerHeight + titleHeight + marginTop + marginBottom;
         }
 
         private static double getAlerterAdditionalWidth(Alerter alerter)
         {
-            var l = alerter.__alerterBorder.BorderThickness.Left;
-            var r = alerter.__alerterBorder.BorderThickness.Right;
-            var pl = alerter.AlerterPanelRoot.Margin.Left;
-            var pr = alerter.AlerterPanelRoot.Margin.Right;
+            var borderLeft = alerter.__alerterBorder.BorderThickness.Left;
+            var borderRight = alerter.__alerterBorder.BorderThickness.Right;
+            var marginLeft = alerter.AlerterPanelRoot.Margin.Left;
+            var marginRight = alerter.AlerterPanelRoot.Margin.Right;
 
-            return l + r + pl + pr;
+            return borderLeft + borderRight + marginLeft + marginRight;
         }
 
         private static void setAlerterTitle(Alerter alerter, EAlerterType alerterType, string queueNumber)
