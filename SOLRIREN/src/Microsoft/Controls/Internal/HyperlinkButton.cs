@@ -147,8 +147,8 @@ namespace Microsoft.Controls.Internal
                     try
                     {
                         ProcessStartInfo startInfo = null;
-                        string surl = NavigateUri.ToString();
-                        if (surl != null && surl.StartsWith("file://"))
+                        string url = NavigateUri.ToString();
+                        if (url != null && url.StartsWith("file://"))
                         {
                             string path = NavigateUri.Host + ":" + Uri.UnescapeDataString(NavigateUri.AbsolutePath).Replace("/", "\\");
                             startInfo = new ProcessStartInfo(path);
@@ -178,11 +178,11 @@ namespace Microsoft.Controls.Internal
                     }
 
                     var pop = new Popup();
-                    var webb = new System.Windows.Controls.WebBrowser();
+                    var browser = new System.Windows.Controls.WebBrowser();
 
-                    webb.Source = NavigateUri;
+                    browser.Source = NavigateUri;
 
-                    pop.Child = webb;
+                    pop.Child = browser;
                     pop.HorizontalOffset = 150;
                     pop.VerticalOffset = 150;
                     pop.Height = 850;
