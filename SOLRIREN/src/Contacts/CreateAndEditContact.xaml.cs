@@ -92,7 +92,7 @@ namespace SOLRIREN.Contacts
             {                
                 if ((sender as ComboBox).SelectedItem != null)
                 {
-                    CContactsListBindable contactListBindable = (CContactsListBindable)((sender as ComboBox).SelectedItem as CContactsListBindable);
+                    CContactsListBindable contactListBindable = (sender as ComboBox).SelectedItem as CContactsListBindable;
                     this.addContactInList(contactListBindable);
                 }
             }
@@ -151,7 +151,7 @@ namespace SOLRIREN.Contacts
                 // The flag is read before the removal and the update below, because both can
                 // change it; the row is taken off only if the add row was available before this
                 // click.
-                bool canAddContactInLists = (CContextPO.Controllers.ContactsController.CanAddEditingContactInAList.ToString()).ToLower() == "true";
+                bool canAddContactInLists = CContextPO.Controllers.ContactsController.CanAddEditingContactInAList;
 
                 if (CContextPO.Controllers.ContactsController.EditingContact.PersonalInfos.ContactsListsGuids.Contains(
                     ((CContactsListBindable)(sender as Button).DataContext).Guid))
@@ -333,7 +333,7 @@ namespace SOLRIREN.Contacts
         {
             if (PopUpContactInfo.Instance != null)
             {
-                PopUpContactInfo.Instance.Cwpu.Close(isCancel);
+                PopUpContactInfo.Instance.EditContactPopUp.Close(isCancel);
             }
 
             if (ContactsListManager.Instance != null)
@@ -410,7 +410,7 @@ namespace SOLRIREN.Contacts
 
                 if ((sender as TextBlock).DataContext != null)
                 {
-                    CContactsListBindable contactListBindable = (CContactsListBindable)((sender as TextBlock).DataContext as CContactsListBindable);
+                    CContactsListBindable contactListBindable = (sender as TextBlock).DataContext as CContactsListBindable;
                     this.addContactInList(contactListBindable);
                 }
             }

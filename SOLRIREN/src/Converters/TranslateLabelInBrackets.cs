@@ -14,9 +14,7 @@ namespace SOLRIREN.Converters
                 return null;
             }
             // A non-string value throws here, outside the try block in Translate.
-            value = Translate((string)value);
-
-            return value;
+            return Translate((string)value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -35,9 +33,9 @@ namespace SOLRIREN.Converters
                 if (label.StartsWith("[") && label.EndsWith("]"))
                 {
                     string key = label.Substring(1, (label.Length - 2));
-                    var insertDictionary = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", key, LocalizeDictionary.Instance.Culture);
+                    var translation = LocalizeDictionary.Instance.GetLocalizedObject<string>("SOLRIREN", "resources", key, LocalizeDictionary.Instance.Culture);
                     // Both "{0}" and "{TWS}" placeholders become "TWS".
-                    var adaptedString = insertDictionary.Replace("{0}", "TWS");
+                    var adaptedString = translation.Replace("{0}", "TWS");
                     if (!string.IsNullOrWhiteSpace(adaptedString))
                     {
                         adaptedString = adaptedString.Replace("{TWS}", "TWS");
