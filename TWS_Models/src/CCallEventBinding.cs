@@ -130,7 +130,7 @@ namespace TWS_Models
             {
                 // The first user counts as a contact only when CreatedOn is later than
                 // DateTime.MinValue.
-                return m_Users[0] != null && ((CContact)m_Users[0]).CreatedOn > DateTime.MinValue;
+                return m_Users[0] != null && m_Users[0].CreatedOn > DateTime.MinValue;
             }
             // The value is ignored; setting this only tells bindings to re-read the computed
             // getter.
@@ -210,7 +210,7 @@ namespace TWS_Models
                     // gives "Anna Berg - 1234".
                     OnPropertyChanged("UserName");
                     UserFullName = UserName != m_deviceNumber ? UserName + " - " + m_deviceNumber : UserName;
-                    ((CContact)m_Users[0]).CreatedOn = contact.CreatedOn;
+                    m_Users[0].CreatedOn = contact.CreatedOn;
                     IsContact = true;
                 }
             }
@@ -235,29 +235,29 @@ namespace TWS_Models
             {
                 if (IsLastNameFirst)
                 {
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(user.Lastname))
                     {
-                        result += ((CContact)user).Lastname;
+                        result += user.Lastname;
                     }
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(user.Firstname))
                     {
-                        result += string.IsNullOrEmpty(result) ? ((CContact)user).Firstname : " " + ((CContact)user).Firstname;
+                        result += string.IsNullOrEmpty(result) ? user.Firstname : " " + user.Firstname;
                     }
                 }
                 else
                 {
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(user.Firstname))
                     {
-                        result += ((CContact)user).Firstname;
+                        result += user.Firstname;
                     }
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(user.Lastname))
                     {
-                        result += string.IsNullOrEmpty(result) ? ((CContact)user).Lastname : " " + ((CContact)user).Lastname;
+                        result += string.IsNullOrEmpty(result) ? user.Lastname : " " + user.Lastname;
                     }
                 }
-                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)user).Company))
+                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(user.Company))
                 {
-                    result += string.IsNullOrEmpty(result) ? ((CContact)user).Company : " - " + ((CContact)user).Company;
+                    result += string.IsNullOrEmpty(result) ? user.Company : " - " + user.Company;
                 }
                 if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(user.m_publicUserNumber))
                 {
@@ -281,10 +281,10 @@ namespace TWS_Models
             var strAppendInfo = string.Empty;
             try
             {
-                if (((CContact) cGenericUser).Customs != null && ((CContact) cGenericUser).Customs.Count > 0)
+                if (cGenericUser.Customs != null && cGenericUser.Customs.Count > 0)
                 {
                     var hasValue = false;
-                    foreach (var contactInfo in ((CContact) cGenericUser).Customs)
+                    foreach (var contactInfo in cGenericUser.Customs)
                     {
                         if (contactInfo != null && !string.IsNullOrEmpty(contactInfo.Value) && contactInfo.Type == EContactInfoType.CUSTOM)
                         {
@@ -320,9 +320,9 @@ namespace TWS_Models
                 {
                     foreach (var cGenericUser in users)
                     {
-                        if (cGenericUser != null && ((CContact)cGenericUser).Customs != null && ((CContact)cGenericUser).Customs.Count > 0)
+                        if (cGenericUser != null && cGenericUser.Customs != null && cGenericUser.Customs.Count > 0)
                         {
-                            var cContactInfo = ((CContact) cGenericUser).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
+                            var cContactInfo = cGenericUser.Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                             if (cContactInfo != null)
                             {
                                 return cContactInfo.Value;
@@ -350,9 +350,9 @@ namespace TWS_Models
                 {
                     foreach (var cGenericUser in users)
                     {
-                        if (cGenericUser != null && ((CContact)cGenericUser).Customs != null && ((CContact)cGenericUser).Customs.Count > 0)
+                        if (cGenericUser != null && cGenericUser.Customs != null && cGenericUser.Customs.Count > 0)
                         {
-                            var cContactInfo = ((CContact) cGenericUser).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
+                            var cContactInfo = cGenericUser.Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                             if (cContactInfo != null)
                             {
                                 return true;
@@ -427,18 +427,18 @@ namespace TWS_Models
                     {
                         if (!string.IsNullOrEmpty(genericForwardedUser.m_UserInfoDisplay))
                         {
-                            if (!string.IsNullOrEmpty(((CContact) genericForwardedUser).Firstname))
+                            if (!string.IsNullOrEmpty(genericForwardedUser.Firstname))
                             {
-                                forwardUser = ((CContact) genericForwardedUser).Firstname;
+                                forwardUser = genericForwardedUser.Firstname;
 
-                                if (!string.IsNullOrEmpty(((CContact) genericForwardedUser).Lastname))
+                                if (!string.IsNullOrEmpty(genericForwardedUser.Lastname))
                                 {
-                                    forwardUser += " " + ((CContact) genericForwardedUser).Lastname;
+                                    forwardUser += " " + genericForwardedUser.Lastname;
                                 }
                             }
-                            else if (!string.IsNullOrEmpty(((CContact) genericForwardedUser).Lastname))
+                            else if (!string.IsNullOrEmpty(genericForwardedUser.Lastname))
                             {
-                                forwardUser = ((CContact) genericForwardedUser).Lastname;
+                                forwardUser = genericForwardedUser.Lastname;
                             }
                             else
                             {
@@ -451,18 +451,18 @@ namespace TWS_Models
                     }
                     else if (genericLastRedirectedUser != null && !string.IsNullOrEmpty(genericLastRedirectedUser.m_UserInfoDisplay))
                     {
-                        if (!string.IsNullOrEmpty(((CContact) genericLastRedirectedUser).Firstname))
+                        if (!string.IsNullOrEmpty(genericLastRedirectedUser.Firstname))
                         {
-                            genericLastforwardUser = ((CContact) genericLastRedirectedUser).Firstname;
+                            genericLastforwardUser = genericLastRedirectedUser.Firstname;
 
-                            if (!string.IsNullOrEmpty(((CContact) genericLastRedirectedUser).Lastname))
+                            if (!string.IsNullOrEmpty(genericLastRedirectedUser.Lastname))
                             {
-                                genericLastforwardUser += " " + ((CContact) genericLastRedirectedUser).Lastname;
+                                genericLastforwardUser += " " + genericLastRedirectedUser.Lastname;
                             }
                         }
-                        else if (!string.IsNullOrEmpty(((CContact) genericLastRedirectedUser).Lastname))
+                        else if (!string.IsNullOrEmpty(genericLastRedirectedUser.Lastname))
                         {
-                            genericLastforwardUser = ((CContact) genericLastRedirectedUser).Lastname;
+                            genericLastforwardUser = genericLastRedirectedUser.Lastname;
                         }
                         else
                         {

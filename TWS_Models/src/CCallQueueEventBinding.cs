@@ -98,7 +98,7 @@ namespace TWS_Models
             get
             {
                 // True once CreatedOn is later than DateTime.MinValue. Refresh sets that date.
-                return (m_Users[0] != null && ((CContact)m_Users[0]).CreatedOn > DateTime.MinValue);
+                return (m_Users[0] != null && m_Users[0].CreatedOn > DateTime.MinValue);
             }
             // The value is ignored. It comes from CreatedOn; this setter only tells the screen to
             // re-read it.
@@ -365,7 +365,7 @@ namespace TWS_Models
                     {
                         UserFullName = UserName;
                     }
-                    ((CContact)m_Users[0]).CreatedOn = contact.CreatedOn;
+                    m_Users[0].CreatedOn = contact.CreatedOn;
                     IsContact = true;
                 }
             }
@@ -419,17 +419,17 @@ namespace TWS_Models
                             {
                                 if (!string.IsNullOrEmpty(genericForwardedUser.m_UserInfoDisplay))
                                 {
-                                    if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Firstname))
+                                    if (!string.IsNullOrEmpty(genericForwardedUser.Firstname))
                                     {
-                                        forwardUser = ((CContact)genericForwardedUser).Firstname;
-                                        if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Lastname))
+                                        forwardUser = genericForwardedUser.Firstname;
+                                        if (!string.IsNullOrEmpty(genericForwardedUser.Lastname))
                                         {
-                                            forwardUser += (" " + ((CContact)genericForwardedUser).Lastname);
+                                            forwardUser += (" " + genericForwardedUser.Lastname);
                                         }
                                     }
-                                    else if (!string.IsNullOrEmpty(((CContact)genericForwardedUser).Lastname))
+                                    else if (!string.IsNullOrEmpty(genericForwardedUser.Lastname))
                                     {
-                                        forwardUser = ((CContact)genericForwardedUser).Lastname;
+                                        forwardUser = genericForwardedUser.Lastname;
                                     }
                                     else
                                     {
@@ -448,17 +448,17 @@ namespace TWS_Models
                                 {
                                     if (!string.IsNullOrEmpty(genericLastRedirectedUser.m_UserInfoDisplay))
                                     {
-                                        if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Firstname))
+                                        if (!string.IsNullOrEmpty(genericLastRedirectedUser.Firstname))
                                         {
-                                            redirectedUser = ((CContact)genericLastRedirectedUser).Firstname;
-                                            if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Lastname))
+                                            redirectedUser = genericLastRedirectedUser.Firstname;
+                                            if (!string.IsNullOrEmpty(genericLastRedirectedUser.Lastname))
                                             {
-                                                redirectedUser += (" " + ((CContact)genericLastRedirectedUser).Lastname);
+                                                redirectedUser += (" " + genericLastRedirectedUser.Lastname);
                                             }
                                         }
-                                        else if (!string.IsNullOrEmpty(((CContact)genericLastRedirectedUser).Lastname))
+                                        else if (!string.IsNullOrEmpty(genericLastRedirectedUser.Lastname))
                                         {
-                                            redirectedUser = ((CContact)genericLastRedirectedUser).Lastname;
+                                            redirectedUser = genericLastRedirectedUser.Lastname;
                                         }
                                         else
                                         {
@@ -496,32 +496,32 @@ namespace TWS_Models
             {
                 if (IsLastNameFirst)
                 {
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(user.Lastname))
                     {
-                        result = result + ((CContact)user).Lastname;
+                        result = result + user.Lastname;
                     }
 
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(user.Firstname))
                     {
-                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Firstname : " " + ((CContact)user).Firstname);
+                        result += ((String.IsNullOrEmpty(result)) ? user.Firstname : " " + user.Firstname);
                     }
                 }
                 else
                 {
-                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(((CContact)user).Firstname))
+                    if (DisplayContactInCall.Contains("F") && !string.IsNullOrEmpty(user.Firstname))
                     {
-                        result = result + ((CContact)user).Firstname;
+                        result = result + user.Firstname;
                     }
 
-                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(((CContact)user).Lastname))
+                    if (DisplayContactInCall.Contains("L") && !string.IsNullOrEmpty(user.Lastname))
                     {
-                        result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Lastname : " " + ((CContact)user).Lastname);
+                        result += ((String.IsNullOrEmpty(result)) ? user.Lastname : " " + user.Lastname);
                     }
                 }
 
-                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(((CContact)user).Company))
+                if (DisplayContactInCall.Contains("C") && !string.IsNullOrEmpty(user.Company))
                 {
-                    result += ((String.IsNullOrEmpty(result)) ? ((CContact)user).Company : " - " + ((CContact)user).Company);
+                    result += ((String.IsNullOrEmpty(result)) ? user.Company : " - " + user.Company);
                 }
 
                 if (DisplayContactInCall.Contains("N") && !string.IsNullOrEmpty(user.m_publicUserNumber))
@@ -547,10 +547,10 @@ namespace TWS_Models
 
             try
             {
-                if (((CContact)cGenericUser).Customs != null && ((CContact)cGenericUser).Customs.Count > 0)
+                if (cGenericUser.Customs != null && cGenericUser.Customs.Count > 0)
                 {
                     bool hasValue = false;
-                    foreach (var custom in ((CContact)cGenericUser).Customs)
+                    foreach (var custom in cGenericUser.Customs)
                     {
                         if (custom != null)
                         {
@@ -584,12 +584,12 @@ namespace TWS_Models
             {
                 if(user != null)
                 {
-                    if(((CContact)user).Customs != null && ((CContact)user).Customs.Count > 0)
+                    if(user.Customs != null && user.Customs.Count > 0)
                     {
                         // The label is matched without regard to case, and the first entry with a
                         // non-empty value wins. A null label throws inside the lambda; the catch
                         // logs it and empty is returned.
-                        var vip = ((CContact)user).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
+                        var vip = user.Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                         if(vip != null)
                         {
                             return vip.Value;
@@ -612,11 +612,11 @@ namespace TWS_Models
             {
                 if(user != null)
                 {
-                    if(((CContact)user).Customs != null && ((CContact)user).Customs.Count > 0)
+                    if(user.Customs != null && user.Customs.Count > 0)
                     {
                         // Uses the same rule as getVipInfo, so IsVip is true exactly when VipInfo
-                        // is non-empty, unless a cast or null label throws.
-                        var vip = ((CContact)user).Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
+                        // is non-empty, unless a null label throws.
+                        var vip = user.Customs.FirstOrDefault(u => u.Label.ToLower() == "[vip]" && !string.IsNullOrEmpty(u.Value));
                         if(vip != null)
                         {
                             return true;

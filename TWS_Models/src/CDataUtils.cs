@@ -298,20 +298,20 @@ namespace TWS_Models
                 {
                     if (cgcs.m_Users != null && cgcs.m_Users[0] != null)
                     {
-                        if (string.IsNullOrEmpty(((CContact)cgcs.m_Users[0]).Firstname))
+                        if (string.IsNullOrEmpty(cgcs.m_Users[0].Firstname))
                         {
-                            result = ((CContact)cgcs.m_Users[0]).Lastname;
+                            result = cgcs.m_Users[0].Lastname;
                         }
                         else
                         {
-                            result = ((CContact)cgcs.m_Users[0]).Lastname + " " + ((CContact)cgcs.m_Users[0]).Firstname;
+                            result = cgcs.m_Users[0].Lastname + " " + cgcs.m_Users[0].Firstname;
                         }
 
                         if (string.IsNullOrEmpty(result) || string.IsNullOrEmpty(result.Trim()))
                         {
-                            if (!string.IsNullOrEmpty(((CContact)cgcs.m_Users[0]).Company))
+                            if (!string.IsNullOrEmpty(cgcs.m_Users[0].Company))
                             {
-                                result = ((CContact)cgcs.m_Users[0]).Company;
+                                result = cgcs.m_Users[0].Company;
                             }
                         }
                         CLogger.Info("(cgcs.m_Users != null && cgcs.m_Users[0] != null)");
@@ -367,7 +367,7 @@ namespace TWS_Models
                     {
                         if (generic != null)
                         {
-                           return ((CContact)generic).PersonGuid != contact.PersonGuid;
+                           return generic.PersonGuid != contact.PersonGuid;
                         }
                     }
                 }
