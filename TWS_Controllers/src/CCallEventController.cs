@@ -322,15 +322,12 @@ namespace TWS_Controllers
                                     // update and is still empty at that point.
                                     if (ActiveCallEvent.Count == 0 && CContextPO.Controllers.RelationCallsController != null && CContextPO.Controllers.PreferenceController.AuthorizeRC )
                                     {
-                                        // Users[0] must be a CContact here; any other type makes
-                                        // the cast throw, and the outer catch then ends the whole
-                                        // update with the lists half rebuilt.
                                         if (cgc.m_Users[0] != null && !(cgc.m_connectionDirection == EConnectionDirection.ConnectionDirectionOutgoing && cgc.m_currentState == EConnectionState.CallStateAlerting))
                                         {
-                                            string idContact = ((CContact)cgc.m_Users[0]).PersonGuid;
+                                            string idContact = cgc.m_Users[0].PersonGuid;
                                             // A contact without a person or domain guid is
                                             // identified by its public number instead.
-                                            if (String.IsNullOrEmpty(idContact) || String.IsNullOrEmpty(((CContact)cgc.m_Users[0]).DomainGuid))
+                                            if (String.IsNullOrEmpty(idContact) || String.IsNullOrEmpty(cgc.m_Users[0].DomainGuid))
                                             {
                                                 idContact = cgc.m_Users[0].m_publicUserNumber;
                                             }
@@ -760,14 +757,14 @@ namespace TWS_Controllers
                     ICallBinding ccebHold = ActiveCallEvent.FirstOrDefault(u => u.m_currentState == EConnectionState.CallStateHeld) ?? HoldCallEvent.FirstOrDefault(u => u != null);
                     if (cceb != null && ccebHold != null)
                     {
-                        string idContact = ((CContact)cceb.m_Users[0]).PersonGuid;
-                        if (String.IsNullOrEmpty(idContact) || String.IsNullOrEmpty(((CContact)cceb.m_Users[0]).DomainGuid))
+                        string idContact = cceb.m_Users[0].PersonGuid;
+                        if (String.IsNullOrEmpty(idContact) || String.IsNullOrEmpty(cceb.m_Users[0].DomainGuid))
                         {
                             idContact = cceb.m_Users[0].m_publicUserNumber;
                         }
 
-                        string idContactHold = ((CContact)ccebHold.m_Users[0]).PersonGuid;
-                        if (String.IsNullOrEmpty(idContactHold) || String.IsNullOrEmpty(((CContact)ccebHold.m_Users[0]).DomainGuid))
+                        string idContactHold = ccebHold.m_Users[0].PersonGuid;
+                        if (String.IsNullOrEmpty(idContactHold) || String.IsNullOrEmpty(ccebHold.m_Users[0].DomainGuid))
                         {
                             idContactHold = ccebHold.m_Users[0].m_publicUserNumber;
                         }
